@@ -1,0 +1,37 @@
+using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Html;
+using Microsoft.AspNetCore.Http;
+
+using Mivanix.EslControl;
+using Mivanix.EslControl.Languages;
+using Mivanix.EslControl.Sessions;
+
+namespace EslCoreWebApplication.Models
+{
+    /// <summary>
+    /// The explicit values are fixed so stored or sent numbers keep their meaning if members are
+    /// reordered.
+    /// </summary>
+    public enum TableTypeEnum
+    {
+        Other = 0,
+        ProductsTableEditable = 1,
+        ProductsTable = 2,
+        LinksTable = 3,
+    }
+
+    /// <summary>
+    /// Image display states for an unlinked label, from pending and complete to failed, offline or
+    /// having no template.
+    /// </summary>
+    internal enum UnlinkedImageDisplayState
+    {
+        NoImage,
+        Pending,
+        Complete,
+        Failed,
+        Offline,
+        Error,
+        NoTemplate
+    }
+}
