@@ -1,0 +1,115 @@
+using Mivanix.EslControl.Properties;
+
+namespace Mivanix.EslControl
+{
+    /// <summary>
+    /// The application core: starts and stops the controller, tells the boot phase and writes the
+    /// exception, message and user-action logs.
+    /// </summary>
+    public static class EslController
+    {
+        private static readonly object LogLock = new();
+        private static readonly object StartLock = new();
+        private static volatile string _bootPhase = "Not started";
+
+        public static string BootPhase
+        {
+            get { return _bootPhase; }
+            private set { _bootPhase = value; }
+        }
+
+        public static bool Verbose { get; private set; }
+
+        public static string Version { get; private set; } = string.Empty;
+
+        public static bool Running { get; private set; }
+
+        public static bool Headless_Operation { get; set; }
+
+        /// <summary>
+        /// Starts the controller; throws when a part fails, leaving BootPhase at the part that failed.
+        /// </summary>
+        public static void Start(bool verbose, string version)
+        {
+            lock (StartLock)
+            {
+                Verbose = verbose;
+                Version = version ?? string.Empty;
+                BootPhase = "Loading settings";
+                SettingsManager.Reload();
+                Directory.CreateDirectory(Settings.Default.NormalizedOutputFolder);
+                Running = true;
+                BootPhase = "Ready";
+                LogMessage("EWS started, version " + Version);
+            }
+        }
+
+        public static void Stop()
+        {
+            lock (StartLock)
+            {
+                if (!Running)
+                {
+                    return;
+                }
+                BootPhase = "Stopping";
+                SettingsManager.Save();
+                Running = false;
+                BootPhase = "Stopped";
+                LogMessage("EWS stopped");
+            }
+        }
+
+        public static void LogException(string message)
+        {
+            WriteLog("EXCEPTION", message);
+        }
+
+        public static void LogFatalException(string message)
+        {
+            WriteLog("FATAL", message);
+        }
+
+        public static void LogMessage(string message)
+        {
+            WriteLog("MESSAGE", message);
+        }
+
+        public static void LogUserAction(string user, string action)
+        {
+            WriteLog("USER ACTION", (user ?? string.Empty) + ": " + action);
+        }
+
+        /// <summary>
+        /// The log file under the data root that the logs go to.
+        /// </summary>
+        public static string LogFilePath
+        {
+            get { return PathHelper.GetPersistentPath("Logs", "ews.log"); }
+        }
+
+        private static void WriteLog(string kind, string message)
+        {
+            string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + kind + "] " + message;
+            if (Verbose)
+            {
+                Console.WriteLine(line);
+            }
+            try
+            {
+                lock (LogLock)
+                {
+                    File.AppendAllText(LogFilePath, line + Environment.NewLine);
+                }
+            }
+            catch (IOException)
+            {
+                System.Diagnostics.Trace.WriteLine(line);
+            }
+            catch (UnauthorizedAccessException)
+            {
+                System.Diagnostics.Trace.WriteLine(line);
+            }
+        }
+    }
+}
