@@ -38,6 +38,8 @@ namespace Mivanix.EslControl
                 BootPhase = "Loading settings";
                 SettingsManager.Reload();
                 Directory.CreateDirectory(Settings.Default.NormalizedOutputFolder);
+                BootPhase = "Opening the system database";
+                DatabaseHelper.OpenSystemDatabase();
                 Running = true;
                 BootPhase = "Ready";
                 LogMessage("EWS started, version " + Version);
@@ -77,7 +79,7 @@ namespace Mivanix.EslControl
 
         public static void LogUserAction(string user, string action)
         {
-            WriteLog("USER ACTION", (user ?? string.Empty) + ": " + action);
+            WriteLog("USER ACTION", (user ?? string.Empty) + ": " + action, user ?? string.Empty, action);
         }
 
         /// <summary>
@@ -88,9 +90,11 @@ namespace Mivanix.EslControl
             get { return PathHelper.GetPersistentPath("Logs", "ews.log"); }
         }
 
-        private static void WriteLog(string kind, string message)
+        private static void WriteLog(string kind, string message, string user = null, string action = null)
         {
-            string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + kind + "] " + message;
+            DateTime now = DateTime.Now;
+            LogTableHelper.WriteLog(now, kind, user, action ?? message);
+            string line = now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + kind + "] " + message;
             if (Verbose)
             {
                 Console.WriteLine(line);

@@ -1,0 +1,179 @@
+using System.Data;
+using System.Data.Common;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Primitives;
+
+namespace Mivanix.EslControl
+{
+    /// <summary>
+    /// The system database on the logging connection: users, roles and logs. Opened (and its tables
+    /// created at first start) by EslController.Start; values always go in as parameters.
+    /// </summary>
+    public static class DatabaseHelper
+    {
+        public const string UsersTable = "USERS";
+        public const string RolesTable = "ROLES";
+        private static readonly object DbLock = new();
+
+        /// <summary>True once the system tables could be opened.</summary>
+        public static bool SystemDatabaseOpen { get; private set; }
+
+        /// <summary>
+        /// The SQLite file the logging connection points at: database "esl" under the data root.
+        /// </summary>
+        private static string LoggingConnectionString()
+        {
+            return new SqliteConnectionStringBuilder { DataSource = Path.Combine(PathHelper.GetPersistentDataRoot(), "esl.db") }.ToString();
+        }
+
+        public static DbConnection OpenLoggingConnection()
+        {
+            var connection = new SqliteConnection(LoggingConnectionString());
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>
+        /// Opens the system database, creates the missing system tables, adds a column for every
+        /// permission that is new since the roles table was made (left NULL, so admin roles hold
+        /// it), seeds the roles of a new system and loads the account tables.
+        /// </summary>
+        public static void OpenSystemDatabase()
+        {
+            SystemDatabaseOpen = false;
+            ExecuteNonQuery("CREATE TABLE IF NOT EXISTS USERS (USER TEXT NOT NULL PRIMARY KEY COLLATE NOCASE, PASSWORD TEXT, PERMISSIONS INTEGER NOT NULL DEFAULT 0, " +
+                "ROLE TEXT, IMG BLOB, APIKEYHASH TEXT, STATUS TEXT, LANGUAGE TEXT, AUTOUPDATE INTEGER, COLORBLIND INTEGER)");
+            ExecuteNonQuery("CREATE TABLE IF NOT EXISTS ROLES (ROLE TEXT NOT NULL PRIMARY KEY COLLATE NOCASE, HIERARCHY INTEGER NOT NULL DEFAULT 0)");
+            LogTableHelper.CreateLogTables();
+            DataTable roles = Query("SELECT * FROM ROLES");
+            foreach (string permission in Enum.GetNames<Permission>().Where(p => !roles.Columns.Contains(p)))
+            {
+                ExecuteNonQuery("ALTER TABLE ROLES ADD COLUMN " + Quote(permission) + " INTEGER");
+            }
+            if (roles.Rows.Count == 0)
+            {
+                SeedRoles();
+            }
+            SystemDatabaseOpen = true;
+            TableHelper.ReloadAccounts();
+        }
+
+        /// <summary>
+        /// The roles of a new system: Admin (every right) and User (daily work on labels).
+        /// </summary>
+        private static void SeedRoles()
+        {
+            ExecuteNonQuery("INSERT INTO ROLES (ROLE, HIERARCHY, \"Admin\") VALUES (@p0, 0, 1)", "Admin");
+            Permission[] user = { Permission.Account, Permission.Dashboard, Permission.GATEWAY_ACCESS_DASHBOARD, Permission.ChangeOwnPasswordEqual,
+                Permission.ManageESL, Permission.QuickLink, Permission.Link, Permission.FIND, Permission.LINK, Permission.UNLINK,
+                Permission.Products, Permission.ViewProducts, Permission.Templates, Permission.DisplayTemplates, Permission.ManageEBS, Permission.ViewPage };
+            ExecuteNonQuery("INSERT INTO ROLES (ROLE, HIERARCHY, \"Admin\", " + string.Join(", ", user.Select(p => Quote(p.ToString()))) +
+                ") VALUES (@p0, 1, 0" + string.Concat(user.Select(p => ", 1")) + ")", "User");
+        }
+
+        public static string Quote(string identifier)
+        {
+            return "\"" + identifier.Replace("\"", "\"\"") + "\"";
+        }
+
+        /// <summary>
+        /// Runs a statement on the logging connection; values bind to @p0, @p1, ...
+        /// </summary>
+        public static int ExecuteNonQuery(string sql, params object[] values)
+        {
+            lock (DbLock)
+            {
+                using DbConnection connection = OpenLoggingConnection();
+                using DbCommand command = CreateCommand(connection, sql, values);
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Reads a query on the logging connection into a table.
+        /// </summary>
+        public static DataTable Query(string sql, params object[] values)
+        {
+            lock (DbLock)
+            {
+                using DbConnection connection = OpenLoggingConnection();
+                using DbCommand command = CreateCommand(connection, sql, values);
+                using DbDataReader reader = command.ExecuteReader();
+                var table = new DataTable();
+                table.Load(reader);
+                return table;
+            }
+        }
+
+        private static DbCommand CreateCommand(DbConnection connection, string sql, object[] values)
+        {
+            DbCommand command = connection.CreateCommand();
+            command.CommandText = sql;
+            for (int i = 0; i < values.Length; i++)
+            {
+                DbParameter parameter = command.CreateParameter();
+                parameter.ParameterName = "@p" + i;
+                parameter.Value = values[i] ?? DBNull.Value;
+                command.Parameters.Add(parameter);
+            }
+            return command;
+        }
+
+        /// <summary>
+        /// Writes one row of a table on the logging connection: inserted, updated (found by its
+        /// original key) or deleted, by the table's primary key.
+        /// </summary>
+        public static void UpdateData(string table, DataRow row, DataRowState state)
+        {
+            DataColumn[] key = row.Table.PrimaryKey;
+            DataRowVersion keyVersion = row.HasVersion(DataRowVersion.Original) ? DataRowVersion.Original : DataRowVersion.Current;
+            string where = string.Join(" AND ", key.Select((c, i) => Quote(c.ColumnName) + " = @p" + i));
+            List<object> values = key.Select(c => row[c, keyVersion]).ToList();
+            List<DataColumn> columns = row.Table.Columns.Cast<DataColumn>().ToList();
+            switch (state)
+            {
+                case DataRowState.Added:
+                    ExecuteNonQuery("INSERT INTO " + Quote(table) + " (" + string.Join(", ", columns.Select(c => Quote(c.ColumnName))) + ") VALUES (" +
+                        string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")", columns.Select(c => row[c]).ToArray());
+                    break;
+                case DataRowState.Modified:
+                    values.AddRange(columns.Select(c => row[c]));
+                    ExecuteNonQuery("UPDATE " + Quote(table) + " SET " + string.Join(", ", columns.Select((c, i) => Quote(c.ColumnName) + " = @p" + (key.Length + i))) +
+                        " WHERE " + where, values.ToArray());
+                    break;
+                case DataRowState.Deleted:
+                    ExecuteNonQuery("DELETE FROM " + Quote(table) + " WHERE " + where, values.ToArray());
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Reads a yes/no value as the databases store it: 0/1, true/false, "Y"/"N", "1"/"0".
+        /// </summary>
+        public static bool ReadDatabaseBool(object value)
+        {
+            switch (value)
+            {
+                case null:
+                case DBNull:
+                    return false;
+                case bool b:
+                    return b;
+                case string s:
+                    s = s.Trim();
+                    return s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase) || s.Equals("y", StringComparison.OrdinalIgnoreCase) || s.Equals("yes", StringComparison.OrdinalIgnoreCase);
+                default:
+                    return Convert.ToDecimal(value) != 0;
+            }
+        }
+
+        /// <summary>
+        /// The user that owns the API key sent in a request header (exactly one value), or null.
+        /// </summary>
+        public static string RetrieveApiUserName(StringValues apiKey, out DataRow user)
+        {
+            user = null;
+            return apiKey.Count == 1 ? AccountTableHelper.RetrieveApiUserName(apiKey[0], out user) : null;
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System.Data;
+
+namespace Mivanix.EslControl
+{
+    /// <summary>
+    /// The system tables held in memory. Each is a read-only snapshot that is swapped for a fresh one
+    /// after every change; while the logging connection is down an empty "(disconnected)" table
+    /// stands in for it.
+    /// </summary>
+    public static class TableHelper
+    {
+        private static volatile DataTable _users;
+        private static volatile DataTable _roles;
+
+        /// <summary>The user accounts, keyed by USER (case-insensitive).</summary>
+        public static DataTable Users
+        {
+            get { return LogTableHelper.LoggingConnectionOK && _users != null ? _users : Disconnected("Users", "USER", "ROLE", "APIKEYHASH"); }
+        }
+
+        /// <summary>The roles with their HIERARCHY (0 = highest) and a column per Permission, keyed by ROLE.</summary>
+        public static DataTable Roles
+        {
+            get { return LogTableHelper.LoggingConnectionOK && _roles != null ? _roles : Disconnected("Roles", "ROLE", "HIERARCHY"); }
+        }
+
+        internal static void ReloadAccounts()
+        {
+            _users = Load(DatabaseHelper.UsersTable, "Users", "USER");
+            _roles = Load(DatabaseHelper.RolesTable, "Roles", "ROLE");
+        }
+
+        private static DataTable Load(string table, string name, string key)
+        {
+            DataTable loaded = DatabaseHelper.Query("SELECT * FROM " + DatabaseHelper.Quote(table));
+            loaded.TableName = name;
+            loaded.CaseSensitive = false;
+            loaded.PrimaryKey = new[] { loaded.Columns[key] };
+            loaded.AcceptChanges();
+            return loaded;
+        }
+
+        private static DataTable Disconnected(string name, string key, params string[] columns)
+        {
+            var table = new DataTable(name + " (disconnected)");
+            table.PrimaryKey = new[] { table.Columns.Add(key) };
+            foreach (string column in columns)
+            {
+                table.Columns.Add(column, column == "HIERARCHY" ? typeof(long) : typeof(string));
+            }
+            return table;
+        }
+    }
+}
