@@ -31,9 +31,9 @@ namespace EslCoreWebApplication
                     await _next(context);
                     return;
                 }
-                // Redirection only sets a response; the request still continues to the next
-                // middleware below.
                 ProcessRedirection(ref context);
+                // A redirected request ends here, so no page runs before the controller is up.
+                if (context.Response.StatusCode == StatusCodes.Status302Found) { return; }
             }
             await _next(context);
         }
