@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Account_Register), @"mvc.1.0.view", @"/Views/Account/Register.cshtml")]
 
 namespace AspNetCore
 {
@@ -156,9 +157,8 @@ Write(await Html.PartialAsync("~/Views/Shared/_SharedLibraries.cshtml"));
                 type: 'POST',
                 data: { ""username"": $(""#username"").val(), ""password"": $(""#password"").val(), ""passwordConfirm"": $(""#passwordConfirm"").val(), ""role"": $(""input[name='role']:checked"").val() },
                 success: function (response) {
-                    alert(response);
-                    if (response == ""Registered first user"")
-                        location.replace(""/account/login"");
+                    if (response.isFirstUser)
+                        location.replace(response.nextUrl);
                     else
                         location.reload();
                 },

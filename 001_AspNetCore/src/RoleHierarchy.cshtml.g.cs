@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Account_RoleHierarchy), @"mvc.1.0.view", @"/Views/Account/RoleHierarchy.cshtml")]
 
 namespace AspNetCore
 {
@@ -142,7 +143,7 @@ Write(await Html.PartialAsync("~/Views/Shared/_SharedLibraries.cshtml"));
     function saveHierarchy() {
         var data = $.map($("".pyramid li""), function (v) { return v.innerText });
         $.ajax({
-            url: '/Account/SetRoleHierarchy',
+            url: '/Account/SetRolesHierarchy',
             type: 'POST',
             data: { ""roles"": data },
             success: function (result) {

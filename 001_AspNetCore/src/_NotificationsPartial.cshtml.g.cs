@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Shared__NotificationsPartial), @"mvc.1.0.view", @"/Views/Shared/_NotificationsPartial.cshtml")]
 
 namespace AspNetCore
 {
@@ -16,12 +17,10 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 2 "/Views/_ViewImports.cshtml"
-    using Mivanix.Model;
     
     #line default
     #line hidden
     #line 3 "/Views/_ViewImports.cshtml"
-    using Mivanix.EslCoreWebApplication.Models;
     
     #line default
     #line hidden

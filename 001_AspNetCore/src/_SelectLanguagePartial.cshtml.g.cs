@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Shared__SelectLanguagePartial), @"mvc.1.0.view", @"/Views/Shared/_SelectLanguagePartial.cshtml")]
 
 namespace AspNetCore
 {
@@ -17,12 +18,10 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 2 "/Views/_ViewImports.cshtml"
-    using Mivanix.Model;
     
     #line default
     #line hidden
     #line 3 "/Views/_ViewImports.cshtml"
-    using Mivanix.EslCoreWebApplication.Models;
     
     #line default
     #line hidden

@@ -1,4 +1,6 @@
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace EslWebServer.Tests
 {
@@ -41,6 +43,62 @@ namespace EslWebServer.Tests
                 await Task.Delay(100);
             }
             throw new TimeoutException("The controller did not reach Ready");
+        }
+
+        /// <summary>
+        /// Waits until EslController.Start has finished for this app (the initializer singleton).
+        /// </summary>
+        public async Task WaitForBootAsync()
+        {
+            var initializer = Services.GetRequiredService<EslCoreWebApplication.EslControllerInitializerSingleton>();
+            for (int i = 0; i < 300 && !(initializer.IsInitialized && Mivanix.EslControl.EslController.BootPhase == "Ready"); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.True(initializer.IsInitialized, "The controller did not start");
+        }
+
+        /// <summary>
+        /// A booted app's client (cookies kept, no redirects followed) that sends the antiforgery
+        /// token of the login page with every request, as the pages' scripts do.
+        /// </summary>
+        public async Task<HttpClient> CreateBrowserAsync()
+        {
+            await WaitForBootAsync();
+            HttpClient client = CreatePlainClient();
+            string page = await client.GetStringAsync("/Account/Login");
+            string header = Regex.Match(page, "var csrfH = \"([^\"]+)\"").Groups[1].Value;
+            client.DefaultRequestHeaders.Add(header, Regex.Match(page, "var csrfT = \"([^\"]+)\"").Groups[1].Value);
+            client.DefaultRequestHeaders.Add("X-Requested-With", "XMLHttpRequest");
+            return client;
+        }
+
+        /// <summary>
+        /// A browser signed in as the user; fails when the sign-in is refused.
+        /// </summary>
+        public async Task<HttpClient> SignInAsync(string username, string password)
+        {
+            HttpClient client = await CreateBrowserAsync();
+            HttpResponseMessage response = await client.PostAsync("/Account/Authenticate", Form(("Username", username), ("Password", password)));
+            Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+            return client;
+        }
+
+        /// <summary>
+        /// Registers the first administrator through ADMIN/ADMIN and returns a browser signed in as it.
+        /// </summary>
+        public async Task<HttpClient> FirstAdminAsync(string username = "admin1", string password = "Secret-123")
+        {
+            HttpClient setup = await SignInAsync("ADMIN", "ADMIN");
+            HttpResponseMessage response = await setup.PostAsync("/Account/Register",
+                Form(("username", username), ("password", password), ("passwordConfirm", password), ("role", "Admin")));
+            Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+            return await SignInAsync(username, password);
+        }
+
+        public static FormUrlEncodedContent Form(params (string Key, string Value)[] fields)
+        {
+            return new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value)));
         }
 
         protected override void Dispose(bool disposing)

@@ -1,5 +1,8 @@
 using System.Globalization;
+using System.Threading.RateLimiting;
+using Asp.Versioning;
 using EslCoreWebApplication.General;
+using EslCoreWebApplication.Services;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.Extensions.FileProviders;
 
@@ -45,6 +48,29 @@ namespace EslCoreWebApplication
                 options.SupportedUICultures = cultures;
             });
             services.AddSingleton<EslControllerInitializerSingleton>();
+            services.AddScoped<AccountService>();
+            services.AddSingleton(_ => new DeploymentAdminAuthentication());
+            services.AddSingleton<DeploymentAdminBootstrap>();
+            services.AddSingleton<IEwsRequestAuthenticator, EwsRequestAuthenticator>();
+            services.AddHostedService<UserHubNotifier>();
+            services.AddRateLimiter(options =>
+            {
+                options.RejectionStatusCode = StatusCodes.Status429TooManyRequests;
+                options.OnRejected = (context, _) =>
+                {
+                    context.HttpContext.Response.Headers.RetryAfter = "60";
+                    return ValueTask.CompletedTask;
+                };
+                options.AddPolicy("loginlimit", context => RateLimitPartition.GetFixedWindowLimiter(
+                    context.Connection.RemoteIpAddress?.ToString() ?? string.Empty,
+                    _ => new FixedWindowRateLimiterOptions { PermitLimit = 20, Window = TimeSpan.FromMinutes(1) }));
+            });
+            services.AddApiVersioning(options =>
+            {
+                options.DefaultApiVersion = new ApiVersion(1, 0);
+                options.AssumeDefaultVersionWhenUnspecified = true;
+                options.ReportApiVersions = true;
+            }).AddMvc();
         }
 
         public static void ConfigurePipeline(WebApplication app)
@@ -67,8 +93,16 @@ namespace EslCoreWebApplication
             app.UseRouting();
             app.UseRequestLocalization();
             app.UseSession();
+            app.Use(async (context, next) =>
+            {
+                SessionTimeoutHelper.UpdateActivity(context);
+                await next();
+            });
             app.UseMiddleware<EslControllerInitializerMiddleware>();
+            app.UseMiddleware<AuthenticationMiddleware>();
+            app.UseRateLimiter();
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+            app.MapHub<UserHub>("/userHub");
         }
     }
 }
