@@ -217,6 +217,33 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task NotificationsAreShownAndDismissedPerUser()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/userHub/negotiate?negotiateVersion=1", null)).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await factory.CreatePlainClient().PostAsync("/userHub/negotiate?negotiateVersion=1", null)).StatusCode);
+
+            NotificationsHandler.AddNotification("Disk almost full", NotificationsHandler.NotificationType.Warning);
+            int id = NotificationsHandler.GetNotifications("admin1").Last().Id;
+            Assert.Contains("Disk almost full", await admin.GetStringAsync("/Account"));
+            Assert.Equal(HttpStatusCode.OK, (await Post(admin, "/Account/RemoveNotification", ("notificationId", id.ToString()))).StatusCode);
+            Assert.DoesNotContain(NotificationsHandler.GetNotifications("admin1"), n => n.Id == id);
+            Assert.Contains(NotificationsHandler.GetNotifications("someone else"), n => n.Id == id);
+        }
+
+        [Fact]
+        public async Task UserActionsAndExceptionsAreLoggedInTheDatabase()
+        {
+            using AppFactory factory = new();
+            await factory.WaitForBootAsync();
+            EslController.LogUserAction("bob", "relinked a label");
+            EslController.LogException("disk full");
+            Assert.Equal("relinked a label", DatabaseHelper.Query("SELECT ACTION FROM EVENTLOG WHERE USER = @p0", "bob").Rows[0][0]);
+            Assert.Equal(1, DatabaseHelper.Query("SELECT * FROM LOGMESSAGES WHERE TYPE = 'EXCEPTION' AND MESSAGE = @p0", "disk full").Rows.Count);
+        }
+
+        [Fact]
         public void AnUnsetPermissionFollowsTheRolesAdminRight()
         {
             var roles = new DataTable();
