@@ -37,6 +37,8 @@ namespace Mivanix.EslControl
                 Version = version ?? string.Empty;
                 BootPhase = "Loading settings";
                 SettingsManager.Reload();
+                SystemSettings.Load();
+                DatabaseSettings.Load();
                 Directory.CreateDirectory(Settings.Default.NormalizedOutputFolder);
                 Running = true;
                 BootPhase = "Ready";

@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace Mivanix.EslControl.Properties
@@ -11,17 +10,15 @@ namespace Mivanix.EslControl.Properties
     public static class SettingsManager
     {
         public const string FileName = "settings.json";
-        private static readonly object FileLock = new();
-
-        private static readonly JsonSerializerOptions JsonOptions = new()
-        {
-            WriteIndented = true,
-        };
 
         /// <summary>
-        /// Settings that the API may read but not change.
+        /// Settings that the API may read but not change: the encrypted secrets, which only
+        /// their own pages set (through SecureStringExt).
         /// </summary>
-        public static ICollection<string> HiddenSettings { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        public static ICollection<string> HiddenSettings { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            nameof(Settings.CloudDefaultApiKey), nameof(Settings.CloudSystemApiKey), nameof(Settings.MqttPassword), nameof(Settings.EslConnectApiKey),
+        };
 
         public static string FilePath
         {
@@ -30,13 +27,7 @@ namespace Mivanix.EslControl.Properties
 
         public static void Save()
         {
-            lock (FileLock)
-            {
-                string json = JsonSerializer.Serialize(Settings.Default, JsonOptions);
-                string temp = FilePath + ".tmp";
-                File.WriteAllText(temp, json);
-                File.Move(temp, FilePath, true);
-            }
+            Serialize.ToFile(FilePath, Settings.Default);
         }
 
         /// <summary>
@@ -44,27 +35,24 @@ namespace Mivanix.EslControl.Properties
         /// </summary>
         public static void Reload()
         {
-            lock (FileLock)
+            Settings saved = Serialize.FromFile<Settings>(FilePath);
+            if (saved == null)
             {
-                if (!File.Exists(FilePath))
-                {
-                    return;
-                }
-                Settings saved = JsonSerializer.Deserialize<Settings>(File.ReadAllText(FilePath), JsonOptions);
-                if (saved == null)
-                {
-                    return;
-                }
-                foreach (PropertyInfo property in SettingProperties())
-                {
-                    property.SetValue(Settings.Default, property.GetValue(saved));
-                }
+                return;
+            }
+            foreach (PropertyInfo property in SettingProperties())
+            {
+                property.SetValue(Settings.Default, property.GetValue(saved));
             }
         }
 
-        public static Dictionary<string, object> GetAllSettings()
+        /// <summary>
+        /// Every setting but the hidden ones, by name in alphabetical order.
+        /// </summary>
+        public static SortedDictionary<string, object> GetAllSettings()
         {
-            return SettingProperties().ToDictionary(p => p.Name, p => p.GetValue(Settings.Default));
+            return new SortedDictionary<string, object>(SettingProperties().Where(p => !HiddenSettings.Contains(p.Name))
+                .ToDictionary(p => p.Name, p => p.GetValue(Settings.Default)), StringComparer.Ordinal);
         }
 
         public static T GetPropertyValue<T>(string name)
