@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_ESL__ESLProductSelectPartial), @"mvc.1.0.view", @"/Views/ESL/_ESLProductSelectPartial.cshtml")]
 
 namespace AspNetCore
 {

@@ -2,6 +2,7 @@ using System.Net;
 
 namespace EslWebServer.Tests
 {
+    [Collection("Statics")]
     public class BootTests
     {
         [Fact]

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Template_SFTPConn), @"mvc.1.0.view", @"/Views/Template/SFTPConn.cshtml")]
 
 namespace AspNetCoreGeneratedDocument
 {
