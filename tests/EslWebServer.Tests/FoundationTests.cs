@@ -12,6 +12,7 @@ namespace EslWebServer.Tests
         public FoundationTests()
         {
             Environment.SetEnvironmentVariable(PathHelper.PersistentDataEnvironmentVariable, _root);
+            SettingsManager.Reload();
             SystemSettings.Load();
             DatabaseSettings.Load();
         }

@@ -31,15 +31,11 @@ namespace Mivanix.EslControl.Properties
         }
 
         /// <summary>
-        /// Reads the saved file into Settings.Default; a missing file keeps the defaults.
+        /// Reads the saved file into Settings.Default; without a file it gets the defaults.
         /// </summary>
         public static void Reload()
         {
-            Settings saved = Serialize.FromFile<Settings>(FilePath);
-            if (saved == null)
-            {
-                return;
-            }
+            Settings saved = Serialize.FromFile<Settings>(FilePath) ?? new Settings();
             foreach (PropertyInfo property in SettingProperties())
             {
                 property.SetValue(Settings.Default, property.GetValue(saved));
