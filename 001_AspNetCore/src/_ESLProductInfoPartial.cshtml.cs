@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_ESL__ESLProductInfoPartial), @"mvc.1.0.view", @"/Views/ESL/_ESLProductInfoPartial.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCore

@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database_index), @"mvc.1.0.view", @"/Views/Database/index.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCore

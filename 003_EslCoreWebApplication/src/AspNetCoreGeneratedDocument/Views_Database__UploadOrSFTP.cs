@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Database__UploadOrSFTP), @"mvc.1.0.view", @"/Views/Database/_UploadOrSFTP.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCoreGeneratedDocument
