@@ -1,8 +1,7 @@
 namespace EslWebServer.Tests
 {
     /// <summary>
-    /// Tests that start the app share its static state (settings, system database, controller):
-    /// they run one after another.
+    /// Tests that use the static settings instances or EWS_PERSISTENT_DATA_DIR run one after another.
     /// </summary>
     [CollectionDefinition("Statics")]
     public class StaticsCollection
