@@ -19,18 +19,30 @@ namespace Mivanix.EslControl
         public static bool SystemDatabaseOpen { get; private set; }
 
         /// <summary>
-        /// The SQLite file the logging connection points at: database "esl" under the data root.
+        /// The ADO.NET connection string of a connection profile. A SQLite database is a file under
+        /// the data root named after its database (the logging connection's default "esl" is esl.db).
         /// </summary>
-        private static string LoggingConnectionString()
+        private static string ConnectionString(Connection connection)
         {
-            return new SqliteConnectionStringBuilder { DataSource = Path.Combine(PathHelper.GetPersistentDataRoot(), "esl.db") }.ToString();
+            Sql sql = connection.Sql;
+            if (sql.SqlFormat != DBaseType.SQLite)
+            {
+                throw new NotSupportedException("No database provider for " + sql.SqlFormat);
+            }
+            string file = Path.HasExtension(sql.Database) ? sql.Database : sql.Database + ".db";
+            return new SqliteConnectionStringBuilder { DataSource = Path.Combine(PathHelper.GetPersistentDataRoot(), file) }.ToString();
+        }
+
+        public static DbConnection OpenConnection(Connection connection)
+        {
+            var opened = new SqliteConnection(ConnectionString(connection));
+            opened.Open();
+            return opened;
         }
 
         public static DbConnection OpenLoggingConnection()
         {
-            var connection = new SqliteConnection(LoggingConnectionString());
-            connection.Open();
-            return connection;
+            return OpenConnection(DatabaseSettings.Default.LoggingConnection);
         }
 
         /// <summary>
@@ -103,6 +115,29 @@ namespace Mivanix.EslControl
                 table.Load(reader);
                 return table;
             }
+        }
+
+        /// <summary>
+        /// Reads a table (the given columns, rows matching the where clause if any, at most limit
+        /// rows unless limit is negative) of a connection.
+        /// </summary>
+        public static DataTable GetSqlTable(string table, string columns, string where, int limit, Connection connection)
+        {
+            string sql = "SELECT " + (string.IsNullOrWhiteSpace(columns) ? "*" : columns) + " FROM " + Quote(table) +
+                (string.IsNullOrWhiteSpace(where) ? "" : " WHERE " + where) + (limit >= 0 ? " LIMIT " + limit : "");
+            using DbConnection opened = OpenConnection(connection);
+            using DbCommand command = CreateCommand(opened, sql, Array.Empty<object>());
+            using DbDataReader reader = command.ExecuteReader();
+            var result = new DataTable(table);
+            result.Load(reader);
+            return result;
+        }
+
+        public static bool TableExists(string table, Connection connection)
+        {
+            using DbConnection opened = OpenConnection(connection);
+            using DbCommand command = CreateCommand(opened, "SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0 COLLATE NOCASE", new object[] { table });
+            return Convert.ToInt64(command.ExecuteScalar()) > 0;
         }
 
         private static DbCommand CreateCommand(DbConnection connection, string sql, object[] values)

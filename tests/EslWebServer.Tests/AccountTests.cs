@@ -244,6 +244,27 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task SystemTableRowsAreReadAndWrittenByKey()
+        {
+            using AppFactory factory = new();
+            await factory.WaitForBootAsync();
+            Connection logging = DatabaseSettings.Default.LoggingConnection;
+            Assert.True(DatabaseHelper.TableExists("users", logging));
+            Assert.False(DatabaseHelper.TableExists("nothing", logging));
+            DataTable roles = DatabaseHelper.GetSqlTable("ROLES", "ROLE, HIERARCHY", null, -1, logging);
+            roles.PrimaryKey = new[] { roles.Columns["ROLE"] };
+            DataRow row = roles.Rows.Add("Guest", 5L);
+            DatabaseHelper.UpdateData("ROLES", row, DataRowState.Added);
+            row.AcceptChanges();
+            row["ROLE"] = "Visitor";
+            DatabaseHelper.UpdateData("ROLES", row, DataRowState.Modified);
+            Assert.Equal("Visitor", DatabaseHelper.GetSqlTable("ROLES", "ROLE", "HIERARCHY = 5", 1, logging).Rows[0][0]);
+            row.AcceptChanges();
+            DatabaseHelper.UpdateData("ROLES", row, DataRowState.Deleted);
+            Assert.Equal(2, DatabaseHelper.GetSqlTable("ROLES", "*", null, -1, logging).Rows.Count);
+        }
+
+        [Fact]
         public void AnUnsetPermissionFollowsTheRolesAdminRight()
         {
             var roles = new DataTable();
