@@ -217,6 +217,30 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task TheCloudRecoveryAdministratorFirstSetsItsOwnPassword()
+        {
+            Environment.SetEnvironmentVariable("EWS_DEPLOYMENT_PROFILE", "cloud");
+            try
+            {
+                using AppFactory factory = new();
+                string hashFile = Path.Combine(factory.DataRoot, "secrets", "recovery-admin.hash");
+                Directory.CreateDirectory(Path.GetDirectoryName(hashFile));
+                File.WriteAllText(hashFile, Mivanix.EslSecurity.PasswordHasher.Hash("provisioned-pass-1"));
+                HttpClient admin = await factory.SignInAsync("admin", "provisioned-pass-1");
+                Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync("/Account/GetRoles")).StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, (await Post(admin, "/Account/SetRecoveryPassword", ("password", "too-short"), ("passwordConfirm", "too-short"))).StatusCode);
+                HttpResponseMessage set = await Post(admin, "/Account/SetRecoveryPassword", ("password", "a-long-recovery-pass"), ("passwordConfirm", "a-long-recovery-pass"));
+                Assert.Equal("/Home", await set.Content.ReadAsStringAsync());
+                Assert.True(Mivanix.EslSecurity.PasswordHasher.Verify("a-long-recovery-pass", File.ReadAllText(hashFile)));
+                Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/Account/GetRoles")).StatusCode);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("EWS_DEPLOYMENT_PROFILE", null);
+            }
+        }
+
+        [Fact]
         public async Task NotificationsAreShownAndDismissedPerUser()
         {
             using AppFactory factory = new();
