@@ -54,6 +54,7 @@ namespace EslWebServer.Tests
             HttpResponseMessage login = await Post(bob, "/Account/Authenticate", ("Username", "bob"), ("Password", Password), ("refController", "Account"), ("refAction", "ManageUsers"));
             Assert.Equal("/Account/ManageUsers", await login.Content.ReadAsStringAsync());
             Assert.Equal("bob", JsonDocument.Parse(await bob.GetStringAsync("/Account/GetCurrentUser")).RootElement.GetProperty("username").GetString());
+            Assert.Contains("bob (User)", await bob.GetStringAsync("/Account/GetUserView?timezone=UTC"));
 
             await bob.GetAsync("/Account/Logout");
             bob.DefaultRequestHeaders.Remove("X-Requested-With");
@@ -178,7 +179,7 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
-        public async Task TheChosenLanguageIsKeptInACookieAndForTheUser()
+        public async Task TheChosenLanguageAndPreferencesAreKeptForTheUser()
         {
             using AppFactory factory = new();
             HttpClient admin = await factory.FirstAdminAsync();
@@ -186,6 +187,8 @@ namespace EslWebServer.Tests
             Assert.Equal("nl", await response.Content.ReadAsStringAsync());
             Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".AspNetCore.Culture=c%3Dnl%7Cuic%3Dnl"));
             Assert.Equal("nl", TableHelper.Users.Rows.Find("admin1")["LANGUAGE"]);
+            Assert.Equal("true", await (await Post(admin, "/Account/Colorblind", ("Colorblind", "true"))).Content.ReadAsStringAsync());
+            Assert.Equal(1L, TableHelper.Users.Rows.Find("admin1")["COLORBLIND"]);
         }
 
         [Fact]
