@@ -46,6 +46,19 @@ namespace Mivanix.EslControl
         internal EslStatusses Statuses;
         private ReaderWriterLock rwLock = new ReaderWriterLock();
         internal EslImage ActiveImage;
+
+        public BLE_Label(MAC_Address mac, EslVariant variant)
+        {
+            _MAC = mac;
+            Settings = new EslSettings();
+            Statuses = new EslStatusses { Variant = variant ?? EslVariant.UNKNOWN, Status = EslStatus.ASSOCIATED };
+            Images = new List<EslImage>();
+        }
+
+        public BLE_Label(EslBaseStation ebs, MAC_Address mac, EslVariant variant) : this(mac, variant)
+        {
+            Statuses.BaseStation = ebs;
+        }
         internal bool UpdateGateway(BleBaseStation ebs, int? rssi, DateTime? lastSeen = null)
         {
             var id = ebs?.GatewayId;
@@ -91,7 +104,7 @@ namespace Mivanix.EslControl
 
             using (var _ = rwLock.EnterWriterLock())
             {
-                if (!_Gateways.TryGetValue(gatewayId, out _))
+                if (!_Gateways.TryGetValue(gatewayId, out var _))
                     return;
 
                 _Gateways.Remove(gatewayId);
@@ -1333,6 +1346,10 @@ namespace Mivanix.EslControl
             : Statuses.LastPoll;
                 }
             }
+            set
+            {
+                using (var _ = rwLock.EnterWriterLock()) { Statuses.LastPoll = value; }
+            }
         }
 
         public DateTime LastInfo
@@ -1341,7 +1358,14 @@ namespace Mivanix.EslControl
             {
                 return LastPoll;
             }
+            set
+            {
+                using (var _ = rwLock.EnterWriterLock()) { Statuses.LastInfo = value; }
+            }
         }
+
+        /// <summary>The gateway that last reported the label (G1 gateway path).</summary>
+        public string GateWayId { get; set; }
 
         public DateTime LastImage
         {

@@ -1,4 +1,3 @@
-using NdefLibrary.Ndef;
 using System;
 using System.Xml.Serialization;
 using SkiaSharp;

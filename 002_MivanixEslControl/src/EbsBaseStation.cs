@@ -103,7 +103,7 @@ namespace Mivanix.EslControl
 
         private string ttyName;
         private bool txHold;
-        private bool StopThreads;
+        public bool StopThreads { get; set; }
         private ulong _tx_packets;
         private ulong _rx_packets;
         private ulong _tx_retried_packets;

@@ -1,4 +1,3 @@
-using NdefLibrary.Ndef;
 using Renci.SshNet;
 using Renci.SshNet.Common;
 using System;
@@ -152,9 +151,10 @@ namespace Mivanix.EslControl
 
         public IPAddress LocalIpAddress { get; set; }
 
-        public void BeginFirmwareUpdate(string name, FirmwareUpdateProgress UpdateProgress)
+        public string BeginFirmwareUpdate(string name, FirmwareUpdateProgress UpdateProgress)
         {
             EslNetworkController.LogMessage(this, "BeginFirmwareUpdate(" + name + ") NOT SUPPORTED");
+            return null;
         }
 
         public int ReactivateESLs(bool enable, int time)
@@ -428,13 +428,13 @@ namespace Mivanix.EslControl
         /// Subscriptions are accepted and then dropped, so this event never fires. The same holds
         /// for every event below that has empty add and remove accessors.
         /// </summary>
-        public event EventHandler<EslEventArgs> BaseStationResetEvent
+        public event EslNetworkController.BaseStationResetDelegate BaseStationResetEvent
         {
             add { }
             remove { }
         }
 
-        public event EventHandler<EslEventArgs> BaseStationTimeoutEvent
+        public event EslNetworkController.BaseStationTimeoutDelegate BaseStationTimeoutEvent
         {
             add { }
             remove { }
@@ -469,7 +469,7 @@ namespace Mivanix.EslControl
                     DisassociateAllLabels();
                 }
 
-                BaseStationConnectionEvent?.Invoke(this, new EslEventArgs());
+                BaseStationConnectionEvent?.Invoke(new EbsEventArgs { ebs = this, Connected = connected });
             }
         }
 
@@ -490,9 +490,9 @@ namespace Mivanix.EslControl
                 EslNetworkController.LogMessage(this, "EslConnect: " + Exception);
             }
         }
-        public event EventHandler<EslEventArgs> BaseStationConnectionEvent;
+        public event EslNetworkController.BaseStationConnectionDelegate BaseStationConnectionEvent;
 
-        public event EventHandler<EslEventArgs> BaseStationCommandEvent
+        public event EslNetworkController.BaseStationCommandDelegate BaseStationCommandEvent
         {
             add { }
             remove { }

@@ -38,6 +38,9 @@ namespace Mivanix.EslControl
                 BootPhase = "Loading settings";
                 SettingsManager.Reload();
                 Directory.CreateDirectory(Settings.Default.NormalizedOutputFolder);
+                BootPhase = "Starting base stations";
+                EbsController.Start();
+                EslImageUpdater.Start();
                 Running = true;
                 BootPhase = "Ready";
                 LogMessage("EWS started, version " + Version);
@@ -53,6 +56,8 @@ namespace Mivanix.EslControl
                     return;
                 }
                 BootPhase = "Stopping";
+                EslImageUpdater.Stop();
+                EbsController.Stop();
                 SettingsManager.Save();
                 Running = false;
                 BootPhase = "Stopped";
@@ -63,6 +68,11 @@ namespace Mivanix.EslControl
         public static void LogException(string message)
         {
             WriteLog("EXCEPTION", message);
+        }
+
+        public static void LogException(EslBaseStation bs, string message)
+        {
+            WriteLog("EXCEPTION", (bs != null ? "[" + bs.VariantAsText + " " + (bs.MAC?.ToHex48String() ?? bs.IpAddress?.ToString()) + "] " : "") + message);
         }
 
         public static void LogFatalException(string message)
@@ -78,6 +88,11 @@ namespace Mivanix.EslControl
         public static void LogUserAction(string user, string action)
         {
             WriteLog("USER ACTION", (user ?? string.Empty) + ": " + action);
+        }
+
+        public static void LogUserAction(string user, EslBaseStation bs, string action)
+        {
+            LogUserAction(user, (bs != null ? "[" + bs.VariantAsText + " " + (bs.MAC?.ToHex48String() ?? bs.IpAddress?.ToString()) + "] " : "") + action);
         }
 
         /// <summary>

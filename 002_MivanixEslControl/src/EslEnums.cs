@@ -13,7 +13,12 @@ namespace Mivanix.EslControl
         HalfFull = 4,
         Low = 8,
         Empty = 16,
-        Unknown = 32
+        Unknown = 32,
+        Critical = 64,
+        Good = 128,
+        NotPresent = 256,
+        CHARGING = 512,
+        BASE_STATION = 1024
     }
 
     public enum BatteryTypes
@@ -23,7 +28,8 @@ namespace Mivanix.EslControl
         AAA = 2,
         AA = 3,
         CR = 4,
-        LiIon = 5
+        LiIon = 5,
+        NFC = 6
     }
 
     public static class BmpConstants
@@ -113,7 +119,8 @@ namespace Mivanix.EslControl
         ERROR_TFTPD,
         ERROR_NO_RESPONSE,
         ERROR_MPACKET,
-        ERROR_ABORT
+        ERROR_ABORT,
+        Mivanix_Error_NoError = ERROR_NONE
     };
     public enum EslBaseStationVariant
     {
@@ -132,7 +139,12 @@ namespace Mivanix.EslControl
         EslConnect = 0x254,
         G1 = 0x25A,
         G3 = 0x259,
-        Server = 0xFF
+        Server = 0xFF,
+        BleFlag = BLE,
+        EslConnectAPGateway = EslConnect,
+        IR_BLE = 0x249,
+        G1_EBS = 0x25B,
+        Mivanix3 = 0x1FF
     }
     public enum EslCmdError
     {
@@ -155,6 +167,8 @@ namespace Mivanix.EslControl
         FIRMWARE_UNEXPECTED_REQ=12,
         FIRMWARE_INVALID_ERROR=13,
         IMAGE_UPDATE_BUSY=21,
+        DISPLAY_BUSY_ERROR=22,
+        IMAGE_UNHANDLED_ERROR=23,
     }
 
     [Flags]
@@ -182,7 +196,8 @@ namespace Mivanix.EslControl
         /// A combination of every flag that belongs to an image operation, meant for testing
         /// whether any image work is still under way.
         /// </summary>
-        ImageUpdateBusy = ImageRefresh | UpdateRequest | SendImage | ClearImage | VerifyImage | StoreImage
+        ImageUpdateBusy = ImageRefresh | UpdateRequest | SendImage | ClearImage | VerifyImage | StoreImage,
+        ClearFirmware = ~(FirmwareUpdateRequest | FirmwareUpdateBusy)
     }
 
     enum EslCmdId
@@ -224,7 +239,8 @@ namespace Mivanix.EslControl
         SYNC_REQUEST_CMD =0x25,
         WHITE_LIST_POLL_CMD=0x26,
         NFC_WRITE_CMD=0x27,
-        NFC_SETTINGS_CMD=0x28
+        NFC_SETTINGS_CMD=0x28,
+        IMAGE_DATA_PAGED=0x29
     }
     /// <summary>
     /// Values are shared on purpose: FIRMWARE and RESET are both 3, IMAGE is 0, and DISASSOCIATE is
@@ -277,6 +293,7 @@ namespace Mivanix.EslControl
         FORMAT_MASK = 0x06,
         EMPTY_COLOR_PLANE_FLAG = 0x06,
         COMPRESSION_FLAG = 1,
+        PICTURE_DIB = MONO,
         RED_YELLOW_FLAG = 0x08
     }
 
@@ -334,6 +351,7 @@ namespace Mivanix.EslControl
     public enum EslLedMode
     {
         OFF = 0,
+        NONE = OFF,
 
         ON = 0x10,
         FLASH = 0x20,
@@ -420,7 +438,8 @@ namespace Mivanix.EslControl
         PAYMENT_CARDS = 0x10,
         FELICA = 0x20,
         NFC_A_B = 0x40,
-        NFC_OFF = 0x80
+        NFC_OFF = 0x80,
+        NdefPrepared = 0x100
 
     }
 
@@ -535,7 +554,8 @@ namespace Mivanix.EslControl
         DELETED,
         IMAGE_PROCESSING,
         COMMAND_PENDING,
-        IMAGE_UPDATE_STARTED
+        IMAGE_UPDATE_STARTED,
+        COMMAND_FAILURE
     }
 
     /// <summary>
@@ -623,7 +643,9 @@ namespace Mivanix.EslControl
         ME_RANGE,
         DE_RANGE,
         RE_RANGE,
-        LSL_RANGE
+        LSL_RANGE,
+        EE_2_4GHZ,
+        EE_4_MHZ
     }
 
     public enum RfTestMode
@@ -634,6 +656,7 @@ namespace Mivanix.EslControl
         TxRxEcho,
         PER,
         PER_Echo,
+        NO_MODULATION = 6,
         ContinuousWave = 7,
         LQI = 8,
         UNKNOWN = 255
@@ -696,6 +719,14 @@ namespace Mivanix.EslControl
         Error = 16, // Error has occurred
         NoRefresh = 32, // this should be set to prevent refresh
         Processing = 64, // Status is processing
-        Released = 128 // Status is released
+        Released = 128, // Status is released
+        NoTemplate = 256,
+        NotSent = 512,
+        Sending = 1024,
+        Complete = 2048,
+        Timeout = 4096,
+        Success = 8192,
+        PendingUpdate = 16384,
+        ProductTypeMissing = 32768
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 
-using NdefLibrary.Ndef;
 using SkiaSharp;
 using System.Xml;
 using System.Data;

@@ -1,4 +1,3 @@
-using NdefLibrary.Ndef;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text;
@@ -241,9 +240,10 @@ namespace Mivanix.EslControl
             }
         }
 
-        public void BeginFirmwareUpdate(string name, FirmwareUpdateProgress UpdateProgress)
+        public string BeginFirmwareUpdate(string name, FirmwareUpdateProgress UpdateProgress)
         {
             EslNetworkController.LogMessage(this, "BeginFirmwareUpdate(" + name + ") NOT SUPPORTED");
+            return null;
         }
 
         public int ReactivateESLs(bool enable, int time)
@@ -513,13 +513,13 @@ namespace Mivanix.EslControl
             EslImageUpdateEvent?.Invoke(this, args);
         }
 
-        public event EventHandler<EslEventArgs> BaseStationResetEvent
+        public event EslNetworkController.BaseStationResetDelegate BaseStationResetEvent
         {
             add { }
             remove { }
         }
 
-        public event EventHandler<EslEventArgs> BaseStationTimeoutEvent
+        public event EslNetworkController.BaseStationTimeoutDelegate BaseStationTimeoutEvent
         {
             add { }
             remove { }
@@ -552,7 +552,7 @@ namespace Mivanix.EslControl
                 DisassociateAllLabels();
             }
 
-            BaseStationConnectionEvent?.Invoke(this, new EslEventArgs());
+            BaseStationConnectionEvent?.Invoke(new EbsEventArgs { ebs = this, Connected = connected });
         }
 
         /// <summary>
@@ -573,8 +573,8 @@ namespace Mivanix.EslControl
             }
         }
 
-        public event EventHandler<EslEventArgs> BaseStationConnectionEvent;
-        public event EventHandler<EslEventArgs> BaseStationCommandEvent
+        public event EslNetworkController.BaseStationConnectionDelegate BaseStationConnectionEvent;
+        public event EslNetworkController.BaseStationCommandDelegate BaseStationCommandEvent
         {
             add { }
             remove { }

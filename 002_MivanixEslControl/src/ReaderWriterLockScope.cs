@@ -5,6 +5,10 @@ namespace Mivanix.EslControl
 {
     internal static class ReaderWriterLockScopeExtensions
     {
+        public static ReaderWriterLockScope EnterReaderLock(this ReaderWriterLock rwLock) => rwLock.EnterReaderLock(Timeout.Infinite);
+
+        public static ReaderWriterLockScope EnterWriterLock(this ReaderWriterLock rwLock) => rwLock.EnterWriterLock(Timeout.Infinite);
+
         public static ReaderWriterLockScope EnterReaderLock(this ReaderWriterLock rwLock, int millisecondsTimeout)
         {
             // On timeout this throws ApplicationException, so no scope exists and nothing is

@@ -51,5 +51,24 @@ namespace Mivanix.EslControl.Properties
             folder = folder.Replace('\\', Path.DirectorySeparatorChar);
             return Path.GetFullPath(Path.IsPathRooted(folder) ? folder : Path.Combine(PathHelper.GetPersistentDataRoot(), folder));
         }
+
+        // network core
+        public bool LogMessages { get; set; }
+        public bool LogExceptions { get; set; } = true;
+        public bool RoamingEnabled { get; set; }
+        public bool AutoBalancing { get; set; }
+        public int AutoBalancingInt { get; set; } = 24;
+        public DateTime AutoBalancingTime { get; set; } = DateTime.Today;
+        public bool MqttEnabled { get; set; }
+        public string MqttBrokerHost { get; set; } = "";
+        public int MqttBrokerPort { get; set; } = 8883;
+        public bool MqttUseTls { get; set; } = true;
+        public string MqttUsername { get; set; } = "";
+        public string DecryptedMqttPassword { get; set; } = "";
+        public string UnlinkedId { get; set; } = "";
+        /// <summary>The radio configuration file of the EBS-50 the server runs on; empty elsewhere.</summary>
+        public string Ebs50M4ConfigFile { get; set; } = "";
+        /// <summary>The base stations added by hand, as "ip|port|variant|mac".</summary>
+        public List<string> BaseStationList { get; set; } = new List<string>();
     }
 }
