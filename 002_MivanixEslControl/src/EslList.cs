@@ -56,14 +56,9 @@ namespace Mivanix.EslControl
         {
             lock (FilteredList)
             {
-                Comparison<EslImageInfo> compare = column switch
-                {
-                    ESL_COLUMNS.Lqi => (a, b) => a.Signal.CompareTo(b.Signal),
-                    ESL_COLUMNS.MAC => (a, b) => a.MAC.Int64.CompareTo(b.MAC.Int64),
-                    ESL_COLUMNS.ImageId => (a, b) => (a.Esl?.ImageId ?? -1).CompareTo(b.Esl?.ImageId ?? -1),
-                    ESL_COLUMNS.LastPoll => (a, b) => (a.Esl?.LastPoll ?? a.LastSeen).CompareTo(b.Esl?.LastPoll ?? b.LastSeen),
-                    _ => (a, b) => string.Compare(Cell(a, column), Cell(b, column), StringComparison.OrdinalIgnoreCase)
-                };
+                Comparison<EslImageInfo> compare = column == ESL_COLUMNS.Lqi
+                    ? (a, b) => a.Signal.CompareTo(b.Signal)
+                    : (a, b) => string.Compare(Cell(a, column), Cell(b, column), StringComparison.OrdinalIgnoreCase);
                 FilteredList.Sort(order == SortOrder.DESC ? (a, b) => compare(b, a) : compare);
             }
         }
@@ -96,18 +91,7 @@ namespace Mivanix.EslControl
             lock (FilteredList) FilteredList.Clear();
         }
 
-        private static string Cell(EslImageInfo r, ESL_COLUMNS column) => column switch
-        {
-            ESL_COLUMNS.MAC => r.MAC.ToString(),
-            ESL_COLUMNS.Variant => r.Variant.ToString(),
-            ESL_COLUMNS.BaseName => r.BaseName,
-            ESL_COLUMNS.Status => (r.Esl?.Status ?? EslStatus.UNKNOWN).ToString(),
-            ESL_COLUMNS.Lqi => r.Signal.ToString(),
-            ESL_COLUMNS.Battery => r.BatteryStatus?.ToString() ?? "",
-            ESL_COLUMNS.ImageId => r.Esl?.ImageId?.ToString() ?? "",
-            ESL_COLUMNS.Version => r.Esl?.Version ?? "",
-            _ => (r.Esl?.LastPoll ?? r.LastSeen).ToString("s")
-        };
+        private static string Cell(EslImageInfo r, ESL_COLUMNS column) => column == ESL_COLUMNS.Lqi ? r.Signal.ToString() : r.BaseName;
 
         private static bool Matches(string cell, string search, MatchType match) => match switch
         {

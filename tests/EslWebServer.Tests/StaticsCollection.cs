@@ -1,6 +1,8 @@
 namespace EslWebServer.Tests
 {
-    /// <summary>Test classes that change process-wide state (statics, environment) run one at a time.</summary>
+    /// <summary>
+    /// Tests that use the static settings instances or EWS_PERSISTENT_DATA_DIR run one after another.
+    /// </summary>
     [CollectionDefinition("Statics")]
     public class StaticsCollection
     {
