@@ -19,13 +19,15 @@ namespace Mivanix.EslControl
 
         internal static void Start()
         {
+            if (_watchTimer != null)
+                return;
             Config.LogMessages = Settings.Default.LogMessages;
             Config.LogExceptions = Settings.Default.LogExceptions;
             Config.RoamingEnabled = Settings.Default.RoamingEnabled;
             Config.Ebs50M4ConfigFile = Settings.Default.Ebs50M4ConfigFile;
             EslNetworkController.RefreshHostInformation();
             BleLabelListHelper.Start();
-            foreach (string entry in Settings.Default.BaseStationList.ToList())
+            foreach (string entry in StationEntries())
             {
                 string[] f = entry.Split('|');
                 try
@@ -83,10 +85,9 @@ namespace Mivanix.EslControl
             EslBaseStation bs = Create(ip, port, variant, mac);
             lock (_lock)
             {
-                Settings.Default.BaseStationList.RemoveAll(e => e.Split('|')[0] == ip?.ToString());
-                Settings.Default.BaseStationList.Add(ip + "|" + bs.Port + "|" + variant + "|" + (mac?.IsValid == true ? mac.ToString() : ""));
+                SaveEntries(StationEntries().Where(e => e.Split('|')[0] != ip?.ToString())
+                    .Append(ip + "|" + bs.Port + "|" + variant + "|" + (mac?.IsValid == true ? mac.ToString() : "")));
             }
-            SettingsManager.Save();
             EslController.LogMessage("Base station added: " + ip + ":" + bs.Port + " " + variant);
         }
 
@@ -135,12 +136,19 @@ namespace Mivanix.EslControl
         {
             lock (_lock)
             {
-                Settings.Default.BaseStationList.RemoveAll(e =>
+                SaveEntries(StationEntries().Where(e =>
                 {
                     string[] f = e.Split('|');
-                    return f[0] == ip || (mac != null && f.Length > 3 && f[3].Length > 0 && new MAC_Address(f[3]) == mac);
-                });
+                    return f[0] != ip && !(mac != null && f.Length > 3 && f[3].Length > 0 && new MAC_Address(f[3]) == mac);
+                }));
             }
+        }
+
+        private static string[] StationEntries() => (Settings.Default.BaseStationList ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries);
+
+        private static void SaveEntries(IEnumerable<string> entries)
+        {
+            Settings.Default.BaseStationList = string.Join(";", entries);
             SettingsManager.Save();
         }
 

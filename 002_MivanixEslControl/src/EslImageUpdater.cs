@@ -31,6 +31,7 @@ namespace Mivanix.EslControl
 
         internal static void Start()
         {
+            Stop();
             EslNetworkController.EslAssociateEvent += OnLabelEvent;
             EslNetworkController.EslPollEvent += OnLabelEvent;
             EslNetworkController.EslImageUpdateEvent += OnImageUpdate;

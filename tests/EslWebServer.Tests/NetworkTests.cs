@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using Mivanix.EslControl;
+using SkiaSharp;
 
 namespace EslWebServer.Tests
 {
@@ -45,6 +46,51 @@ namespace EslWebServer.Tests
             {
                 EbsController.RemoveBaseStation(bs);
                 listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void StationConnectsAndALabelTakesAnImage()
+        {
+            Environment.SetEnvironmentVariable(PathHelper.PersistentDataEnvironmentVariable, Directory.CreateTempSubdirectory("ews-net-").FullName);
+            using var ebs = new EbsStandIn.Station().AddLabels("AA:BB:CC:DD:EE:01").Start(0);
+            var labelMac = new MAC_Address(0xAABBCCDDEE01UL);
+            var done = new ManualResetEventSlim();
+            Action<EslBaseStation, EslEventArgs> onImage = (b, e) =>
+            {
+                if (e.ImageUpdateCompleted)
+                    done.Set();
+            };
+            EslController.Start(false, "test");
+            EslNetworkController.EslImageUpdateEvent += onImage;
+            try
+            {
+                EbsController.AddBaseStation(IPAddress.Loopback, (ushort)ebs.Port, EslBaseStationVariant.EBS40, null);
+                EslBaseStation bs = EslNetworkController.FindBaseStation(IPAddress.Loopback);
+                Assert.True(SpinWait.SpinUntil(() => bs.Version != null && bs.Channel != null && bs.PanId != null
+                    && EslImageUpdater.EslList.ContainsKey(labelMac), 15000));
+                Assert.Equal(new MAC_Address("00:1A:B6:00:00:01"), bs.MAC);
+                Assert.Equal("IBUV0070", bs.Version);
+                Assert.Equal((ushort)11, bs.Channel);
+                Assert.Equal((ushort)0x1234, bs.PanId);
+
+                EslLabel esl = EslImageUpdater.EslList.GetItem(labelMac).Esl;
+                using var bitmap = new SKBitmap(esl.Variant.Width, esl.Variant.Height);
+                using (var canvas = new SKCanvas(bitmap))
+                {
+                    canvas.Clear(SKColors.White);
+                    canvas.DrawRect(10, 10, 40, 40, new SKPaint { Color = SKColors.Black });
+                }
+                Assert.Equal(1, esl.AddImage(new EslImage { Id = 5, Bitmap = bitmap.Copy() }));
+                esl.StartImageUpdate();
+                Assert.True(done.Wait(30000));
+                Assert.Equal(1, ebs.Labels[0].ImagesDone);
+                Assert.True(EslImageUpdater.EslList.GetItem(labelMac).ImageStatus.HasFlag(UpdateFlags.Complete));
+            }
+            finally
+            {
+                EslNetworkController.EslImageUpdateEvent -= onImage;
+                EslController.Stop();
             }
         }
 

@@ -195,7 +195,7 @@ namespace Mivanix.EslControl.Properties
         // network core
         /// <summary>The radio configuration file of the EBS-50 the server runs on; empty elsewhere.</summary>
         public string Ebs50M4ConfigFile { get; set; } = "";
-        /// <summary>The base stations added by hand, as "ip|port|variant|mac".</summary>
-        public List<string> BaseStationList { get; set; } = new List<string>();
+        /// <summary>The base stations added by hand, as "ip|port|variant|mac" entries separated by ';'.</summary>
+        public string BaseStationList { get; set; } = "";
     }
 }
