@@ -191,5 +191,11 @@ namespace Mivanix.EslControl.Properties
             folder = folder.Replace('\\', Path.DirectorySeparatorChar);
             return Path.GetFullPath(Path.IsPathRooted(folder) ? folder : Path.Combine(PathHelper.GetPersistentDataRoot(), folder));
         }
+
+        // network core
+        /// <summary>The radio configuration file of the EBS-50 the server runs on; empty elsewhere.</summary>
+        public string Ebs50M4ConfigFile { get; set; } = "";
+        /// <summary>The base stations added by hand, as "ip|port|variant|mac" entries separated by ';'.</summary>
+        public string BaseStationList { get; set; } = "";
     }
 }
