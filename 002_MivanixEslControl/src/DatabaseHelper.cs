@@ -58,7 +58,7 @@ namespace Mivanix.EslControl
             ExecuteNonQuery("CREATE TABLE IF NOT EXISTS ROLES (ROLE TEXT NOT NULL PRIMARY KEY COLLATE NOCASE, HIERARCHY INTEGER NOT NULL DEFAULT 0)");
             LogTableHelper.CreateLogTables();
             DataTable roles = Query("SELECT * FROM ROLES");
-            foreach (string permission in Enum.GetNames<Permission>().Where(p => !roles.Columns.Contains(p)))
+            foreach (string permission in Enum.GetValues<Permission>().Distinct().Select(p => p.ToString()).Where(p => !roles.Columns.Contains(p)))
             {
                 ExecuteNonQuery("ALTER TABLE ROLES ADD COLUMN " + Quote(permission) + " INTEGER");
             }
@@ -76,9 +76,8 @@ namespace Mivanix.EslControl
         private static void SeedRoles()
         {
             ExecuteNonQuery("INSERT INTO ROLES (ROLE, HIERARCHY, \"Admin\") VALUES (@p0, 0, 1)", "Admin");
-            Permission[] user = { Permission.Account, Permission.Dashboard, Permission.GATEWAY_ACCESS_DASHBOARD, Permission.ChangeOwnPasswordEqual,
-                Permission.ManageESL, Permission.QuickLink, Permission.Link, Permission.FIND, Permission.LINK, Permission.UNLINK,
-                Permission.Products, Permission.ViewProducts, Permission.Templates, Permission.DisplayTemplates, Permission.ManageEBS, Permission.ViewPage };
+            Permission[] user = { Permission.Account, Permission.GATEWAY_ACCESS_DASHBOARD, Permission.ChangeOwnPasswordEqual, Permission.ManageESL,
+                Permission.FIND, Permission.LINK, Permission.UNLINK, Permission.ViewProducts, Permission.DisplayTemplates, Permission.ViewPage };
             ExecuteNonQuery("INSERT INTO ROLES (ROLE, HIERARCHY, \"Admin\", " + string.Join(", ", user.Select(p => Quote(p.ToString()))) +
                 ") VALUES (@p0, 1, 0" + string.Concat(user.Select(p => ", 1")) + ")", "User");
         }

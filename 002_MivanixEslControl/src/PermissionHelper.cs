@@ -10,7 +10,7 @@ namespace Mivanix.EslControl
         /// <summary>Every permission granted: the map given where no account can be checked.</summary>
         public static Dictionary<Permission, bool> GodMode
         {
-            get { return Enum.GetValues<Permission>().ToDictionary(p => p, p => true); }
+            get { return Enum.GetValues<Permission>().Distinct().ToDictionary(p => p, p => true); }
         }
 
         public static bool HasPermissions(DataRow role, Permission permission)

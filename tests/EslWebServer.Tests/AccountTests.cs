@@ -130,6 +130,9 @@ namespace EslWebServer.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(admin, "/Account/SetRolesHierarchy", ("roles[0]", "Cashier"), ("roles[1]", "Admin"), ("roles[2]", "User"))).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await Post(admin, "/Account/SetRolesHierarchy", ("roles[0]", "Admin"), ("roles[1]", "Cashier"), ("roles[2]", "User"))).StatusCode);
             Assert.Contains("SetRolesHierarchy", await admin.GetStringAsync("/Account/RoleHierarchy"));
+            string editor = await admin.GetStringAsync("/Account/GetPermissionsChecked?role=Cashier");
+            Assert.Matches("checked=\"checked\" [^>]*name=\"\\[ViewProducts\\].On\"", editor);
+            Assert.Contains("name=\"[Admin].On\"", editor);
 
             await Register(admin, "bob", "Cashier");
             Assert.Equal(HttpStatusCode.OK, (await Post(admin, "/Account/RemoveRole", ("role", "cashier"))).StatusCode);
@@ -278,6 +281,7 @@ namespace EslWebServer.Tests
             Connection logging = DatabaseSettings.Default.LoggingConnection;
             Assert.True(DatabaseHelper.TableExists("users", logging));
             Assert.False(DatabaseHelper.TableExists("nothing", logging));
+            Assert.Equal(2 + Enum.GetValues<Permission>().Distinct().Count(), DatabaseHelper.Query("SELECT * FROM ROLES").Columns.Count);
             DataTable roles = DatabaseHelper.GetSqlTable("ROLES", "ROLE, HIERARCHY", null, -1, logging);
             roles.PrimaryKey = new[] { roles.Columns["ROLE"] };
             DataRow row = roles.Rows.Add("Guest", 5L);

@@ -56,6 +56,7 @@ namespace EslWebServer.Tests
                 await Task.Delay(100);
             }
             Assert.True(initializer.IsInitialized, "The controller did not start");
+            Assert.True(string.IsNullOrEmpty(initializer.InitializationError), initializer.InitializationError);
         }
 
         /// <summary>
