@@ -139,6 +139,20 @@ namespace Mivanix.EslControl
             return Convert.ToInt64(command.ExecuteScalar()) > 0;
         }
 
+        /// <summary>The number of triggers on a table of a connection.</summary>
+        public static int TriggerCount(string table, Connection connection)
+        {
+            using DbConnection opened = OpenConnection(connection);
+            using DbCommand command = CreateCommand(opened, "SELECT COUNT(*) FROM sqlite_master WHERE type = 'trigger' AND tbl_name = @p0 COLLATE NOCASE", new object[] { table });
+            return Convert.ToInt32(command.ExecuteScalar());
+        }
+
+        /// <summary>True while the product synchronisation is paused.</summary>
+        public static bool Paused
+        {
+            get { return EslDatabaseWatcher.Paused; }
+        }
+
         private static DbCommand CreateCommand(DbConnection connection, string sql, object[] values)
         {
             DbCommand command = connection.CreateCommand();

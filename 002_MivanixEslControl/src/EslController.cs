@@ -42,6 +42,8 @@ namespace Mivanix.EslControl
                 Directory.CreateDirectory(Settings.Default.NormalizedOutputFolder);
                 BootPhase = "Opening the system database";
                 DatabaseHelper.OpenSystemDatabase();
+                BootPhase = "Reading the product data";
+                EslDatabaseWatcher.Start();
                 BootPhase = "Starting base stations";
                 EbsController.Start();
                 EslImageUpdater.Start();
@@ -62,6 +64,7 @@ namespace Mivanix.EslControl
                 BootPhase = "Stopping";
                 EslImageUpdater.Stop();
                 EbsController.Stop();
+                EslDatabaseWatcher.Stop();
                 SettingsManager.Save();
                 Running = false;
                 BootPhase = "Stopped";

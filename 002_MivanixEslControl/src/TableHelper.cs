@@ -11,6 +11,7 @@ namespace Mivanix.EslControl
     {
         private static volatile DataTable _users;
         private static volatile DataTable _roles;
+        private static volatile DataTable _links;
 
         /// <summary>The user accounts, keyed by USER (case-insensitive).</summary>
         public static DataTable Users
@@ -24,6 +25,19 @@ namespace Mivanix.EslControl
             get { return LogTableHelper.LoggingConnectionOK && _roles != null ? _roles : Disconnected("Roles", "ROLE", "HIERARCHY"); }
         }
 
+        /// <summary>The product table read from the data source, keyed by the configured key columns; null before the first read.</summary>
+        public static DataTable Products { get; internal set; }
+
+        /// <summary>The link table of the logging connection, read once it exists; null while it cannot be read.</summary>
+        public static DataTable Links
+        {
+            get
+            {
+                string table = DatabaseSettings.Default.Settings.Tables.Link;
+                return _links ??= LinkTableHelper.LinkStagingAndTriggersOK ? Load(table, table, null) : null;
+            }
+        }
+
         internal static void ReloadAccounts()
         {
             _users = Load(DatabaseHelper.UsersTable, "Users", "USER");
@@ -35,7 +49,10 @@ namespace Mivanix.EslControl
             DataTable loaded = DatabaseHelper.Query("SELECT * FROM " + DatabaseHelper.Quote(table));
             loaded.TableName = name;
             loaded.CaseSensitive = false;
-            loaded.PrimaryKey = new[] { loaded.Columns[key] };
+            if (key != null)
+            {
+                loaded.PrimaryKey = new[] { loaded.Columns[key] };
+            }
             loaded.AcceptChanges();
             return loaded;
         }

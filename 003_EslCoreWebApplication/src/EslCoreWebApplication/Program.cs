@@ -48,6 +48,7 @@ namespace EslCoreWebApplication
                 options.SupportedUICultures = cultures;
             });
             services.AddSingleton<EslControllerInitializerSingleton>();
+            services.AddSingleton<DashboardHubMethods>();
             services.AddScoped<AccountService>();
             services.AddSingleton(_ => new DeploymentAdminAuthentication());
             services.AddSingleton<DeploymentAdminBootstrap>();
@@ -103,6 +104,7 @@ namespace EslCoreWebApplication
             app.UseRateLimiter();
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
             app.MapHub<UserHub>("/userHub");
+            app.MapHub<DashboardHub>("/dashboardHub");
         }
     }
 }

@@ -1,5 +1,4 @@
 using EslCoreWebApplication.Models;
-using EslCoreWebApplication.Utilities;
 using Microsoft.AspNetCore.Mvc;
 using Mivanix.EslControl;
 using EslCoreWebApplication.General;

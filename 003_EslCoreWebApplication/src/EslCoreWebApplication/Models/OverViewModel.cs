@@ -52,7 +52,7 @@ namespace EslCoreWebApplication.Models
                         continue;
                     }
 
-                    if (baseStation.Variant == Variant.ESLconnect)
+                    if (baseStation.Variant == EslBaseStationVariant.EslConnect)
                     {
                         // A connect station without any user holding an API key counts as
                         // unconfigured, not offline, and is taken out of the base station total.
