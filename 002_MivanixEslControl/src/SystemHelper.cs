@@ -8,6 +8,12 @@ namespace Mivanix.EslControl
     public static class SystemHelper
     {
         /// <summary>
+        /// True in the BLE edition of the server, chosen for the build by the runtime switch
+        /// Mivanix.EslControl.BleOnly (runtimeconfig configProperties).
+        /// </summary>
+        public static bool IsBleOnly { get; } = AppContext.TryGetSwitch("Mivanix.EslControl.BleOnly", out bool bleOnly) && bleOnly;
+
+        /// <summary>
         /// True while the clock has never been set (a device without battery-backed clock starts in 1970).
         /// </summary>
         public static bool TimeNotSet

@@ -34,6 +34,7 @@ namespace EslWebServer.Tests
             Assert.True(File.Exists(Path.Combine(factory.DataRoot, "Logs", "ews.log")));
             HttpResponseMessage ready = await client.GetAsync("/Home/Index");
             Assert.StartsWith("/Account/Login", ready.Headers.Location?.OriginalString);
+            Assert.Contains("ESL API ONLINE", await client.GetStringAsync("/api"));
         }
 
         [Fact]
