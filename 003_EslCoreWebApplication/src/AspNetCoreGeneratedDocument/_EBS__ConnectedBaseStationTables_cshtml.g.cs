@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_EBS__ConnectedBaseStationTables), @"mvc.1.0.view", @"/Views/EBS/_ConnectedBaseStationTables.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCoreGeneratedDocument

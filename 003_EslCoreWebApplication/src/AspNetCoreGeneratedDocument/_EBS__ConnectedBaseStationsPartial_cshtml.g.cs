@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_EBS__ConnectedBaseStationsPartial), @"mvc.1.0.view", @"/Views/EBS/_ConnectedBaseStationsPartial.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCoreGeneratedDocument
