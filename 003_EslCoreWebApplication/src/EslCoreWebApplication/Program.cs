@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Threading.RateLimiting;
 using Asp.Versioning;
+using EslCoreWebApplication.Controllers;
 using EslCoreWebApplication.General;
 using EslCoreWebApplication.Services;
 using Microsoft.AspNetCore.Localization;
@@ -13,6 +14,11 @@ namespace EslCoreWebApplication
     /// </summary>
     public class Program
     {
+        /// <summary>
+        /// The service behind the REST API; the API controllers read it when they are made.
+        /// </summary>
+        public static Mivanix.EslControl.EslService MainService { get; } = new Mivanix.EslControl.EslService();
+
         public static void Main(string[] args)
         {
             CreateApp(args).Run();
@@ -49,6 +55,8 @@ namespace EslCoreWebApplication
             });
             services.AddSingleton<EslControllerInitializerSingleton>();
             services.AddSingleton<DashboardHubMethods>();
+            services.AddSingleton<EBSHubMethods>();
+            services.AddTransient<IRazorPartialToStringRenderer, RazorPartialToStringRenderer>();
             services.AddScoped<AccountService>();
             services.AddSingleton(_ => new DeploymentAdminAuthentication());
             services.AddSingleton<DeploymentAdminBootstrap>();
@@ -79,6 +87,7 @@ namespace EslCoreWebApplication
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
 
+            app.UseHttpContext();
             app.UseMiddleware<RequestExceptionLoggingMiddleware>();
             app.UseExceptionHandler("/Home/Error");
             app.UseStaticFiles();
@@ -105,6 +114,7 @@ namespace EslCoreWebApplication
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
             app.MapHub<UserHub>("/userHub");
             app.MapHub<DashboardHub>("/dashboardHub");
+            app.MapHub<EBSHub>("/EBSHub");
         }
     }
 }

@@ -8,8 +8,6 @@ using EslCoreWebApplication.General;
 using Mivanix.EslControl;
 using Mivanix.EslControl.Properties;
 using FormUrlEncodedContent = System.Net.Http.FormUrlEncodedContent;
-using Bus = EslCoreWebApplication.General.Bus;
-using EslCoreWebApplication.Classes;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -17,6 +15,7 @@ using Microsoft.Extensions.Options;
 using Asp.Versioning;
 using SkiaSharp;
 using System.Linq;
+using MatchType = Mivanix.EslControl.MatchType;
 
 namespace EslCoreWebApplication.Controllers
 {
