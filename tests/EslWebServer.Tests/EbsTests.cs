@@ -123,6 +123,8 @@ namespace EslWebServer.Tests
             HttpResponseMessage response = await page.PostAsync("/EBS/Add", AppFactory.Form(("ip", "127.0.0.1"), ("port", "11002"), ("variant", "EBS40")));
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
             Assert.Equal(refused, await response.Content.ReadAsStringAsync());
+            // Nor can the list the stations are restored from at start be written over the settings API.
+            Assert.Equal(HttpStatusCode.BadRequest, (await api.PostAsync("/api/Settings/Application/BaseStationList/127.0.0.1|11002|EBS40|", null)).StatusCode);
 
             Assert.Empty(EslNetworkController.BaseStations);
             Assert.True(string.IsNullOrEmpty(Settings.Default.BaseStationList));

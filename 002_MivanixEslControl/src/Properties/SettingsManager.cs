@@ -13,11 +13,13 @@ namespace Mivanix.EslControl.Properties
 
         /// <summary>
         /// Settings that the API may read but not change: the encrypted secrets, which only
-        /// their own pages set (through SecureStringExt).
+        /// their own pages set (through SecureStringExt), and the base-station list, which only
+        /// EbsController keeps (a station is added through the licence check).
         /// </summary>
         public static ICollection<string> HiddenSettings { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             nameof(Settings.CloudDefaultApiKey), nameof(Settings.CloudSystemApiKey), nameof(Settings.MqttPassword), nameof(Settings.EslConnectApiKey),
+            nameof(Settings.BaseStationList),
         };
 
         public static string FilePath
