@@ -70,6 +70,7 @@ namespace EslWebServer.Tests
                 while (!list.Contains("Aisle 7"));
                 Assert.Contains("00.1A.B6.00.00.01", list);
                 Assert.Contains("baseStationRemoveButton", list);
+                Assert.Equal("[[\"00.1A.B6.00.00.01\",\"Aisle 7\"]]", await page.GetStringAsync("/EBS/GetOnlineBaseStations"));
             }
             finally
             {

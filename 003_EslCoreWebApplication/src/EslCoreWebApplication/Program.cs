@@ -35,7 +35,8 @@ namespace EslCoreWebApplication
 
         public static void ConfigureServices(IServiceCollection services)
         {
-            services.AddControllersWithViews().AddViewLocalization();
+            services.AddControllersWithViews().AddViewLocalization()
+                .AddJsonOptions(options => options.JsonSerializerOptions.Converters.Add(new StringMatrixJsonConverter()));
             services.AddSignalR();
             services.AddHttpClient("EWSClient");
             services.AddHttpContextAccessor();
