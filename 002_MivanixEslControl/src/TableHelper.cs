@@ -28,6 +28,10 @@ namespace Mivanix.EslControl
         /// <summary>The product table read from the data source, keyed by the configured key columns; null before the first read.</summary>
         public static DataTable Products { get; internal set; }
 
+        /// <summary>The event actions keyed by ID (EventActionHelper reads them); null while the logging connection is down.</summary>
+        public static DataTable EventActions { get { return LogTableHelper.LoggingConnectionOK ? _eventActions : null; } internal set { _eventActions = value; } }
+        private static volatile DataTable _eventActions;
+
         /// <summary>The link table of the logging connection, read once it exists; null while it cannot be read.</summary>
         public static DataTable Links
         {
