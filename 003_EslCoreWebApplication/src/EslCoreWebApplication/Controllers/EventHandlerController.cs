@@ -98,7 +98,7 @@ namespace EslCoreWebApplication.Controllers
 				Enabled = Enabled,
 				TriggerSource = Trigger,
 				Event = Event,
-				ConditionType = rawCondition.Contains("OR") ? "Any" : "All",
+				ConditionType = rawCondition.Contains(" OR ") ? "Any" : "All",
 				Conditions = conditions,
 				Action = action,
 				Parameters = parameters,
