@@ -19,7 +19,7 @@ namespace Mivanix.EslControl
         private static readonly Regex Term = new(@"^%(?<field>[^%\s]+)%(?<op><>|=)(?<value>.*?)(?: @(?<seconds>\d{1,9})s)?$", RegexOptions.Singleline);
 
         /// <summary>
-        /// Checks the posted rows (blank rows are skipped) and returns one term per row: negative
+        /// Checks the posted rows (rows without field and value are skipped) and returns one term per row: negative
         /// for "&lt;&gt;", held when it must hold for seconds &gt; 0. Throws ArgumentException on a bad row.
         /// </summary>
         public static List<(bool negative, string field, bool held, string value, int seconds)> ParseConditions(ICollection<string[]> rows)
@@ -27,7 +27,7 @@ namespace Mivanix.EslControl
             var terms = new List<(bool negative, string field, bool held, string value, int seconds)>();
             foreach (string[] row in rows ?? Array.Empty<string[]>())
             {
-                if (row == null || row.All(string.IsNullOrWhiteSpace))
+                if (row == null || row.Where((cell, i) => i != 1 && i != 3).All(string.IsNullOrWhiteSpace))
                 {
                     continue;
                 }
