@@ -66,6 +66,7 @@ namespace Mivanix.EslControl
             {
                 SeedRoles();
             }
+            EventActionHelper.CreateEventActionTable();
             SystemDatabaseOpen = true;
             TableHelper.ReloadAccounts();
         }
