@@ -1,13 +1,39 @@
+using System.Data;
+
 namespace Mivanix.EslControl
 {
     /// <summary>
     /// The log tables of the system database: user actions go to the event log, exceptions and
-    /// messages to the log messages.
+    /// messages to the log messages; beside them the change log and the label, base-station,
+    /// image and ESL key tables, all readable page by page.
     /// </summary>
     public static class LogTableHelper
     {
         public const string EventLogTable = "EVENTLOG";
         public const string LogMessagesTable = "LOGMESSAGES";
+
+        /// <summary>The tables a log reader can choose; the member name is the name a client sends.</summary>
+        public enum LoggingTables
+        {
+            EventLog,
+            ChangeLog,
+            LogMessages,
+            LabelStatus,
+            BaseStationStatus,
+            Images,
+            EslKeys,
+        }
+
+        private static readonly Dictionary<LoggingTables, string> TableNames = new()
+        {
+            [LoggingTables.EventLog] = EventLogTable,
+            [LoggingTables.ChangeLog] = "CHANGELOG",
+            [LoggingTables.LogMessages] = LogMessagesTable,
+            [LoggingTables.LabelStatus] = "LABELSTATUS",
+            [LoggingTables.BaseStationStatus] = "BASESTATIONSTATUS",
+            [LoggingTables.Images] = "IMAGES",
+            [LoggingTables.EslKeys] = "ESLKEYS",
+        };
 
         /// <summary>True while the logging connection (the system database) is open.</summary>
         public static bool LoggingConnectionOK
@@ -19,6 +45,61 @@ namespace Mivanix.EslControl
         {
             DatabaseHelper.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS " + EventLogTable + " (ID INTEGER PRIMARY KEY AUTOINCREMENT, TIME TEXT NOT NULL, USER TEXT, ACTION TEXT)");
             DatabaseHelper.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS " + LogMessagesTable + " (ID INTEGER PRIMARY KEY AUTOINCREMENT, TIME TEXT NOT NULL, TYPE TEXT, MESSAGE TEXT)");
+            DatabaseHelper.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS CHANGELOG (ID INTEGER PRIMARY KEY AUTOINCREMENT, TIME TEXT NOT NULL, USER TEXT, TABLENAME TEXT, ROWKEY TEXT, CHANGE TEXT)");
+            DatabaseHelper.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS LABELSTATUS (MAC TEXT NOT NULL PRIMARY KEY, VARIANT TEXT, BASESTATION TEXT, SIGNAL INTEGER, BATTERY TEXT, STATUS TEXT, LASTSEEN TEXT)");
+            DatabaseHelper.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS BASESTATIONSTATUS (MAC TEXT NOT NULL PRIMARY KEY, NAME TEXT, IP TEXT, VARIANT TEXT, VERSION TEXT, CONNECTED INTEGER, LASTSEEN TEXT)");
+            DatabaseHelper.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS IMAGES (MAC TEXT NOT NULL PRIMARY KEY, Image BLOB, MD5 TEXT, IMAGE_ID INTEGER, LED TEXT, TIME TEXT)");
+            DatabaseHelper.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS ESLKEYS (MAC TEXT NOT NULL PRIMARY KEY, TIME TEXT)");
+        }
+
+        /// <summary>
+        /// True when the table may be shown: the ESL keys only on BLE-only systems; a value
+        /// outside the enum never.
+        /// </summary>
+        public static bool IsLogTableVisible(LoggingTables table)
+        {
+            return Enum.IsDefined(table) && (table != LoggingTables.EslKeys || SystemHelper.IsBleOnly);
+        }
+
+        /// <summary>
+        /// Reads one page (currentPage from 0) of a log table, sorted by the column at sortColumn
+        /// (the first when out of range). A search term keeps the rows that hold it (case-insensitive)
+        /// in the column at searchColumn, or in any column when that is out of range (-1). A page
+        /// size below 1 becomes 1 and a page past the last becomes the last; both are handed back
+        /// with the number of matching rows and pages. Null for an unknown log or without the
+        /// logging connection.
+        /// </summary>
+        public static DataTable GetLog(string logName, int sortColumn, bool sortAscending, ref int currentPage, ref int itemsPerPage,
+            out int nItems, out int nPages, string searchTerm, int searchColumn)
+        {
+            nItems = 0;
+            nPages = 0;
+            if (!Enum.TryParse(logName, true, out LoggingTables log) || !Enum.IsDefined(log) || !LoggingConnectionOK)
+            {
+                return null;
+            }
+            string table = DatabaseHelper.Quote(TableNames[log]);
+            string[] columns = DatabaseHelper.Query("SELECT * FROM " + table + " LIMIT 0").Columns.Cast<DataColumn>().Select(c => DatabaseHelper.Quote(c.ColumnName)).ToArray();
+            string where = "";
+            var values = new List<object>();
+            if (!string.IsNullOrEmpty(searchTerm))
+            {
+                string[] searched = searchColumn >= 0 && searchColumn < columns.Length ? new[] { columns[searchColumn] } : columns;
+                where = " WHERE " + string.Join(" OR ", searched.Select(c => "CAST(" + c + " AS TEXT) LIKE @p0 ESCAPE '\\'"));
+                values.Add("%" + searchTerm.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_") + "%");
+            }
+            nItems = Convert.ToInt32(DatabaseHelper.Query("SELECT COUNT(*) FROM " + table + where, values.ToArray()).Rows[0][0]);
+            itemsPerPage = Math.Max(itemsPerPage, 1);
+            nPages = (nItems + itemsPerPage - 1) / itemsPerPage;
+            currentPage = Math.Max(Math.Min(currentPage, nPages - 1), 0);
+            string direction = sortAscending ? " ASC" : " DESC";
+            string order = (sortColumn >= 0 && sortColumn < columns.Length ? columns[sortColumn] : columns[0]) + direction + ", rowid" + direction;
+            values.Add(itemsPerPage);
+            values.Add((long)currentPage * itemsPerPage);
+            DataTable page = DatabaseHelper.Query("SELECT * FROM " + table + where + " ORDER BY " + order +
+                " LIMIT @p" + (values.Count - 2) + " OFFSET @p" + (values.Count - 1), values.ToArray());
+            page.TableName = log.ToString();
+            return page;
         }
 
         /// <summary>
