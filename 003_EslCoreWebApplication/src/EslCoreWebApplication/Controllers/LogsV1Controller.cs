@@ -114,7 +114,7 @@ namespace EslCoreWebApplication.Controllers
             int totalItems = 0, totalPages = 0;
             // The raw name from the route is passed on, not the parsed enum value, so the helper
             // sees the casing the client used.
-            DataTable dt = LogTableHelper.GetLog(name, dataAdapter, useReceiveTime, ref resultOverpagenr, ref resultOveritemsPerPage, ref totalItems, ref totalPages, null, -1);
+            DataTable dt = LogTableHelper.GetLog(name, dataAdapter, useReceiveTime, ref resultOverpagenr, ref resultOveritemsPerPage, out totalItems, out totalPages, null, -1);
             if (dt != null)
             {
                 serialDT.WrappedData = dt;
