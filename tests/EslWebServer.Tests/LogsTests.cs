@@ -1,0 +1,55 @@
+using System.Net;
+using System.Text.Json;
+using Mivanix.EslControl;
+
+namespace EslWebServer.Tests
+{
+    [Collection("Statics")]
+    public class LogsTests
+    {
+        [Fact]
+        public async Task UserActionsAndExceptionsAreReadPageByPageOverTheLogsApi()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            EslController.LogUserAction("admin1", "relinked a label");
+            EslController.LogUserAction("admin1", "unlinked a label");
+            var upload = new MultipartFormDataContent { { new ByteArrayContent("not an image"u8.ToArray()), "file", "photo.png" } };
+            Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/Account/UploadProfile", upload)).StatusCode);
+            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
+            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
+            HttpClient api = factory.CreatePlainClient();
+            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+
+            // Latest first; a page past the last gives the last page, and the headers say so.
+            HttpResponseMessage page = await api.GetAsync("/api/Logs/eventlog/1/5");
+            Assert.Equal("1", page.Headers.GetValues("x-page-number").Single());
+            Assert.Equal("1", page.Headers.GetValues("x-items-per-page").Single());
+            JsonElement rows = JsonDocument.Parse(await page.Content.ReadAsStringAsync()).RootElement.GetProperty("wrappedData");
+            Assert.Equal("relinked a label", rows.EnumerateArray().Single().GetProperty("ACTION").GetString());
+            Assert.Contains("UploadProfile: ", await api.GetStringAsync("/api/v1.0/Logs/LogMessages"));
+            Assert.Equal(HttpStatusCode.OK, (await api.GetAsync("/api/Logs/LabelStatus")).StatusCode);
+
+            Assert.Equal(HttpStatusCode.NotFound, (await api.GetAsync("/api/Logs/EslKeys")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await api.GetAsync("/api/Logs/42")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await api.GetAsync("/api/Logs/Audit")).StatusCode);
+        }
+
+        [Fact]
+        public async Task SearchFindsTheTermAsTextInOneColumnOrInAny()
+        {
+            using AppFactory factory = new();
+            await factory.WaitForBootAsync();
+            EslController.LogMessage("Price 50% OFF");
+            EslController.LogMessage("500 offers");
+            int pageNr = 0, perPage = 10;
+
+            var found = LogTableHelper.GetLog("LogMessages", 0, true, ref pageNr, ref perPage, out int items, out _, "50% off", -1);
+            Assert.Equal(1, items);
+            Assert.Equal("Price 50% OFF", found.Rows[0]["MESSAGE"]);
+            Assert.Single(LogTableHelper.GetLog("LogMessages", 0, true, ref pageNr, ref perPage, out _, out _, "offers", 3).Rows);
+            Assert.Empty(LogTableHelper.GetLog("LogMessages", 0, true, ref pageNr, ref perPage, out items, out int pages, "offers", 2).Rows);
+            Assert.Equal(0, pages);
+        }
+    }
+}
