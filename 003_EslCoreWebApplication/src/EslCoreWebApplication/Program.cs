@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Threading.RateLimiting;
 using Asp.Versioning;
+using EslCoreWebApplication.Controllers;
 using EslCoreWebApplication.General;
 using EslCoreWebApplication.Services;
 using Microsoft.AspNetCore.Localization;
@@ -13,6 +14,11 @@ namespace EslCoreWebApplication
     /// </summary>
     public class Program
     {
+        /// <summary>
+        /// The service behind the REST API; the API controllers read it when they are made.
+        /// </summary>
+        public static Mivanix.EslControl.EslService MainService { get; } = new Mivanix.EslControl.EslService();
+
         public static void Main(string[] args)
         {
             CreateApp(args).Run();
@@ -29,7 +35,8 @@ namespace EslCoreWebApplication
 
         public static void ConfigureServices(IServiceCollection services)
         {
-            services.AddControllersWithViews().AddViewLocalization();
+            services.AddControllersWithViews().AddViewLocalization()
+                .AddJsonOptions(options => options.JsonSerializerOptions.Converters.Add(new StringMatrixJsonConverter()));
             services.AddSignalR();
             services.AddHttpClient("EWSClient");
             services.AddHttpContextAccessor();
@@ -49,6 +56,8 @@ namespace EslCoreWebApplication
             });
             services.AddSingleton<EslControllerInitializerSingleton>();
             services.AddSingleton<DashboardHubMethods>();
+            services.AddSingleton<EBSHubMethods>();
+            services.AddTransient<IRazorPartialToStringRenderer, RazorPartialToStringRenderer>();
             services.AddScoped<AccountService>();
             services.AddSingleton(_ => new DeploymentAdminAuthentication());
             services.AddSingleton<DeploymentAdminBootstrap>();
@@ -79,6 +88,7 @@ namespace EslCoreWebApplication
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
 
+            app.UseHttpContext();
             app.UseMiddleware<RequestExceptionLoggingMiddleware>();
             app.UseExceptionHandler("/Home/Error");
             app.UseStaticFiles();
@@ -105,6 +115,7 @@ namespace EslCoreWebApplication
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
             app.MapHub<UserHub>("/userHub");
             app.MapHub<DashboardHub>("/dashboardHub");
+            app.MapHub<EBSHub>("/EBSHub");
         }
     }
 }
