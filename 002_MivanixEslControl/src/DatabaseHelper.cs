@@ -1,5 +1,8 @@
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
+using CsvHelper;
+using CsvHelper.Configuration;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Primitives;
 
@@ -118,6 +121,19 @@ namespace Mivanix.EslControl
         }
 
         /// <summary>
+        /// Reads a query on a connection into a table; values bind to @p0, @p1, ...
+        /// </summary>
+        public static DataTable Query(Connection connection, string sql, params object[] values)
+        {
+            using DbConnection opened = OpenConnection(connection);
+            using DbCommand command = CreateCommand(opened, sql, values);
+            using DbDataReader reader = command.ExecuteReader();
+            var table = new DataTable();
+            table.Load(reader);
+            return table;
+        }
+
+        /// <summary>
         /// Reads a table (the given columns, rows matching the where clause if any, at most limit
         /// rows unless limit is negative) of a connection.
         /// </summary>
@@ -174,25 +190,64 @@ namespace Mivanix.EslControl
         /// </summary>
         public static void UpdateData(string table, DataRow row, DataRowState state)
         {
+            lock (DbLock)
+            {
+                using DbConnection connection = OpenLoggingConnection();
+                UpdateData(connection, null, table, row, state);
+            }
+        }
+
+        /// <summary>
+        /// UpdateData on an open connection (of any source), within the transaction if one is given.
+        /// </summary>
+        public static void UpdateData(DbConnection connection, DbTransaction transaction, string table, DataRow row, DataRowState state)
+        {
             DataColumn[] key = row.Table.PrimaryKey;
             DataRowVersion keyVersion = row.HasVersion(DataRowVersion.Original) ? DataRowVersion.Original : DataRowVersion.Current;
             string where = string.Join(" AND ", key.Select((c, i) => Quote(c.ColumnName) + " = @p" + i));
             List<object> values = key.Select(c => row[c, keyVersion]).ToList();
             List<DataColumn> columns = row.Table.Columns.Cast<DataColumn>().ToList();
+            string sql = null;
             switch (state)
             {
                 case DataRowState.Added:
-                    ExecuteNonQuery("INSERT INTO " + Quote(table) + " (" + string.Join(", ", columns.Select(c => Quote(c.ColumnName))) + ") VALUES (" +
-                        string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")", columns.Select(c => row[c]).ToArray());
+                    sql = "INSERT INTO " + Quote(table) + " (" + string.Join(", ", columns.Select(c => Quote(c.ColumnName))) + ") VALUES (" +
+                        string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
+                    values = columns.Select(c => row[c]).ToList();
                     break;
                 case DataRowState.Modified:
                     values.AddRange(columns.Select(c => row[c]));
-                    ExecuteNonQuery("UPDATE " + Quote(table) + " SET " + string.Join(", ", columns.Select((c, i) => Quote(c.ColumnName) + " = @p" + (key.Length + i))) +
-                        " WHERE " + where, values.ToArray());
+                    sql = "UPDATE " + Quote(table) + " SET " + string.Join(", ", columns.Select((c, i) => Quote(c.ColumnName) + " = @p" + (key.Length + i))) +
+                        " WHERE " + where;
                     break;
                 case DataRowState.Deleted:
-                    ExecuteNonQuery("DELETE FROM " + Quote(table) + " WHERE " + where, values.ToArray());
+                    sql = "DELETE FROM " + Quote(table) + " WHERE " + where;
                     break;
+            }
+            if (sql != null)
+            {
+                using DbCommand command = CreateCommand(connection, sql, values.ToArray());
+                command.Transaction = transaction;
+                command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Writes the rows of a table (no header line) as CSV with the field separator of the
+        /// database settings; values in invariant culture.
+        /// </summary>
+        public static void CreateCSVFile(DataTable table, string path)
+        {
+            var config = new CsvConfiguration(CultureInfo.InvariantCulture) { Delimiter = DatabaseSettings.Default.Settings.FieldSeparatorChar.ToString() };
+            using var writer = new StreamWriter(path);
+            using var csv = new CsvWriter(writer, config);
+            foreach (DataRow row in table.Rows)
+            {
+                foreach (object value in row.ItemArray)
+                {
+                    csv.WriteField(Convert.ToString(value, CultureInfo.InvariantCulture));
+                }
+                csv.NextRecord();
             }
         }
 

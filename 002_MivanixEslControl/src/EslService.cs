@@ -10,7 +10,7 @@ namespace Mivanix.EslControl
     /// The work behind the REST API (Program.MainService). The last argument of an action,
     /// apiUser, is the user the action is logged for.
     /// </summary>
-    public class EslService
+    public partial class EslService
     {
         #region Base stations
         /// <summary>
