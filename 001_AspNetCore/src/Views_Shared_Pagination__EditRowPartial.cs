@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Shared_Pagination__EditRowPartial), @"mvc.1.0.view", @"/Views/Shared/Pagination/_EditRowPartial.cshtml")]
 
 namespace AspNetCore
 {

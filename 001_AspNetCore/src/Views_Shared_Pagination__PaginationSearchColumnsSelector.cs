@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Shared_Pagination__PaginationSearchColumnsSelector), @"mvc.1.0.view", @"/Views/Shared/Pagination/_PaginationSearchColumnsSelector.cshtml")]
 
 namespace AspNetCore
 {
@@ -32,12 +33,10 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 1 "/Views/_ViewImports.cshtml"
-    using EslCoreWebApplication.Attributes;
 
     #line default
     #line hidden
     #line 1 "/Views/_ViewImports.cshtml"
-    using EslCoreWebApplication.Tools;
 
     #line default
     #line hidden
@@ -47,12 +46,10 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 1 "/Views/_ViewImports.cshtml"
-    using Mivanix.EslNetworkControl;
 
     #line default
     #line hidden
     #line 1 "/Views/_ViewImports.cshtml"
-    using Mivanix.EslControl.Helpers;
 
     #line default
     #line hidden

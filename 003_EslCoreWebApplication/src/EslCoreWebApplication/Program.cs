@@ -59,6 +59,9 @@ namespace EslCoreWebApplication
             services.AddSingleton<EBSHubMethods>();
             services.AddTransient<IRazorPartialToStringRenderer, RazorPartialToStringRenderer>();
             services.AddScoped<AccountService>();
+            services.AddSingleton<ChangeEpochStore>();
+            services.AddSingleton<ProductsHubMethods>();
+            services.AddScoped<ProductsCsvUploadService>();
             services.AddSingleton(_ => new DeploymentAdminAuthentication());
             services.AddSingleton<DeploymentAdminBootstrap>();
             services.AddSingleton<IEwsRequestAuthenticator, EwsRequestAuthenticator>();
@@ -85,6 +88,8 @@ namespace EslCoreWebApplication
 
         public static void ConfigurePipeline(WebApplication app)
         {
+            // Product changes reach the SSE clients and the change epochs from the first reading on.
+            app.Services.GetRequiredService<ProductsHubMethods>();
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
 

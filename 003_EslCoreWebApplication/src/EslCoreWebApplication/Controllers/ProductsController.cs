@@ -318,7 +318,7 @@ namespace EslCoreWebApplication.Controllers
             return PartialView("Pagination/_PaginationTableContents", model);
         }
 
-        [Permissions(Permission.ManageProducts)]
+        [Permissions(Permission.EditProducts)]
         [HttpGet("Products/PaginationEditRow")]
         public IActionResult CreatePaginationEditRow(string[] keyValue, string tableId)
         {
@@ -376,7 +376,7 @@ namespace EslCoreWebApplication.Controllers
         /// <summary>
         /// Save changed row
         /// </summary>
-        [Permissions(Permission.ManageProducts)]
+        [Permissions(Permission.EditProducts)]
         [HttpPost("Products/PaginationEditRow")]
         [ValidateAntiForgeryToken]
         public IActionResult PersistRowEdits(Dictionary<string, string> rowContent, string[] originalKey, bool addRow, bool deleteRow)

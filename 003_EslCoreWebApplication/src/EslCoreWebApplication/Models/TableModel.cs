@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Http;
 
 using Mivanix.EslControl;
 using Mivanix.EslControl.Languages;
-using Mivanix.EslControl.Sessions;
 
 namespace EslCoreWebApplication.Models
 {
@@ -18,6 +17,10 @@ namespace EslCoreWebApplication.Models
         ProductsTableEditable = 1,
         ProductsTable = 2,
         LinksTable = 3,
+        // The names the table contents view checks: the editable products table (link, edit and
+        // delete per row, add row) and the links table (change MAC, relink, unlink).
+        TableWithControls = ProductsTableEditable,
+        TableWithLinkControls = LinksTable,
     }
 
     /// <summary>
