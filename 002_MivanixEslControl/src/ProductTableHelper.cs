@@ -311,7 +311,7 @@ namespace Mivanix.EslControl
 
         /// <summary>
         /// A value in the type of a product column: null or DBNull give DBNull, text is read in
-        /// invariant culture (decimals as EslService.TryParseProductDecimal reads them). Throws
+        /// invariant culture (decimal, double and float as EslService.TryParseProductDecimal reads them). Throws
         /// FormatException on a value the type cannot hold.
         /// </summary>
         public static object ConvertProductValue(object value, Type type)
@@ -327,9 +327,10 @@ namespace Mivanix.EslControl
                 {
                     return DBNull.Value;
                 }
-                if (type == typeof(decimal))
+                if (type == typeof(decimal) || type == typeof(double) || type == typeof(float))
                 {
-                    return EslService.TryParseProductDecimal(text, ref number) ? number : throw new FormatException("'" + text + "' is not a number.");
+                    return EslService.TryParseProductDecimal(text, ref number) ? Convert.ChangeType(number, type, CultureInfo.InvariantCulture)
+                        : throw new FormatException("'" + text + "' is not a number.");
                 }
             }
             try
@@ -394,10 +395,10 @@ namespace Mivanix.EslControl
             transaction.Commit();
         }
 
-        private static string ToJson(DataRow row, DataRowVersion version, IEnumerable<DataColumn> columns)
+        private static string ToJson(DataRow row)
         {
-            return row == null ? null : JsonSerializer.Serialize(columns.ToDictionary(c => c.ColumnName,
-                c => row[c, version] == DBNull.Value ? null : Convert.ToString(row[c, version], CultureInfo.InvariantCulture)));
+            return row == null ? null : JsonSerializer.Serialize(row.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName,
+                c => row[c] == DBNull.Value ? null : Convert.ToString(row[c], CultureInfo.InvariantCulture)));
         }
 
         private static void CreateLocalChangesTable()
@@ -414,18 +415,17 @@ namespace Mivanix.EslControl
         private static void StoreLocalChanges(DataTable products, List<(DataRow Current, object[] Values, DataRowState State)> plan)
         {
             CreateLocalChangesTable();
-            DataColumn[] columns = products.Columns.Cast<DataColumn>().ToArray();
             foreach (var (current, values, state) in plan)
             {
                 object[] keyValues = current != null ? products.PrimaryKey.Select(c => current[c]).ToArray() : products.PrimaryKey.Select(c => values[c.Ordinal]).ToArray();
                 string key = JsonSerializer.Serialize(keyValues.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)));
                 DataTable earlier = DatabaseHelper.Query("SELECT SHADOW FROM " + LocalChangesTable + " WHERE PRODUCTKEY = @p0", key);
-                object shadow = earlier.Rows.Count > 0 ? earlier.Rows[0][0] : (object)ToJson(current, DataRowVersion.Current, columns) ?? DBNull.Value;
+                object shadow = earlier.Rows.Count > 0 ? earlier.Rows[0][0] : (object)ToJson(current) ?? DBNull.Value;
                 string rowData = null;
                 if (state != DataRowState.Deleted)
                 {
                     DataTable stage = products.Clone();
-                    rowData = ToJson(stage.Rows.Add(values), DataRowVersion.Current, columns);
+                    rowData = ToJson(stage.Rows.Add(values));
                 }
                 DatabaseHelper.ExecuteNonQuery("DELETE FROM " + LocalChangesTable + " WHERE PRODUCTKEY = @p0", key);
                 DatabaseHelper.ExecuteNonQuery("INSERT INTO " + LocalChangesTable + " (PRODUCTKEY, CHANGE, ROWDATA, SHADOW) VALUES (@p0, @p1, @p2, @p3)",
@@ -456,7 +456,7 @@ namespace Mivanix.EslControl
                     continue;
                 }
                 DataRow current = products.Rows.Find(products.PrimaryKey.Select((c, i) => ConvertProductValue(keyText[i], c.DataType)).ToArray());
-                if (reload && mode == OverwriteLocalChanges.IfChanged && ToJson(current, DataRowVersion.Current, columns) != (change["SHADOW"] as string))
+                if (reload && mode == OverwriteLocalChanges.IfChanged && ToJson(current) != (change["SHADOW"] as string))
                 {
                     DatabaseHelper.ExecuteNonQuery("DELETE FROM " + LocalChangesTable + " WHERE PRODUCTKEY = @p0", change["PRODUCTKEY"]);
                     continue;
