@@ -20,6 +20,7 @@ namespace EslCoreWebApplication.Models
             Headers = table?.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray() ?? Array.Empty<string>();
             KeyColumn = table == null ? Array.Empty<int>() : table.PrimaryKey.Length > 0 ? table.PrimaryKey.Select(c => c.Ordinal).ToArray()
                 : Mivanix.EslControl.DatabaseSettings.Default.Settings.Data.PrimaryKey.Select(k => table.Columns.IndexOf(k)).Where(i => i >= 0).ToArray();
+            Datarows = new List<object[]>();
             if (table == null)
             {
                 return;
@@ -77,7 +78,7 @@ namespace EslCoreWebApplication.Models
         /// <summary>The positions of the key columns (of the primary key, else of the configured product key).</summary>
         public int[] KeyColumn { get; }
 
-        /// <summary>The rows of this page; null when no table was given.</summary>
+        /// <summary>The rows of this page (none without a table).</summary>
         public List<object[]> Datarows { get; }
 
         /// <summary>Per row of the page, whether it is shown highlighted.</summary>
