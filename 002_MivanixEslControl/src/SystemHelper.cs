@@ -1,9 +1,12 @@
+using System.Data;
 using System.Diagnostics;
+using Mivanix.EslSecurity;
 
 namespace Mivanix.EslControl
 {
     /// <summary>
-    /// The operating system around the server: its clock.
+    /// The operating system around the server: its clock, the EBS-50 system scripts, the system
+    /// rights of a user.
     /// </summary>
     public static class SystemHelper
     {
@@ -12,6 +15,70 @@ namespace Mivanix.EslControl
         /// Mivanix.EslControl.BleOnly (runtimeconfig configProperties).
         /// </summary>
         public static bool IsBleOnly { get; } = AppContext.TryGetSwitch("Mivanix.EslControl.BleOnly", out bool bleOnly) && bleOnly;
+
+        /// <summary>
+        /// True when the server runs on an EBS-50 (its radio configuration file is there).
+        /// </summary>
+        public static bool HostedOnEBS50
+        {
+            get { return EslNetworkController.RunsOnEbs50; }
+        }
+
+        /// <summary>
+        /// The folder of the EBS-50 system scripts: EWS_SYSTEM_SCRIPTS_DIR, else the device's own.
+        /// </summary>
+        public static string SystemScriptsFolder
+        {
+            get
+            {
+                string folder = Environment.GetEnvironmentVariable("EWS_SYSTEM_SCRIPTS_DIR");
+                return string.IsNullOrWhiteSpace(folder) ? "/home/root/system_scripts" : folder;
+            }
+        }
+
+        /// <summary>
+        /// Runs a command line with bash, the system scripts folder first on the PATH, and returns
+        /// what it printed; empty when bash cannot be started. A failing command is logged.
+        /// </summary>
+        public static string ExecuteBashCommand(string command)
+        {
+            var info = new ProcessStartInfo("/bin/bash") { RedirectStandardOutput = true, RedirectStandardError = true };
+            info.ArgumentList.Add("-c");
+            info.ArgumentList.Add(command);
+            info.Environment["PATH"] = SystemScriptsFolder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            try
+            {
+                using Process process = Process.Start(info);
+                Task<string> errors = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    EslController.LogException(command + " failed (" + process.ExitCode + "): " + errors.Result);
+                }
+                return output;
+            }
+            catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or InvalidOperationException)
+            {
+                EslController.LogException(command + " failed: " + ex.Message);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Fills the system rights of a user from the user's role: viewing and changing the
+        /// application settings, the system settings, the firmware update. On premises every right
+        /// is granted while there are no accounts to check, as the page filters do.
+        /// </summary>
+        public static void GetSystemSettingsPermissionsForCurrentUser(string user, SystemPermissions permissions)
+        {
+            bool noAccounts = !DeploymentProfile.IsCloud && TableHelper.Users.Rows.Count == 0;
+            DataRow role = PermissionHelper.GetUserRole(user);
+            permissions.ViewGlobalSettingsPermission = noAccounts || PermissionHelper.HasPermissions(role, Permission.AccessServer);
+            permissions.ChangeGlobalSettingsPermission = noAccounts || PermissionHelper.HasPermissions(role, Permission.Settings_Application);
+            permissions.SystemSettingsPermission = noAccounts || PermissionHelper.HasPermissions(role, Permission.SystemSettings);
+            permissions.FirmwareUpdatePermission = noAccounts || PermissionHelper.HasPermissions(role, Permission.SystemFirmwareUpdate);
+        }
 
         /// <summary>
         /// True while the clock has never been set (a device without battery-backed clock starts in 1970).

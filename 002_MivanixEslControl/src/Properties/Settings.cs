@@ -126,6 +126,9 @@ namespace Mivanix.EslControl.Properties
         /// <summary>The software update server.</summary>
         public string SoftwareDownloadRoot { get; set; } = "http://127.0.0.1:8081/";
 
+        /// <summary>The licence registration tool, which verifies activation codes and hands out licences.</summary>
+        public string LicenseRegistrationToolUrl { get; set; } = "http://127.0.0.1:8082/";
+
         public bool SoftwareVersionMidnightCheckEnabled { get; set; }
 
         public bool SoftwareAutomaticDownloadEnabled { get; set; }
