@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Advanced_DashboardSettings), @"mvc.1.0.view", @"/Views/Advanced/DashboardSettings.cshtml")]
 
 namespace AspNetCore
 {
@@ -8,12 +9,11 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 2 "/Applications/CISServer/Mivanix.EslControl.Web/Views/_ViewImports.cshtml"
-    using EslNetworkController;
+    using Mivanix.EslControl;
 
     #line default
     #line hidden
     #line 3 "/Applications/CISServer/Mivanix.EslControl.Web/Views/_ViewImports.cshtml"
-    using EslController;
 
     #line default
     #line hidden

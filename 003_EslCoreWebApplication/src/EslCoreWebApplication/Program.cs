@@ -87,6 +87,8 @@ namespace EslCoreWebApplication
         {
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
+            // Attaches the midnight software version check (SystemUpdateHelper's static constructor).
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SystemUpdateHelper).TypeHandle);
 
             app.UseHttpContext();
             app.UseMiddleware<RequestExceptionLoggingMiddleware>();

@@ -100,10 +100,10 @@ namespace EslCoreWebApplication.Controllers
 		{
 			foreach (var setting in lists)
 			{
-				// Keys that match no Settings property are skipped silently.
+				// Keys that match no Settings property, or a hidden one, are skipped silently.
 				var settingsProperty = Settings.Default.GetType().GetProperty(setting.Key);
 
-				if (settingsProperty != null)
+				if (settingsProperty != null && !SettingsManager.HiddenSettings.Contains(setting.Key))
 				{
 					// Scalar settings take only the first posted value, cast to the property type.
 					// Collection settings take every posted value as a StringCollection.
