@@ -3,6 +3,7 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace HttpStandIns
@@ -33,6 +34,12 @@ namespace HttpStandIns
         }
 
         protected abstract void Configure(WebApplication app);
+
+        /// <summary>Blocks until the server is told to stop (Ctrl+C, SIGTERM).</summary>
+        public void WaitForShutdown()
+        {
+            _app.WaitForShutdown();
+        }
 
         public void Dispose()
         {
