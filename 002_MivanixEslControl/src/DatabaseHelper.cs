@@ -57,6 +57,7 @@ namespace Mivanix.EslControl
                 "ROLE TEXT, IMG BLOB, APIKEYHASH TEXT, STATUS TEXT, LANGUAGE TEXT, AUTOUPDATE INTEGER, COLORBLIND INTEGER)");
             ExecuteNonQuery("CREATE TABLE IF NOT EXISTS ROLES (ROLE TEXT NOT NULL PRIMARY KEY COLLATE NOCASE, HIERARCHY INTEGER NOT NULL DEFAULT 0)");
             LogTableHelper.CreateLogTables();
+            CalendarTableHelper.CreateTable();
             DataTable roles = Query("SELECT * FROM ROLES");
             foreach (string permission in Enum.GetValues<Permission>().Distinct().Select(p => p.ToString()).Where(p => !roles.Columns.Contains(p)))
             {

@@ -25,6 +25,9 @@ namespace Mivanix.EslControl
             get { return LogTableHelper.LoggingConnectionOK && _roles != null ? _roles : Disconnected("Roles", "ROLE", "HIERARCHY"); }
         }
 
+        /// <summary>The iCalendar feeds (CalendarTableHelper); null while the logging connection is down.</summary>
+        public static DataTable ICalendarData => CalendarTableHelper.Data;
+
         /// <summary>The product table read from the data source, keyed by the configured key columns; null before the first read.</summary>
         public static DataTable Products { get; internal set; }
 

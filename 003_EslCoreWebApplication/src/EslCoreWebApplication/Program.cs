@@ -78,6 +78,7 @@ namespace EslCoreWebApplication
         {
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
+            Controllers.CalendarCommController.Start();
 
             app.UseMiddleware<RequestExceptionLoggingMiddleware>();
             app.UseExceptionHandler("/Home/Error");
