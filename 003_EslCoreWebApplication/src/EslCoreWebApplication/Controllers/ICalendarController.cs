@@ -296,11 +296,11 @@ namespace EslCoreWebApplication.Controllers
         private static CalendarEvent GetFirstEventForPreview(Ical.Net.Calendar previewCalendar, TimeSpan requestedLookAhead, out string errorMessage)
         {
             errorMessage = string.Empty;
-            Ical.Net.DataTypes.CalDateTime start = new(DateTime.Now);
+            Ical.Net.DataTypes.CalDateTime start = new(DateTime.UtcNow);
             // First pass: only occurrences starting between now and now plus the requested
             // lookahead. GetOccurrences gives no ordering we rely on, so each pass filters and
             // sorts by start time itself.
-            var occurrences = previewCalendar.GetOccurrences(start).TakeWhileBefore(new Ical.Net.DataTypes.CalDateTime(DateTime.Now.Add(requestedLookAhead))).ToArray();
+            var occurrences = previewCalendar.GetOccurrences(start).TakeWhileBefore(new Ical.Net.DataTypes.CalDateTime(DateTime.UtcNow.Add(requestedLookAhead))).ToArray();
             if (occurrences.Length > 0)
             {
                 Ical.Net.DataTypes.Occurrence[] sortedOccurrences = occurrences.Where(e => e.Source is CalendarEvent).OrderBy(p => p.Period.StartTime).ToArray();
@@ -317,7 +317,7 @@ namespace EslCoreWebApplication.Controllers
                 }
             }
             //Getting events from the requested calendar, outside the look ahead; for preview purposes
-            occurrences = previewCalendar.GetOccurrences(start).TakeWhileBefore(new Ical.Net.DataTypes.CalDateTime(DateTime.Now.AddYears(1))).ToArray();
+            occurrences = previewCalendar.GetOccurrences(start).TakeWhileBefore(new Ical.Net.DataTypes.CalDateTime(DateTime.UtcNow.AddYears(1))).ToArray();
             if (occurrences.Length > 0)
             {
                 Ical.Net.DataTypes.Occurrence[] sortedOccurrences = occurrences.Where(e => e.Source is CalendarEvent).OrderBy(p => p.Period.StartTime).ToArray();
@@ -331,7 +331,7 @@ namespace EslCoreWebApplication.Controllers
                 }
             }
             //We don't have anything ahead, so lets check the past then.
-            occurrences = previewCalendar.GetOccurrences(new Ical.Net.DataTypes.CalDateTime(DateTime.Now.AddYears(-1))).TakeWhileBefore(start).ToArray();
+            occurrences = previewCalendar.GetOccurrences(new Ical.Net.DataTypes.CalDateTime(DateTime.UtcNow.AddYears(-1))).TakeWhileBefore(start).ToArray();
             if (occurrences.Length > 0)
             {
                 Ical.Net.DataTypes.Occurrence[] sortedOccurrences = occurrences.Where(e => e.Source is CalendarEvent).OrderBy(p => p.Period.StartTime).ToArray();
@@ -356,8 +356,8 @@ namespace EslCoreWebApplication.Controllers
                 Uid = "DEADBEEFDEADBEEFDEADBEEFDEADBEEF",
                 Location = "N/A",
                 Summary = "No appointments available between",
-                Start = new Ical.Net.DataTypes.CalDateTime(DateTime.Now.AddYears(-1)),
-                End = new Ical.Net.DataTypes.CalDateTime(DateTime.Now.AddYears(1))
+                Start = new Ical.Net.DataTypes.CalDateTime(DateTime.UtcNow.AddYears(-1)),
+                End = new Ical.Net.DataTypes.CalDateTime(DateTime.UtcNow.AddYears(1))
             };
 
             return fallbackEvent;
