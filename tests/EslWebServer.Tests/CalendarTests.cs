@@ -78,6 +78,7 @@ namespace EslWebServer.Tests
             string preview = await (await admin.PostAsync("/ICalendar/Create", Form(Fields("Room", feed.Url)))).Content.ReadAsStringAsync();
             Assert.Contains("Standup", preview);
             Assert.DoesNotContain("NOTE", preview);
+            Assert.Matches(" - [^<]+<br", preview);
             Assert.Contains(feed.Url, await (await admin.PostAsync("/ICalendar/CreateFinish", Form(Fields("Room", feed.Url)))).Content.ReadAsStringAsync());
 
             DataRow row = await AddCalendar(admin, "Room", feed.Url);

@@ -312,7 +312,7 @@ namespace EslCoreWebApplication.Controllers
                     // preview show this occurrence's times. The event object in the downloaded
                     // calendar is changed in place.
                     calendarEvent.Start = sortedOccurrences[0].Period.StartTime;
-                    calendarEvent.End = sortedOccurrences[0].Period.EndTime;
+                    calendarEvent.End = sortedOccurrences[0].Period.EffectiveEndTime;
                     return calendarEvent;
                 }
             }
@@ -326,7 +326,7 @@ namespace EslCoreWebApplication.Controllers
                     errorMessage = "NOTE: this event is not in the requested lookahead period, but beyond that.";
                     CalendarEvent calendarEvent = (CalendarEvent)sortedOccurrences[0].Source!;
                     calendarEvent.Start = sortedOccurrences[0].Period.StartTime;
-                    calendarEvent.End = sortedOccurrences[0].Period.EndTime;
+                    calendarEvent.End = sortedOccurrences[0].Period.EffectiveEndTime;
                     return calendarEvent;
                 }
             }
@@ -340,7 +340,7 @@ namespace EslCoreWebApplication.Controllers
                     errorMessage = "NOTE: this is not an upcoming event, but one from the past.";
                     CalendarEvent calendarEvent = (CalendarEvent)sortedOccurrences[0].Source!;
                     calendarEvent.Start = sortedOccurrences[0].Period.StartTime;
-                    calendarEvent.End = sortedOccurrences[0].Period.EndTime;
+                    calendarEvent.End = sortedOccurrences[0].Period.EffectiveEndTime;
                     return calendarEvent;
                 }
             }
