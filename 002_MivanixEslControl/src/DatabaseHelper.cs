@@ -67,6 +67,7 @@ namespace Mivanix.EslControl
             {
                 SeedRoles();
             }
+            EventActionHelper.CreateEventActionTable();
             SystemDatabaseOpen = true;
             TableHelper.ReloadAccounts();
         }
