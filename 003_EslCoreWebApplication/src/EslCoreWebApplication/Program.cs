@@ -87,6 +87,7 @@ namespace EslCoreWebApplication
         {
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
+            Controllers.CalendarCommController.Start();
             // Attaches the midnight software version check (SystemUpdateHelper's static constructor).
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SystemUpdateHelper).TypeHandle);
 
