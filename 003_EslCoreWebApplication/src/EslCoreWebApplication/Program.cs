@@ -92,6 +92,9 @@ namespace EslCoreWebApplication
             app.Services.GetRequiredService<ProductsHubMethods>();
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
+            Controllers.CalendarCommController.Start();
+            // Attaches the midnight software version check (SystemUpdateHelper's static constructor).
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SystemUpdateHelper).TypeHandle);
 
             app.UseHttpContext();
             app.UseMiddleware<RequestExceptionLoggingMiddleware>();
