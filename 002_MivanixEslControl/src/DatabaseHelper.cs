@@ -71,8 +71,10 @@ namespace Mivanix.EslControl
                 SeedRoles();
             }
             EventActionHelper.CreateEventActionTable();
+            LinkTableHelper.CreateTable();
             SystemDatabaseOpen = true;
             TableHelper.ReloadAccounts();
+            LinkTableHelper.ReloadLinks(true);
         }
 
         /// <summary>

@@ -45,6 +45,13 @@ namespace Mivanix.EslControl
             }
         }
 
+        /// <summary>Reads the link table anew (null when it cannot be read) and returns it.</summary>
+        internal static DataTable ReloadLinks()
+        {
+            string table = DatabaseSettings.Default.Settings.Tables.Link;
+            return _links = LinkTableHelper.LinkStagingAndTriggersOK ? Load(table, table, null) : null;
+        }
+
         internal static void ReloadAccounts()
         {
             _users = Load(DatabaseHelper.UsersTable, "Users", "USER");

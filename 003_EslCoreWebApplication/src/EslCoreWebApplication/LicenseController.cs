@@ -21,6 +21,11 @@ namespace EslCoreWebApplication
         private const int UnlicensedEbsCount = 0;
 
         /// <summary>
+        /// Monochrome labels (up to 296 pixels wide) and colour labels an unlicensed system may link.
+        /// </summary>
+        private const int UnlicensedEslCount = 0;
+
+        /// <summary>
         /// 11 or 22 characters, without the look-alikes 0, O, I and l.
         /// </summary>
         private static readonly Regex ActivationCodePattern = new Regex("^(?:[a-km-zA-HJ-NP-Z1-9]{11}|[a-km-zA-HJ-NP-Z1-9]{22})$");
@@ -52,6 +57,23 @@ namespace EslCoreWebApplication
         public static bool LicenseEBSLimitReached()
         {
             return EslNetworkController.BaseStations.Count >= UnlicensedEbsCount;
+        }
+
+        /// <summary>
+        /// True when the new links (labels not linked yet), added to the labels the link table
+        /// holds, pass the licence's limit of monochrome or of colour labels.
+        /// </summary>
+        public static bool LicenseESLLimitReached(System.Data.DataTable links, int newMonochrome, int newColor)
+        {
+            int monochrome = 0, color = 0;
+            foreach (string mac in links?.Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToString(r[2])).Distinct() ?? Enumerable.Empty<string>())
+            {
+                if (EslNetworkController.EslVariantByAddress(new MAC_Address(mac)).Width > 296)
+                    color++;
+                else
+                    monochrome++;
+            }
+            return newMonochrome > 0 && monochrome + newMonochrome > UnlicensedEslCount || newColor > 0 && color + newColor > UnlicensedEslCount;
         }
 
         /// <summary>

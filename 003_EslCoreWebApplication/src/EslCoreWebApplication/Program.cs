@@ -62,6 +62,8 @@ namespace EslCoreWebApplication
             services.AddSingleton<ChangeEpochStore>();
             services.AddSingleton<ProductsHubMethods>();
             services.AddScoped<ProductsCsvUploadService>();
+            services.AddSingleton<LinksHubMethods>();
+            services.AddScoped<LinksCsvUploadService>();
             services.AddSingleton(_ => new DeploymentAdminAuthentication());
             services.AddSingleton<DeploymentAdminBootstrap>();
             services.AddSingleton<IEwsRequestAuthenticator, EwsRequestAuthenticator>();
@@ -90,6 +92,9 @@ namespace EslCoreWebApplication
         {
             // Product changes reach the SSE clients and the change epochs from the first reading on.
             app.Services.GetRequiredService<ProductsHubMethods>();
+            app.Services.GetRequiredService<LinksHubMethods>();
+            // New links in the library's API service count against the licence's label limit.
+            Mivanix.EslControl.EslService.SetEslLimitCheck(LicenseController.LicenseESLLimitReached);
             // Starts the controller at once instead of at the first request.
             app.Services.GetRequiredService<EslControllerInitializerSingleton>();
             Controllers.CalendarCommController.Start();
