@@ -1,5 +1,7 @@
 using System.Data;
 using System.Diagnostics;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using Mivanix.EslSecurity;
 
 namespace Mivanix.EslControl
@@ -78,6 +80,30 @@ namespace Mivanix.EslControl
             permissions.ChangeGlobalSettingsPermission = noAccounts || PermissionHelper.HasPermissions(role, Permission.Settings_Application);
             permissions.SystemSettingsPermission = noAccounts || PermissionHelper.HasPermissions(role, Permission.SystemSettings);
             permissions.FirmwareUpdatePermission = noAccounts || PermissionHelper.HasPermissions(role, Permission.SystemFirmwareUpdate);
+        }
+
+        /// <summary>
+        /// The IPv4 address of the first working Ethernet adapter; empty without one.
+        /// </summary>
+        public static string GetIPAddress()
+        {
+            return FirstIPv4(n => n.NetworkInterfaceType == NetworkInterfaceType.Ethernet);
+        }
+
+        /// <summary>
+        /// The IPv4 address of the OpenVPN tunnel (tun/tap adapter); empty while no tunnel is up.
+        /// </summary>
+        public static string GetVPNIPAddress()
+        {
+            return FirstIPv4(n => n.NetworkInterfaceType is NetworkInterfaceType.Tunnel or NetworkInterfaceType.Ppp
+                || n.Name.StartsWith("tun", StringComparison.Ordinal) || n.Name.StartsWith("tap", StringComparison.Ordinal));
+        }
+
+        private static string FirstIPv4(Func<NetworkInterface, bool> adapter)
+        {
+            return NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up && adapter(n))
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses)
+                .Select(a => a.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString() ?? string.Empty;
         }
 
         /// <summary>

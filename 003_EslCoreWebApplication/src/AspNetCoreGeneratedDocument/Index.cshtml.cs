@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using EslControl = Mivanix.EslControl;
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Cloud_Index), @"mvc.1.0.view", @"/Views/Cloud/Index.cshtml")]
 
 namespace AspNetCoreGeneratedDocument
 {

@@ -47,6 +47,15 @@ namespace EslCoreWebApplication
         public static string LicenseString { get; private set; } = "Unlicensed";
 
         /// <summary>
+        /// Days the licence has left. No licence verifies here (see Accept), so the system is
+        /// unlicensed and has none.
+        /// </summary>
+        public static int DaysUntilExpiry
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
         /// True when no further base station may be connected.
         /// </summary>
         public static bool LicenseEBSLimitReached()
