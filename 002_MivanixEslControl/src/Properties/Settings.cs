@@ -108,8 +108,8 @@ namespace Mivanix.EslControl.Properties
         /// <summary>A TemplateHelper.IntervalUnits name.</summary>
         public string TemplatesSFTPIntervalUnit { get; set; } = "";
 
-        /// <summary>The Cloud Dashboard; empty until one is set up.</summary>
-        public string CloudEndpoint { get; set; } = "";
+        /// <summary>The Cloud Dashboard (linked on the Cloud page); empty once its settings are removed.</summary>
+        public string CloudEndpoint { get; set; } = "http://127.0.0.1:8083/";
 
         public bool CloudActive { get; set; }
 

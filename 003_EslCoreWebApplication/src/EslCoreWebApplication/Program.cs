@@ -115,6 +115,8 @@ namespace EslCoreWebApplication
             app.UseMiddleware<EslControllerInitializerMiddleware>();
             app.UseMiddleware<AuthenticationMiddleware>();
             app.UseRateLimiter();
+            // Starts the cloud posting thread (once the controller is up and CloudActive is set).
+            app.UseCloudPosting();
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
             app.MapHub<UserHub>("/userHub");
             app.MapHub<DashboardHub>("/dashboardHub");
