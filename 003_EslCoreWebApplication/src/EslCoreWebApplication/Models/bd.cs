@@ -1,3 +1,4 @@
+#pragma warning disable CS8981 // the callers name the class in lower case
 namespace EslCoreWebApplication.Models
 {
     /// <summary>
