@@ -113,7 +113,11 @@ namespace Mivanix.EslControl
         private static void WriteLog(string kind, string message, string user = null, string action = null)
         {
             DateTime now = DateTime.Now;
-            LogTableHelper.WriteLog(now, kind, user, action ?? message);
+            // The log table takes messages and exceptions only while their logging is switched on.
+            if (user != null || (kind == "MESSAGE" ? Config.LogMessages : Config.LogExceptions))
+            {
+                LogTableHelper.WriteLog(now, kind, user, action ?? message);
+            }
             string line = now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + kind + "] " + message;
             if (Verbose)
             {

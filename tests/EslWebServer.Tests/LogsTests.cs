@@ -40,8 +40,9 @@ namespace EslWebServer.Tests
         {
             using AppFactory factory = new();
             await factory.WaitForBootAsync();
-            EslController.LogMessage("Price 50% OFF");
-            EslController.LogMessage("500 offers");
+            EslController.LogException("Price 50% OFF");
+            EslController.LogException("500 offers");
+            EslController.LogMessage("50% off, but message logging is switched off");
             int pageNr = 0, perPage = 10;
 
             var found = LogTableHelper.GetLog("LogMessages", 0, true, ref pageNr, ref perPage, out int items, out _, "50% off", -1);
