@@ -1,5 +1,6 @@
 using System.Data;
 using System.Diagnostics;
+using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using Mivanix.EslSecurity;
@@ -65,6 +66,88 @@ namespace Mivanix.EslControl
                 EslController.LogException(command + " failed: " + ex.Message);
                 return string.Empty;
             }
+        }
+
+        /// <summary>
+        /// Runs a command line as ExecuteBashCommand does; true when it exits with 0. The output is
+        /// what it printed, with its error text when it fails.
+        /// </summary>
+        public static bool TryExecuteBashCommand(string command, out string output)
+        {
+            var info = new ProcessStartInfo("/bin/bash") { RedirectStandardOutput = true, RedirectStandardError = true };
+            info.ArgumentList.Add("-c");
+            info.ArgumentList.Add(command);
+            info.Environment["PATH"] = SystemScriptsFolder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            try
+            {
+                using Process process = Process.Start(info);
+                Task<string> errors = process.StandardError.ReadToEndAsync();
+                output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode == 0)
+                {
+                    return true;
+                }
+                output = (output + errors.Result).Trim();
+                if (output.Length == 0)
+                {
+                    output = command + " failed (" + process.ExitCode + ")";
+                }
+            }
+            catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or InvalidOperationException)
+            {
+                output = ex.Message;
+            }
+            EslController.LogException(command + " failed: " + output);
+            return false;
+        }
+
+        /// <summary>
+        /// The number of leading one bits of a subnet mask (255.255.255.0 gives 24); -1 for a mask
+        /// that is no IPv4 address.
+        /// </summary>
+        public static int GetSubnetmaskBits(string subnetMask)
+        {
+            return IPAddress.TryParse(subnetMask, out IPAddress mask) && mask.AddressFamily == AddressFamily.InterNetwork
+                ? System.Numerics.BitOperations.PopCount(ToUInt(mask)) : -1;
+        }
+
+        /// <summary>
+        /// True when the first IPv4 address is at most the second (compared as numbers).
+        /// </summary>
+        public static bool CheckIPSmallerEqual(string first, string second)
+        {
+            return IPAddress.TryParse(first, out IPAddress a) && IPAddress.TryParse(second, out IPAddress b) && ToUInt(a) <= ToUInt(b);
+        }
+
+        /// <summary>
+        /// True when both IPv4 addresses are in the same subnet of the mask.
+        /// </summary>
+        public static bool IPsLieInSameSubnet(string first, string second, string subnetMask)
+        {
+            return IPAddress.TryParse(first, out IPAddress a) && IPAddress.TryParse(second, out IPAddress b) && IPAddress.TryParse(subnetMask, out IPAddress m)
+                && (ToUInt(a) & ToUInt(m)) == (ToUInt(b) & ToUInt(m));
+        }
+
+        private static uint ToUInt(IPAddress address)
+        {
+            return System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(address.MapToIPv4().GetAddressBytes());
+        }
+
+        /// <summary>
+        /// The block device of the first USB stick (partition when it has one, e.g. sda1); null
+        /// without a stick.
+        /// </summary>
+        public static string GetUsbDeviceName()
+        {
+            const string byId = "/dev/disk/by-id";
+            if (!Directory.Exists(byId))
+            {
+                return null;
+            }
+            string[] links = Directory.GetFiles(byId, "usb-*").OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            string link = links.FirstOrDefault(f => f.Contains("-part", StringComparison.Ordinal)) ?? links.FirstOrDefault();
+            return link == null ? null : Path.GetFileName(new FileInfo(link).ResolveLinkTarget(true)?.FullName ?? link);
         }
 
         /// <summary>

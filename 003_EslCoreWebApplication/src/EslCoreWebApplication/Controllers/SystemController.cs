@@ -6,8 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using EslControl.EslNetworkController.SignalRHubs;
-using EslControl.EslNetworkController;
 using EslCoreWebApplication.General;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
