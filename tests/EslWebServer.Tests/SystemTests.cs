@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using System.Net;
 using System.Text.Json;
+using EslCoreWebApplication.Models;
+using HttpStandIns;
 using Mivanix.EslControl;
 using Mivanix.EslControl.Properties;
 using static EslWebServer.Tests.AppFactory;
@@ -248,6 +250,34 @@ namespace EslWebServer.Tests
             {
                 Directory.Delete("/etc/openvpn", true);
             }
+        }
+
+        [Fact]
+        public async Task RemoteAccessTunnelStartsOnlyWithAReachableServerAndAFreeName()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            using Ebs50 ebs50 = new(factory);
+            using TunnelServer tunnel = new();
+            tunnel.Start(0);
+            tunnel.Taken.Add("taken");
+
+            HttpResponseMessage unreachable = await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", "http://127.0.0.1:9/"), ("SystemName", "shop-7")));
+            Assert.Contains("No connection", await unreachable.Content.ReadAsStringAsync());
+            HttpResponseMessage taken = await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", tunnel.Root), ("SystemName", "taken")));
+            Assert.Equal((HttpStatusCode.BadRequest, "Requested system name cannot be used: The name taken is in use."), (taken.StatusCode, await taken.Content.ReadAsStringAsync()));
+            Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", tunnel.Root), ("SystemName", "no name")))).StatusCode);
+            Assert.Equal("false", await admin.GetStringAsync("/System/IsRemoteAccessRunning"));
+
+            HttpResponseMessage started = await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", tunnel.Root), ("SystemName", "shop-7")));
+            Assert.Equal(HttpStatusCode.Redirect, started.StatusCode);
+            Assert.Equal(("active", "true"), (ebs50.State("balancer"), await admin.GetStringAsync("/System/IsRemoteAccessRunning")));
+            var model = new RemoteAccessModel();
+            model.PrefillModel();
+            Assert.Equal((tunnel.Root, "shop-7"), (model.TunnelServerUrl, model.SystemName));
+
+            Assert.Equal(HttpStatusCode.Redirect, (await admin.PostAsync("/System/StopRemoteAccess", null)).StatusCode);
+            Assert.Equal("inactive", ebs50.State("balancer"));
         }
     }
 }
