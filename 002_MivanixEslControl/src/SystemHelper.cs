@@ -27,6 +27,9 @@ namespace Mivanix.EslControl
             get { return EslNetworkController.RunsOnEbs50; }
         }
 
+        /// <summary>True while a backup from USB is being imported.</summary>
+        public static bool ImportIsBusy { get; set; }
+
         /// <summary>
         /// The folder of the EBS-50 system scripts: EWS_SYSTEM_SCRIPTS_DIR, else the device's own.
         /// </summary>

@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Backup_Index), @"mvc.1.0.view", @"/Views/Backup/Index.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCoreGeneratedDocument
@@ -10,21 +11,19 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 #nullable restore
 #line 1 "/Views/Backup/Index.cshtml"
-using EslCoreWebApplication.Helpers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 2 "/Views/Backup/Index.cshtml"
-using EslCoreWebApplication.General.Validation;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 3 "/Views/Backup/Index.cshtml"
-using Mivanix.EslControl.ImportExportHelper;
+using static Mivanix.EslControl.ImportExportHelper;
 
 #line default
 #line hidden
@@ -807,9 +806,9 @@ WriteAttributeValue("", 13781, Url.Action("ConnectSFTP", "Backup"), 13781, 36, f
                 ""importSystemSpecificSettings"": $(""#importSystemSpecificSettingsFromUsbCheckbox"").is("":checked"")
             },
             success: function (result) {
-                if (String(result.Success) == ""true"") {
+                if (String(result.success) == ""true"") {
                     var response = ""Successfully imported back-up."";
-                    if (String(result.RestartRequired) == ""true"") {
+                    if (String(result.restartingApplication) == ""true"") {
                         $(""#restartSectionUsb"").attr(""hidden"", false);
                         showRestartPrompt(response);
                     }
@@ -846,9 +845,9 @@ WriteAttributeValue("", 13781, Url.Action("ConnectSFTP", "Backup"), 13781, 36, f
                 ""importSystemSpecificSettings"": $(""#importSystemSpecificSettingsFromSftpCheckbox"").is("":checked"")
             },
             success: function (result) {
-                if (String(result.Success) == ""true"") {
+                if (String(result.success) == ""true"") {
                     var response = ""Successfully imported back-up."";
-                    if (String(result.RestartRequired) == ""true"") {
+                    if (String(result.restartingApplication) == ""true"") {
                         showRestartPrompt(response);
                     }
                     else 
@@ -881,7 +880,7 @@ WriteAttributeValue("", 13781, Url.Action("ConnectSFTP", "Backup"), 13781, 36, f
             WriteLiteral(@"',
             headers: { [csrfH]: csrfT },
             success: function (result) {
-                if (String(result.Success) == ""true"") {
+                if (String(result.success) == ""true"") {
                     alert(""Successfully stored back-up."");
                 }
                 else
@@ -948,9 +947,9 @@ WriteAttributeValue("", 13781, Url.Action("ConnectSFTP", "Backup"), 13781, 36, f
                 processData: false,
                 contentType: false,
                 success: function (result) {
-                    if (String(result.Success) == ""true"") {
+                    if (String(result.success) == ""true"") {
                         var response = ""Successfully imported back-up."";
-                        if (String(result.KeyCheckNeeded) == ""true"") {
+                        if (String(result.eslSshKeyFileUsed) == ""true"") {
                             response += ' The import contained one or more SFTP configurations protected with a keyfile. These are not part of the backup for security reasons. Visit <a href=""");
 #nullable restore
 #line 531 "/Views/Backup/Index.cshtml"
@@ -959,7 +958,7 @@ WriteAttributeValue("", 13781, Url.Action("ConnectSFTP", "Backup"), 13781, 36, f
 #line default
 #line hidden
 #nullable disable
-            WriteLiteral("\" class=\"btn btn-outline-primary\">SFTP Servers Status</a> to fix it.\'\r\n                        }\r\n                        if (String(result.RestartRequired) == \"true\") {\r\n                            showRestartPrompt(response);\r\n                        }\r\n                        else {\r\n                        showLogoutPrompt(response + \" User accounts have been reloaded, you will need to log in again\");\r\n                        }\r\n                    }\r\n                    else {\r\n                        showLogoutPrompt(\"The backup import finished with errors. Other sections may have been imported. Please check the log for details. You will need to log in again.\");\r\n                    }\r\n                },\r\n                error: function (xhr) {\r\n                    alert(xhr.responseText);\r\n                }\r\n            })\r\n        }\r\n    }\r\n        \r\n    //Used after importing a backup that installed fonts. Shows a yes-no prompt on whether you want to reload the entire application. On");
+            WriteLiteral("\" class=\"btn btn-outline-primary\">SFTP Servers Status</a> to fix it.\'\r\n                        }\r\n                        if (String(result.restartingApplication) == \"true\") {\r\n                            showRestartPrompt(response);\r\n                        }\r\n                        else {\r\n                        showLogoutPrompt(response + \" User accounts have been reloaded, you will need to log in again\");\r\n                        }\r\n                    }\r\n                    else {\r\n                        showLogoutPrompt(\"The backup import finished with errors. Other sections may have been imported. Please check the log for details. You will need to log in again.\");\r\n                    }\r\n                },\r\n                error: function (xhr) {\r\n                    alert(xhr.responseText);\r\n                }\r\n            })\r\n        }\r\n    }\r\n        \r\n    //Used after importing a backup that installed fonts. Shows a yes-no prompt on whether you want to reload the entire application. On");
             WriteLiteral(" yes, restarts, on no or dismiss, logs you out\r\n    function showRestartPrompt(msg) {\r\n");
 #nullable restore
 #line 550 "/Views/Backup/Index.cshtml"
