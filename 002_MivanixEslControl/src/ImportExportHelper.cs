@@ -41,6 +41,8 @@ namespace Mivanix.EslControl
         public static MemoryStream ExportBackup()
         {
             SettingsManager.Save();
+            SystemSettings.Default.Save();
+            SaveDatabaseSettingsToFile();
             MemoryStream zipStream = new MemoryStream();
             using (ZipArchive zip = new ZipArchive(zipStream, ZipArchiveMode.Create, true))
             {
