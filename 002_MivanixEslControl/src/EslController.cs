@@ -47,6 +47,7 @@ namespace Mivanix.EslControl
                 BootPhase = "Starting base stations";
                 EbsController.Start();
                 EslImageUpdater.Start();
+                ImportExportHelper.StartScheduledBackups();
                 Running = true;
                 BootPhase = "Ready";
                 LogMessage("EWS started, version " + Version);

@@ -16,6 +16,7 @@ namespace Mivanix.EslControl
         private const string KeyEntry = "secrets/settings.key";
         private static readonly object TimerLock = new();
         private static Timer _periodicBackupTimer;
+        private static bool _usbBackupAttached;
 
         /// <summary>The model of the backup page.</summary>
         public class BackUpSettings
@@ -243,6 +244,46 @@ namespace Mivanix.EslControl
                 throw;
             }
             return client;
+        }
+
+        /// <summary>
+        /// At start: the periodic backup to SFTP when enabled, and the daily backup to a USB stick at
+        /// midnight (EBS-50, while DailyBackupToUsb).
+        /// </summary>
+        public static void StartScheduledBackups()
+        {
+            if (Settings.Default.BackupSFTPEnabled && Settings.Default.BackupSFTPIntervalValue > 0
+                && Enum.TryParse(Settings.Default.BackupSFTPIntervalUnit, out TemplateHelper.IntervalUnits unit))
+            {
+                InitPeriodicBackupTimer(Settings.Default.BackupSFTPIntervalValue, unit);
+            }
+            if (SystemHelper.HostedOnEBS50 && !_usbBackupAttached)
+            {
+                _usbBackupAttached = true;
+                EslActionEventWatcher.DailyMidnightEvent += (sender, e, day) => DailyBackupToUsb();
+            }
+        }
+
+        private static void DailyBackupToUsb()
+        {
+            if (!Settings.Default.DailyBackupToUsb || SystemHelper.GetUsbDeviceName() == null)
+            {
+                return;
+            }
+            try
+            {
+                string path = Path.Combine("/mnt", "backup_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zip");
+                using (MemoryStream backup = ExportBackup())
+                using (FileStream file = File.Create(path))
+                {
+                    backup.CopyTo(file);
+                }
+                EslController.LogMessage("Daily backup stored on USB: " + path);
+            }
+            catch (Exception ex)
+            {
+                EslController.LogException("Daily backup to USB failed: " + ex.Message);
+            }
         }
 
         /// <summary>
