@@ -113,6 +113,12 @@ namespace EslCoreWebApplication
                     FileProvider = new PhysicalFileProvider(nodeModules),
                     RequestPath = "/lib",
                 });
+                // The role hierarchy view loads touch-punch from /lib itself.
+                app.UseStaticFiles(new StaticFileOptions
+                {
+                    FileProvider = new PhysicalFileProvider(Path.Combine(nodeModules, "jquery-ui-touch-punch")),
+                    RequestPath = "/lib",
+                });
             }
             app.UseRouting();
             app.UseRequestLocalization();
