@@ -12,6 +12,12 @@ namespace Mivanix.EslControl
         {
         }
 
+        /// <summary>A bare link of a label of this variant, to no product.</summary>
+        public EslLink(EslVariant variant)
+        {
+            Variant = variant;
+        }
+
         public EslLink(string uniqueId, EslVariant variant, MAC_Address mac, string? layer)
         {
             UniqueId = uniqueId;
