@@ -19,6 +19,18 @@ namespace Mivanix.EslControl
         private static readonly Regex Term = new(@"^%(?<field>[^%\s]+)%(?<op><>|=)(?<value>.*?)(?: @(?<seconds>\d{1,9})s)?$", RegexOptions.Singleline);
 
         /// <summary>
+        /// The fields a template condition can test: the calendar table's columns, or the product table's.
+        /// </summary>
+        public static List<string> GetColumns(bool isCalendar)
+        {
+            if (isCalendar)
+            {
+                return new List<string> { "ID", "UID", "NAME", "URL", "LOOKAHEAD", "LASTSYNC", "SYNCERROR", "EVENTS" };
+            }
+            return TableHelper.Products?.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).ToList() ?? new List<string>();
+        }
+
+        /// <summary>
         /// Checks the posted rows (rows without field and value are skipped) and returns one term per row: negative
         /// for "&lt;&gt;", held when it must hold for seconds &gt; 0. Throws ArgumentException on a bad row.
         /// </summary>

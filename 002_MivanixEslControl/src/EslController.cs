@@ -47,6 +47,7 @@ namespace Mivanix.EslControl
                 BootPhase = "Starting base stations";
                 EbsController.Start();
                 EslImageUpdater.Start();
+                EslFileWatcher.Start();
                 Running = true;
                 BootPhase = "Ready";
                 LogMessage("EWS started, version " + Version);
@@ -65,6 +66,7 @@ namespace Mivanix.EslControl
                 EslImageUpdater.Stop();
                 EbsController.Stop();
                 EslDatabaseWatcher.Stop();
+                EslFileWatcher.Stop();
                 SettingsManager.Save();
                 Running = false;
                 BootPhase = "Stopped";

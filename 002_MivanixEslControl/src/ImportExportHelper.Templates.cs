@@ -11,6 +11,32 @@ namespace Mivanix.EslControl
         private static readonly string[] TemplateExtensions = { ".xml", ".json", ".png", ".jpg", ".jpeg", ".bmp", ".gif", ".ttf", ".otf" };
 
         /// <summary>
+        /// The template folder's files (templates, selector, pictures, fonts) as a zip; they are first
+        /// copied into exportDirectory, which the caller removes.
+        /// </summary>
+        public static byte[] ExportTemplates(string exportDirectory)
+        {
+            Directory.CreateDirectory(exportDirectory);
+            string source = Settings.Default.NormalizedTemplateFolder;
+            foreach (string file in Directory.Exists(source) ? Directory.GetFiles(source) : Array.Empty<string>())
+            {
+                if (TemplateExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()))
+                {
+                    File.Copy(file, Path.Combine(exportDirectory, Path.GetFileName(file)), true);
+                }
+            }
+            using var memory = new MemoryStream();
+            ZipFile.CreateFromDirectory(exportDirectory, memory);
+            return memory.ToArray();
+        }
+
+        /// <summary>Writes DatabaseSettings.Default to its file.</summary>
+        public static void SaveDatabaseSettingsToFile()
+        {
+            DatabaseSettings.Default.Save();
+        }
+
+        /// <summary>
         /// Copies the template files of a folder (or zip file, at any depth) into the template folder,
         /// overwriting files of the same name. Returns true when fonts came in (a restart makes them
         /// known); message is empty on success, else it says what was wrong and nothing is copied.

@@ -9,7 +9,7 @@ namespace Mivanix.EslControl
     /// MAC and, while layering is on, Layer ("" is the default layer). Every change reloads
     /// TableHelper.Links and IndexedLinksByMac and is announced through LinkChanged.
     /// </summary>
-    public static class LinkTableHelper
+    public static partial class LinkTableHelper
     {
         public const string LayerColumn = "Layer";
         public static readonly object LinkTableLockObject = new();

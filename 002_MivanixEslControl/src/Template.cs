@@ -1,3 +1,4 @@
+using System.Data;
 using System.Text.Json;
 using Mivanix.EslControl.Properties;
 using SkiaSharp;
@@ -67,14 +68,71 @@ namespace Mivanix.EslControl
         /// <summary>A PNG of the layouts drawn over each other on a white label of the first one's size.</summary>
         public static byte[] Preview(List<EslTemplate> templates, object[] productData = null, EslLink link = null)
         {
-            EslTemplate first = templates?.FirstOrDefault() ?? throw new ArgumentException("No template.");
+            if (templates == null || templates.Count == 0)
+            {
+                throw new ArgumentException("No template.");
+            }
+            return Render(new() { (templates, productData) });
+        }
+
+        /// <summary>
+        /// The layouts for a link: from the first enabled template of the label's variant and the page
+        /// whose condition holds for the product (all terms, or any with OR; "%UNLINKED%" stands for
+        /// the unlinked id), else from the first enabled default template (no condition).
+        /// </summary>
+        public static List<EslTemplate> SelectTemplates(EslLink link, DataRow product, int page = 0)
+        {
+            char? letter = link?.Variant?.DisplayType?.Letter;
+            List<EslTemplate> candidates = InitTemplateSelector().Where(t => t.enabled && t.template.Page == page
+                && (letter == null || t.template.Variant.Contains(letter.Value))).Select(t => t.template).ToList();
+            EslTemplate chosen = candidates.FirstOrDefault(t => t.Condition != null && Holds(t.Condition, product, link))
+                ?? candidates.FirstOrDefault(t => t.Condition == null);
+            return chosen == null ? new List<EslTemplate>() : EslImgLayout.ParseTemplateFile(Path.Combine(Folder, chosen.FileName), product?.ItemArray, link, page);
+        }
+
+        private static bool Holds(string condition, DataRow product, EslLink link)
+        {
+            bool? result = null;
+            foreach ((int logic, string field, int op, string value, int _) in Mivanix.EslControl.Condition.GetSelectionsList(condition))
+            {
+                string actual = product != null && product.Table.Columns.Contains(field) ? Convert.ToString(product[field])
+                    : field.Equals("ID", StringComparison.OrdinalIgnoreCase) ? link?.UniqueId : null;
+                string expected = value == "%UNLINKED%" ? Settings.Default.UnlinkedId : value;
+                bool term = string.Equals(actual, expected, StringComparison.OrdinalIgnoreCase) != (op == 1);
+                result = result == null ? term : logic == 2 ? result.Value || term : result.Value && term;
+            }
+            return result == true;
+        }
+
+        /// <summary>
+        /// The label image of its links: each link's layouts (only those of its layer while layering
+        /// is on) drawn with its product; null when no link has a template.
+        /// </summary>
+        public static byte[] RenderLabel(List<EslLink> links)
+        {
+            var layers = new List<(List<EslTemplate> layouts, object[] data)>();
+            foreach (EslLink link in links)
+            {
+                DataRow product = string.IsNullOrEmpty(link.UniqueId) ? null : ProductTableHelper.GetProductData(link.UniqueId, false, 1, true).FirstOrDefault();
+                List<EslTemplate> layouts = SelectTemplates(link, product).Where(t => !Settings.Default.Layering || t.Layer == (link.Layer ?? "")).ToList();
+                if (layouts.Count > 0)
+                {
+                    layers.Add((layouts, product?.ItemArray));
+                }
+            }
+            return layers.Count == 0 ? null : Render(layers);
+        }
+
+        private static byte[] Render(List<(List<EslTemplate> layouts, object[] data)> layers)
+        {
+            EslTemplate first = layers[0].layouts[0];
             using var bitmap = new SKBitmap(first.Width, first.Height);
             using (var canvas = new SKCanvas(bitmap))
             {
                 canvas.Clear(SKColors.White);
-                foreach (EslTemplate template in templates)
+                foreach ((List<EslTemplate> layouts, object[] data) in layers)
                 {
-                    EslImgLayout.Draw(canvas, template, productData);
+                    layouts.ForEach(t => EslImgLayout.Draw(canvas, t, data));
                 }
             }
             using SKData png = bitmap.Encode(SKEncodedImageFormat.Png, 100);

@@ -7,8 +7,9 @@ using static Mivanix.EslControl.TemplateHelper;
 using Renci.SshNet.Sftp;
 using static Mivanix.EslControl.SftpHelper;
 using System.Data;
-using Mivanix.EslControl.Sessions;
 using Mivanix.EslControl.Properties;
+using Properties = Mivanix.EslControl.Properties;
+using System.IO.Compression;
 
 namespace EslCoreWebApplication.Controllers
 {

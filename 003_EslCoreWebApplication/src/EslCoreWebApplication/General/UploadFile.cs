@@ -26,5 +26,25 @@ namespace EslCoreWebApplication.General
             }
             return path;
         }
+
+        /// <summary>
+        /// Saves the files into a new folder of their own and returns the folder; throws
+        /// ArgumentException when nothing was sent.
+        /// </summary>
+        public static async Task<string> Upload(IFormFileCollection files)
+        {
+            if (files == null || files.Count == 0)
+            {
+                throw new ArgumentException("No file was uploaded.");
+            }
+            string folder = Path.Combine(Settings.GetTempPath(), "Uploads", Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            foreach (IFormFile file in files)
+            {
+                await using FileStream stream = File.Create(Path.Combine(folder, Path.GetFileName(file.FileName)));
+                await file.CopyToAsync(stream);
+            }
+            return folder;
+        }
     }
 }

@@ -1,0 +1,55 @@
+using System.Security.Cryptography;
+
+namespace Mivanix.EslControl
+{
+    public static partial class LinkTableHelper
+    {
+        /// <summary>
+        /// Renders every linked label's image from its links (Template.RenderLabel) and, when it
+        /// changed or with force, stores it in the IMAGES table and hands it to the label if the
+        /// label is known on a base station.
+        /// </summary>
+        public static void UpdateLinks(bool force)
+        {
+            List<List<EslLink>> labels;
+            lock (LinkTableLockObject)
+            {
+                labels = IndexedLinksByMac?.Values.Select(l => l.ToList()).ToList() ?? new();
+            }
+            foreach (List<EslLink> links in labels)
+            {
+                MAC_Address mac = links[0].MAC;
+                try
+                {
+                    byte[] png = Template.RenderLabel(links);
+                    if (png == null)
+                    {
+                        continue;
+                    }
+                    string md5 = Convert.ToHexString(MD5.HashData(png));
+                    lock (ImageTableHelper.ImageTableLockObject)
+                    {
+                        if (!force && ImageTableHelper.GetImageFromDatabase(mac, out var row) && Convert.ToString(row["MD5"]) == md5)
+                        {
+                            continue;
+                        }
+                        DatabaseHelper.ExecuteNonQuery("DELETE FROM IMAGES WHERE MAC = @p0", mac.ToString());
+                        DatabaseHelper.ExecuteNonQuery("INSERT INTO IMAGES (MAC, Image, MD5, IMAGE_ID, TIME) VALUES (@p0, @p1, @p2, 1, @p3)",
+                            mac.ToString(), png, md5, DateTime.Now.ToString("s"));
+                    }
+                    if (EslNetworkController.EslList.TryGetValue(mac.Int64, out EslLabel label) && label is RfEslLabel rf && rf.BaseStation != null)
+                    {
+                        if (rf.AddImage(new EslImage { Id = 1, ImageArray = png, MD5 = md5 }) > 0)
+                        {
+                            rf.StartImageUpdate();
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    EslController.LogException("Image of " + mac + " could not be made: " + ex.Message);
+                }
+            }
+        }
+    }
+}
