@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Template__SFTPDirectorySelector), @"mvc.1.0.view", @"/Views/Template/_SFTPDirectorySelector.cshtml")]
 
 namespace AspNetCoreGeneratedDocument
 {
