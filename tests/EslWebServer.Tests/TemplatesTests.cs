@@ -1,0 +1,171 @@
+using System.Data;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json;
+using Microsoft.Data.Sqlite;
+using Mivanix.EslControl;
+using Mivanix.EslControl.Properties;
+using SkiaSharp;
+using static EslWebServer.Tests.AppFactory;
+
+namespace EslWebServer.Tests
+{
+    [Collection("Statics")]
+    public class TemplatesTests
+    {
+        /// <summary>A layout for 2.9" panels (H, 296 x 128) with the product's description and price.</summary>
+        private const string Layout = "<Layouts><Template Variant=\"H\"><Rect X=\"0\" Y=\"0\" Width=\"296\" Height=\"16\" Color=\"Red\"/>" +
+            "<Text X=\"2\" Y=\"20\" Size=\"20\">%DESCRIPTION%</Text><Text Y=\"60\" Align=\"Right\" Size=\"30\">%PRICE% %CURRENCY%</Text></Template></Layouts>";
+
+        private const string Mac = "4800000000000001";
+
+        /// <summary>An app with products A1 (Apple, 1.5) and B2 (Banana, 0.99) from a SQLite source, signed in as the first administrator.</summary>
+        private static async Task<(AppFactory Factory, HttpClient Admin)> StartAsync()
+        {
+            var factory = new AppFactory();
+            string source = Path.Combine(factory.DataRoot, "shop.db");
+            using (var connection = new SqliteConnection("Data Source=" + source))
+            {
+                connection.Open();
+                using var command = new SqliteCommand("CREATE TABLE PRODUCTS (ID TEXT PRIMARY KEY, DESCRIPTION TEXT, PRICE REAL);" +
+                    "INSERT INTO PRODUCTS VALUES ('A1', 'Apple', 1.5), ('B2', 'Banana', 0.99)", connection);
+                command.ExecuteNonQuery();
+            }
+            var settings = new DatabaseSettings();
+            settings.DataConnection.Sql = new Sql { SqlFormat = DBaseType.SQLite, SqlConnectionFormat = DBaseType.SQLite, Database = source };
+            settings.Settings.Tables.Data = "PRODUCTS";
+            settings.Settings.Data = new Data { RefreshMethod = DataRefreshMethod.Sql, PrimaryKey = new[] { "ID" }, Columns = new DataColumns { Id = "ID", Description = "DESCRIPTION" } };
+            settings.Save();
+            return (factory, await factory.FirstAdminAsync());
+        }
+
+        private static Task<HttpResponseMessage> UploadAsync(HttpClient client, string name, string text)
+        {
+            var content = new MultipartFormDataContent { { new StringContent("EPD_290"), "type" }, { new ByteArrayContent(Encoding.UTF8.GetBytes(text)), "files", name } };
+            return client.PostAsync("/Template/Upload", content);
+        }
+
+        private static async Task<JsonElement> PreviewAsync(HttpClient client) =>
+            JsonDocument.Parse(await client.GetStringAsync("/Template/Preview?type=EPD_290")).RootElement;
+
+        private static HttpClient Api(AppFactory factory)
+        {
+            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
+            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
+            HttpClient api = factory.CreatePlainClient();
+            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            return api;
+        }
+
+        [Fact]
+        public async Task TemplateIsUploadedListedWithAPreviewOfItsPanelGivenARuleAndDeleted()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                Assert.Contains("Display type", await admin.GetStringAsync("/Template"));
+                Assert.Equal(HttpStatusCode.OK, (await UploadAsync(admin, "price.xml", Layout)).StatusCode);
+                Assert.True(File.Exists(Path.Combine(Settings.Default.NormalizedTemplateFolder, "price.xml")));
+
+                JsonElement item = (await PreviewAsync(admin)).EnumerateArray().Single();
+                Assert.Equal("price.xml", item.GetProperty("template").GetProperty("fileName").GetString());
+                using (SKBitmap png = SKBitmap.Decode(item.GetProperty("image").GetBytesFromBase64()))
+                {
+                    Assert.Equal((296, 128), (png.Width, png.Height));
+                }
+                Assert.Empty((JsonDocument.Parse(await admin.GetStringAsync("/Template/Preview?type=EPD_154")).RootElement).EnumerateArray());
+
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/Save", Form(("fileName", "price.xml"), ("page", "0"), ("or", "false"),
+                    ("_default", "false"), ("unlinked", "false"), ("conditions[0][0]", "ID"), ("conditions[0][1]", "="), ("conditions[0][2]", "A1"), ("conditions[0][3]", "")))).StatusCode);
+                Assert.Equal("%ID%=A1", (await PreviewAsync(admin))[0].GetProperty("template").GetProperty("condition").GetString());
+                Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/Template/Save", Form(("fileName", "none.xml"), ("_default", "true")))).StatusCode);
+
+                Assert.Equal(HttpStatusCode.OK, (await admin.DeleteAsync("/Template/Delete?fileName=price.xml")).StatusCode);
+                Assert.Empty((await PreviewAsync(admin)).EnumerateArray());
+            }
+        }
+
+        [Fact]
+        public async Task UploadOfAFileThatIsNoTemplateIsRefused()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                HttpResponseMessage response = await UploadAsync(admin, "bad.xml", "<Layouts><Template Variant=\"?\"/></Layouts>");
+                Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+                Assert.Contains("Unknown variant", await response.Content.ReadAsStringAsync());
+            }
+        }
+
+        [Fact]
+        public async Task TemplateSettingsAreSaved()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/SaveTemplateSettings",
+                    Form(("currencySymbol", "$"), ("unlinkedId", "NONE"), ("showDefaultImageOnUnlink", "true")))).StatusCode);
+                Assert.Equal(("$", "NONE", true), (Settings.Default.CurrencySymbol, Settings.Default.UnlinkedId, Settings.Default.DefaultImageOnUnlink));
+                Assert.Contains("\"NONE\"", File.ReadAllText(Directory.GetFiles(factory.DataRoot, "settings.json").Single()));
+            }
+        }
+
+        [Fact]
+        public async Task LinkedLabelGetsItsImageFromTheTemplateAndTheApiPreviewsIt()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                await UploadAsync(admin, Settings.Default.DefaultTemplateFile, Layout);
+                Assert.Equal(1, EslLink.LinkEsls(new List<EslLink> { new("A1", EslNetworkController.EslVariantByAddress(new MAC_Address(Mac)), new MAC_Address(Mac), null) }));
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/Apply", Form())).StatusCode);
+                Assert.True(ImageTableHelper.GetImageFromDatabase(new MAC_Address(Mac), out DataRow stored));
+
+                HttpClient api = Api(factory);
+                byte[] apple = await api.GetByteArrayAsync("/api/Templates/preview/" + Mac + "/A1");
+                Assert.Equal((byte[])stored["Image"], apple);
+                Assert.Equal(apple, await api.GetByteArrayAsync("/api/Templates/preview/" + Mac));
+                Assert.NotEqual(apple, await api.GetByteArrayAsync("/api/Templates/preview/" + Mac + "/B2"));
+                Assert.Equal(HttpStatusCode.NotFound, (await api.GetAsync("/api/Templates/preview/" + Mac + "/Z9")).StatusCode);
+                Assert.Equal("default.xml", await api.GetStringAsync("/api/Templates/templatefilename/" + Mac));
+            }
+        }
+
+        [Fact]
+        public async Task TemplatesAreImportedFromAZipAndExported()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                var zip = new MemoryStream();
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                {
+                    using var writer = new StreamWriter(archive.CreateEntry("sub/shelf.xml").Open());
+                    writer.Write(Layout);
+                }
+                var file = new ByteArrayContent(zip.ToArray());
+                file.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
+                JsonElement result = JsonDocument.Parse(await (await Api(factory).PostAsync("/api/Templates/uploadzip",
+                    new MultipartFormDataContent { { file, "zipFile", "t.zip" } })).Content.ReadAsStringAsync()).RootElement;
+                Assert.Equal("OK", result.GetProperty("result").GetString());
+                Assert.True(File.Exists(Path.Combine(Settings.Default.NormalizedTemplateFolder, "shelf.xml")));
+
+                using var exported = new ZipArchive(new MemoryStream(await admin.GetByteArrayAsync("/Template/ExportTemplates")));
+                Assert.Contains(exported.Entries, e => e.FullName == "shelf.xml");
+            }
+        }
+
+        [Fact]
+        public void FieldsTakeTheProductColumnAndAMissingColumnIsEmpty()
+        {
+            var table = new DataTable();
+            table.Columns.Add("ID");
+            table.Columns.Add("PRICE");
+            Settings.Default.CurrencySymbol = "€";
+            Assert.Equal("A1: 1.5 € []", EslImgLayout.FillFields("%ID%: %PRICE% %CURRENCY% [%COLOUR%]", table.Columns, new object[] { "A1", "1.5" }));
+            Assert.Equal("%ID%: €", EslImgLayout.FillFields("%ID%: %CURRENCY%", table.Columns, null));
+        }
+    }
+}
