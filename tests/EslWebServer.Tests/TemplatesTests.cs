@@ -158,6 +158,22 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task TheFirstTemplateWhoseConditionHoldsIsChosenElseTheDefault()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                await UploadAsync(admin, "a.xml", Layout);
+                await UploadAsync(admin, "b.xml", Layout);
+                await admin.PostAsync("/Template/Save", Form(("fileName", "a.xml"), ("page", "0"), ("conditions[0][0]", "DESCRIPTION"), ("conditions[0][1]", "="), ("conditions[0][2]", "Banana")));
+                string Chosen(string id) => Template.SelectTemplates(new EslLink(id, EslVariant.EE290R, new MAC_Address(Mac), null), ProductTableHelper.GetProductData(id).Single()).Single().FileName;
+                Assert.Equal(("a.xml", "b.xml"), (Chosen("B2"), Chosen("A1")));
+                await admin.PostAsync("/Template/Toggle", Form(("fileName", "a.xml"), ("enabled", "false")));
+                Assert.Equal("b.xml", Chosen("B2"));
+            }
+        }
+
+        [Fact]
         public void FieldsTakeTheProductColumnAndAMissingColumnIsEmpty()
         {
             var table = new DataTable();
