@@ -48,6 +48,7 @@ namespace Mivanix.EslControl
                 EbsController.Start();
                 EslImageUpdater.Start();
                 EslFileWatcher.Start();
+                ImportExportHelper.StartScheduledBackups();
                 Running = true;
                 BootPhase = "Ready";
                 LogMessage("EWS started, version " + Version);

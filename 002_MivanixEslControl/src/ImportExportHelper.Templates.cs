@@ -30,12 +30,6 @@ namespace Mivanix.EslControl
             return memory.ToArray();
         }
 
-        /// <summary>Writes DatabaseSettings.Default to its file.</summary>
-        public static void SaveDatabaseSettingsToFile()
-        {
-            DatabaseSettings.Default.Save();
-        }
-
         /// <summary>
         /// Copies the template files of a folder (or zip file, at any depth) into the template folder,
         /// overwriting files of the same name. Returns true when fonts came in (a restart makes them

@@ -1,21 +1,19 @@
-using System.Text.Json.Serialization;
 using Mivanix.EslControl.Properties;
 using Renci.SshNet;
 
 namespace Mivanix.EslControl
 {
     /// <summary>
-    /// The periodic fetch of templates from the SFTP folder of DatabaseSettings.Default.TemplateConnection.
+    /// The templates: the units of the SFTP intervals (template auto-fetch, periodic backup) and the
+    /// periodic fetch of templates from the SFTP folder of DatabaseSettings.Default.TemplateConnection.
     /// </summary>
     public static class TemplateHelper
     {
-        [JsonConverter(typeof(JsonStringEnumConverter))]
         public enum IntervalUnits
         {
             Minutes,
             Hours,
             Days,
-            Weeks
         }
 
         private static Timer _timer;
@@ -28,8 +26,7 @@ namespace Mivanix.EslControl
             {
                 IntervalUnits.Minutes => TimeSpan.FromMinutes(value),
                 IntervalUnits.Hours => TimeSpan.FromHours(value),
-                IntervalUnits.Days => TimeSpan.FromDays(value),
-                _ => TimeSpan.FromDays(7 * value),
+                _ => TimeSpan.FromDays(value),
             };
             lock (TimerLock)
             {

@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using System.Net;
 using System.Text.Json;
+using EslCoreWebApplication.Models;
+using HttpStandIns;
 using Mivanix.EslControl;
 using Mivanix.EslControl.Properties;
 using static EslWebServer.Tests.AppFactory;
@@ -200,54 +202,31 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
-        public async Task OpenVpnClientFilesAndFactoryDefaults()
+        public async Task RemoteAccessTunnelStartsOnlyWithAReachableServerAndAFreeName()
         {
-            // Both use the device's fixed folder /etc/openvpn; left alone where this machine has one
-            if (Directory.Exists("/etc/openvpn"))
-            {
-                return;
-            }
             using AppFactory factory = new();
             HttpClient admin = await factory.FirstAdminAsync();
             using Ebs50 ebs50 = new(factory);
-            try
-            {
-                Assert.Equal("notConfigured", (await Post(admin, "/System/EnableOpenVPN")).GetProperty("item1").GetString());
+            using TunnelServer tunnel = new();
+            tunnel.Start(0);
+            tunnel.Taken.Add("taken");
 
-                using var zip = new MemoryStream();
-                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-                {
-                    foreach (string name in new[] { "shop.ovpn", "ca.crt" })
-                    {
-                        using var writer = new StreamWriter(archive.CreateEntry(name).Open());
-                        writer.Write("client\nauth-user-pass\n");
-                    }
-                }
-                var form = new MultipartFormDataContent { { new ByteArrayContent(zip.ToArray()), "clientFiles", "vpn.zip" }, { new StringContent("shop.ovpn"), "configFile" },
-                    { new StringContent("vpnuser"), "username" }, { new StringContent("vpnpw"), "password" } };
-                HttpResponseMessage submitted = await admin.PostAsync("/System/SubmitOpenVPNClientFiles", form);
-                Assert.Contains("\"success\"", await submitted.Content.ReadAsStringAsync());
-                Assert.Contains("auth-user-pass .credentials", File.ReadAllText("/etc/openvpn/client.conf"));
-                Assert.Equal(("running /etc/openvpn", "vpnuser"), (ebs50.State("openvpn"), ebs50.State("openvpn_credentials")));
-                Assert.Equal((true, "/etc/openvpn"), (Saved.OpenVPNEnabled, Saved.OpenVPNClientFilesPath));
-                Assert.Equal("10.8.0.6", (await admin.GetStringAsync("/System/OpenVPNStatus")).Trim());
+            HttpResponseMessage unreachable = await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", "http://127.0.0.1:9/"), ("SystemName", "shop-7")));
+            Assert.Contains("No connection", await unreachable.Content.ReadAsStringAsync());
+            HttpResponseMessage taken = await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", tunnel.Root), ("SystemName", "taken")));
+            Assert.Equal((HttpStatusCode.BadRequest, "Requested system name cannot be used: The name taken is in use."), (taken.StatusCode, await taken.Content.ReadAsStringAsync()));
+            Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", tunnel.Root), ("SystemName", "no name")))).StatusCode);
+            Assert.Equal("false", await admin.GetStringAsync("/System/IsRemoteAccessRunning"));
 
-                await Post(admin, "/System/DisableOpenVPN");
-                Assert.Equal("stopped", ebs50.State("openvpn"));
-                Assert.Equal("success", (await Post(admin, "/System/EnableOpenVPN")).GetProperty("item1").GetString());
+            HttpResponseMessage started = await admin.PostAsync("/System/StartRemoteAccess", Form(("TunnelServerUrl", tunnel.Root), ("SystemName", "shop-7")));
+            Assert.Equal(HttpStatusCode.Redirect, started.StatusCode);
+            Assert.Equal(("active", "true"), (ebs50.State("balancer"), await admin.GetStringAsync("/System/IsRemoteAccessRunning")));
+            var model = new RemoteAccessModel();
+            model.PrefillModel();
+            Assert.Equal((tunnel.Root, "shop-7"), (model.TunnelServerUrl, model.SystemName));
 
-                await Post(admin, "/System/SetHostname", ("hostname", "shop-7"));
-                await Post(admin, "/System/DisableSSH");
-                await Post(admin, "/System/RestoreFactoryDefaultSettings");
-                Assert.Equal(("ebs50", "enabled", "0", "0.pool.ntp.org"), (ebs50.State("hostname"), ebs50.State("ssh"), ebs50.State("mysql_remote"), ebs50.State("ntp")));
-                Assert.Contains("change_password.sh root admin", ebs50.Calls);
-                Assert.Empty(Directory.GetFiles("/etc/openvpn"));
-                Assert.Equal(("ebs50", true, ""), (Saved.Hostname, Saved.SSHEnabled, Saved.OpenVPNConfigFilePath));
-            }
-            finally
-            {
-                Directory.Delete("/etc/openvpn", true);
-            }
+            Assert.Equal(HttpStatusCode.Redirect, (await admin.PostAsync("/System/StopRemoteAccess", null)).StatusCode);
+            Assert.Equal("inactive", ebs50.State("balancer"));
         }
     }
 }

@@ -3,8 +3,8 @@ using Mivanix.EslControl;
 namespace EslCoreWebApplication.Models
 {
     /// <summary>
-    /// The SFTP wizard's state as the pages send it: the server, the password (encrypted with the
-    /// settings key), the chosen folder and the fetch interval.
+    /// An SFTP server as the SFTP wizards post it back: the login (password encrypted with the
+    /// settings key), the folder chosen and the interval of the periodic job.
     /// </summary>
     public class SftpConnectionModel
     {
@@ -17,15 +17,21 @@ namespace EslCoreWebApplication.Models
             Hostname = connection?.Ssh?.Host;
             Port = connection?.Ssh?.Port ?? 22;
             Username = connection?.Ssh?.UserName;
-            Password = (connection?.Ssh?.Password ?? "").ToSecureString().EncryptString();
+            Password = SecureStringExt.EncryptString((connection?.Ssh?.Password ?? "").ToSecureString());
         }
 
         public string Hostname { get; set; }
-        public int Port { get; set; }
+
+        public int Port { get; set; } = 22;
+
         public string Username { get; set; }
+
         public string Password { get; set; }
+
         public string Path { get; set; }
+
         public int? IntervalValue { get; set; }
+
         public TemplateHelper.IntervalUnits? IntervalUnit { get; set; }
     }
 }
