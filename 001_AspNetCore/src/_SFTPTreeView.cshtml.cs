@@ -1,4 +1,5 @@
 #pragma checksum "/Views/Shared/_SFTPTreeView.cshtml" "{ff1816ec-aa5e-4d10-87f7-6f4963833460}" "998fda1d1ccaf1fcc319d6d8397e299bbedc60b6"
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Shared__SFTPTreeView), @"mvc.1.0.view", @"/Views/Shared/_SFTPTreeView.cshtml")]
 namespace AspNetCore {
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Rendering;
@@ -13,7 +14,7 @@ namespace AspNetCore {
 
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"998fda1d1ccaf1fcc319d6d8397e299bbedc60b6", @"/Views/Shared/_SFTPTreeView.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"55095f75937a7081921786e6a047c17e20e38be1", @"/Views/_ViewImports.cshtml")]
-    public class Views_Shared__SFTPTreeView : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<List<Renci.SshNet.Sftp.SftpFile>>
+    public class Views_Shared__SFTPTreeView : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<List<Renci.SshNet.Sftp.ISftpFile>>
     {
         /// <summary>
         /// Markup is written strictly in document order. Each dynamic value is placed between the
@@ -365,7 +366,7 @@ WriteAttributeValue("", 2862, this.Model[i].Name == " .." ? "../../images/folder
         /// not granted. For example, owner read+write, group read and others read gives
         /// "rw-r--r--". There is no file-type character and no setuid, setgid or sticky marks.
         /// </summary>
-        public string GetRightsString(Renci.SshNet.Sftp.SftpFile file)
+        public string GetRightsString(Renci.SshNet.Sftp.ISftpFile file)
         {
             var sb = new StringBuilder();
             sb.Append(file.Attributes.OwnerCanRead ? "r" : "-");
@@ -387,7 +388,7 @@ WriteAttributeValue("", 2862, this.Model[i].Name == " .." ? "../../images/folder
         /// </summary>
         public bool HasTxtOrCsvExtension(string filename)
         {
-            var extension = Path.GetExtension(filename);
+            var extension = System.IO.Path.GetExtension(filename);
             return extension?.ToLower() == ".csv" || extension?.ToLower() == ".txt";
         }
 
@@ -402,7 +403,7 @@ WriteAttributeValue("", 2862, this.Model[i].Name == " .." ? "../../images/folder
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public Microsoft.AspNetCore.Mvc.Rendering.IJsonHelper Json { get; private set; }
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
-        public Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper<List<Renci.SshNet.Sftp.SftpFile>> Html { get; private set; }
+        public Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper<List<Renci.SshNet.Sftp.ISftpFile>> Html { get; private set; }
     }
 }
 #pragma warning restore 1591

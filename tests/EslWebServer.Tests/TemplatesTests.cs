@@ -174,6 +174,24 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task SftpSetupReportsAnUnreachableServerAndAutoFetchIsSwitchedOff()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                Assert.Contains("SFTP auto-fetching", await admin.GetStringAsync("/Template/SetSFTPConnection"));
+                Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/Template/ConnectSFTP",
+                    Form(("Ssh.Host", "127.0.0.1"), ("Ssh.Port", "1"), ("Ssh.UserName", "u"), ("Ssh.Password", "p")))).StatusCode);
+                HttpResponseMessage step = await admin.PostAsync("/Template/RequestSFTPIntervalSelector",
+                    new StringContent("{\"Hostname\":\"127.0.0.1\",\"Port\":\"22\",\"Path\":\"tpl/\"}", Encoding.UTF8, "application/json"));
+                Assert.Contains("127.0.0.1:tpl/", await step.Content.ReadAsStringAsync());
+                Settings.Default.TemplatesSFTPAutoFetchEnabled = true;
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/SetSFTPAutoFetch", Form(("SFTPAutoFetchEnabled", "false")))).StatusCode);
+                Assert.False(Settings.Default.TemplatesSFTPAutoFetchEnabled);
+            }
+        }
+
+        [Fact]
         public void FieldsTakeTheProductColumnAndAMissingColumnIsEmpty()
         {
             var table = new DataTable();
