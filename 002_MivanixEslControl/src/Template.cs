@@ -139,6 +139,27 @@ namespace Mivanix.EslControl
             return png.ToArray();
         }
 
+        /// <summary>
+        /// The layers the enabled templates draw for the label's variant (all variants without a
+        /// label), by name, with their display name; always the default layer "".
+        /// </summary>
+        public static Dictionary<string, string> GetLayersAvailableForVariant(MAC_Address mac)
+        {
+            char? letter = mac == null ? null : EslNetworkController.EslVariantByAddress(mac).DisplayType?.Letter;
+            var layers = new Dictionary<string, string> { [""] = Languages.Strings.LayerNoName };
+            foreach ((EslTemplate template, bool enabled) in InitTemplateSelector().Where(t => t.enabled))
+            {
+                foreach (EslTemplate layout in EslImgLayout.ParseTemplateFile(Path.Combine(Folder, template.FileName)))
+                {
+                    if (letter == null || layout.Variant.Contains(letter.Value))
+                    {
+                        layers.TryAdd(layout.Layer, layout.Layer);
+                    }
+                }
+            }
+            return layers;
+        }
+
         /// <summary>Puts the templates in this order; the others follow.</summary>
         public static void SaveTemplates(string[] fileNames)
         {

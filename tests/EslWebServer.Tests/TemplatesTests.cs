@@ -170,6 +170,9 @@ namespace EslWebServer.Tests
                 Assert.Equal(("a.xml", "b.xml"), (Chosen("B2"), Chosen("A1")));
                 await admin.PostAsync("/Template/Toggle", Form(("fileName", "a.xml"), ("enabled", "false")));
                 Assert.Equal("b.xml", Chosen("B2"));
+
+                await UploadAsync(admin, "c.xml", "<Layouts><Template Variant=\"H\" Layer=\"promo\"/><Template Variant=\"A\" Layer=\"square\"/></Layouts>");
+                Assert.Equal(new[] { "", "promo" }, Template.GetLayersAvailableForVariant(new MAC_Address(Mac)).Keys);
             }
         }
 
