@@ -47,6 +47,7 @@ namespace Mivanix.EslControl
                 BootPhase = "Starting base stations";
                 EbsController.Start();
                 EslImageUpdater.Start();
+                EslFileWatcher.Start();
                 ImportExportHelper.StartScheduledBackups();
                 Running = true;
                 BootPhase = "Ready";
@@ -66,6 +67,7 @@ namespace Mivanix.EslControl
                 EslImageUpdater.Stop();
                 EbsController.Stop();
                 EslDatabaseWatcher.Stop();
+                EslFileWatcher.Stop();
                 SettingsManager.Save();
                 Running = false;
                 BootPhase = "Stopped";

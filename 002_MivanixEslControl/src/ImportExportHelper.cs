@@ -10,7 +10,7 @@ namespace Mivanix.EslControl
     /// a copy of the system database and the template and output folders (SSH key files stay out);
     /// restoring one unpacks it over the data root and reloads everything. Also the periodic backup to SFTP.
     /// </summary>
-    public static class ImportExportHelper
+    public static partial class ImportExportHelper
     {
         private const string DatabaseEntry = "esl.db";
         private const string KeyEntry = "secrets/settings.key";
