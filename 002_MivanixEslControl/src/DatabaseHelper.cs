@@ -3,7 +3,11 @@ using System.Data.Common;
 using System.Globalization;
 using CsvHelper;
 using CsvHelper.Configuration;
+using System.Data.Odbc;
+using System.Text.RegularExpressions;
+using Microsoft.Data.SqlClient;
 using Microsoft.Data.Sqlite;
+using Oracle.ManagedDataAccess.Client;
 using Microsoft.Extensions.Primitives;
 
 namespace Mivanix.EslControl
@@ -22,24 +26,84 @@ namespace Mivanix.EslControl
         public static bool SystemDatabaseOpen { get; private set; }
 
         /// <summary>
-        /// The ADO.NET connection string of a connection profile. A SQLite database is a file under
-        /// the data root named after its database (the logging connection's default "esl" is esl.db).
+        /// The ADO.NET connection of a connection profile, by how it connects (SqlConnectionFormat): SQL Server,
+        /// Oracle, ODBC (Generic too; the driver by the SqlFormat dialect) or SQLite, a file under the data
+        /// root named after its database (the logging connection's default "esl" is esl.db).
         /// </summary>
-        private static string ConnectionString(Connection connection)
+        private static DbConnection CreateConnection(Connection connection)
         {
             Sql sql = connection.Sql;
-            if (sql.SqlFormat != DBaseType.SQLite)
+            string host = string.IsNullOrWhiteSpace(sql.Host) ? "127.0.0.1" : sql.Host;
+            int port = sql.Port > 0 ? sql.Port : sql.InitPort;
+            switch (sql.SqlConnectionFormat)
             {
-                throw new NotSupportedException("No database provider for " + sql.SqlFormat);
+                case DBaseType.SQLite:
+                    string file = Path.HasExtension(sql.Database) ? sql.Database : sql.Database + ".db";
+                    return new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = Path.Combine(PathHelper.GetPersistentDataRoot(), file) }.ToString());
+                case DBaseType.SQLServer:
+                    return new SqlConnection(new SqlConnectionStringBuilder
+                    {
+                        DataSource = port > 0 ? host + "," + port : host, InitialCatalog = sql.Database, UserID = sql.UserName,
+                        Password = sql.Password ?? "", TrustServerCertificate = true, ConnectTimeout = 10
+                    }.ToString());
+                case DBaseType.Oracle:
+                    return new OracleConnection(new OracleConnectionStringBuilder
+                    {
+                        DataSource = host + ":" + (port > 0 ? port : 1521) + "/" + sql.Database, UserID = sql.UserName, Password = sql.Password ?? "", ConnectionTimeout = 10
+                    }.ToString());
+                case DBaseType.ODBC:
+                case DBaseType.Generic:
+                    var odbc = new OdbcConnectionStringBuilder { Driver = OdbcDriver(sql.SqlFormat) };
+                    odbc["Server"] = host;
+                    if (port > 0)
+                    {
+                        odbc["Port"] = port;
+                    }
+                    odbc["Database"] = sql.Database;
+                    odbc["Uid"] = sql.UserName;
+                    odbc["Pwd"] = sql.Password ?? "";
+                    if (Dialect(sql) == DBaseType.Generic)
+                    {
+                        odbc["InitStmt"] = "SET sql_mode = CONCAT(@@sql_mode, ',ANSI_QUOTES')";
+                    }
+                    return new OdbcConnection(odbc.ToString());
+                default:
+                    throw new NotSupportedException("No database provider for " + sql.SqlConnectionFormat);
             }
-            string file = Path.HasExtension(sql.Database) ? sql.Database : sql.Database + ".db";
-            return new SqliteConnectionStringBuilder { DataSource = Path.Combine(PathHelper.GetPersistentDataRoot(), file) }.ToString();
+        }
+
+        /// <summary>The ODBC driver of a dialect; a generic source is a MariaDB/MySQL server.</summary>
+        private static string OdbcDriver(DBaseType format)
+        {
+            return format switch
+            {
+                DBaseType.SQLServer => "ODBC Driver 18 for SQL Server",
+                DBaseType.Oracle => "Oracle",
+                DBaseType.Db2 => "Db2",
+                DBaseType.SQLite => "SQLite3",
+                _ => "MariaDB Unicode"
+            };
+        }
+
+        /// <summary>The SQL dialect of a connection: SqlFormat over ODBC, else how it connects.</summary>
+        private static DBaseType Dialect(Sql sql)
+        {
+            DBaseType dialect = sql.SqlConnectionFormat == DBaseType.ODBC || sql.SqlConnectionFormat == DBaseType.Generic ? sql.SqlFormat : sql.SqlConnectionFormat;
+            return dialect == DBaseType.None || dialect == DBaseType.ODBC ? DBaseType.Generic : dialect;
         }
 
         public static DbConnection OpenConnection(Connection connection)
         {
-            var opened = new SqliteConnection(ConnectionString(connection));
-            opened.Open();
+            DbConnection opened = CreateConnection(connection);
+            try
+            {
+                opened.Open();
+            }
+            catch
+            {
+                opened.Dispose();
+                throw;
+            }
             return opened;
         }
 
@@ -142,8 +206,10 @@ namespace Mivanix.EslControl
         /// </summary>
         public static DataTable GetSqlTable(string table, string columns, string where, int limit, Connection connection)
         {
-            string sql = "SELECT " + (string.IsNullOrWhiteSpace(columns) ? "*" : columns) + " FROM " + Quote(table) +
-                (string.IsNullOrWhiteSpace(where) ? "" : " WHERE " + where) + (limit >= 0 ? " LIMIT " + limit : "");
+            DBaseType dialect = Dialect(connection.Sql);
+            string sql = "SELECT " + (limit >= 0 && dialect == DBaseType.SQLServer ? "TOP " + limit + " " : "") + (string.IsNullOrWhiteSpace(columns) ? "*" : columns) + " FROM " + Quote(table) +
+                (string.IsNullOrWhiteSpace(where) ? "" : " WHERE " + where) +
+                (limit < 0 || dialect == DBaseType.SQLServer ? "" : dialect == DBaseType.Oracle ? " FETCH FIRST " + limit + " ROWS ONLY" : " LIMIT " + limit);
             using DbConnection opened = OpenConnection(connection);
             using DbCommand command = CreateCommand(opened, sql, Array.Empty<object>());
             using DbDataReader reader = command.ExecuteReader();
@@ -155,7 +221,13 @@ namespace Mivanix.EslControl
         public static bool TableExists(string table, Connection connection)
         {
             using DbConnection opened = OpenConnection(connection);
-            using DbCommand command = CreateCommand(opened, "SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0 COLLATE NOCASE", new object[] { table });
+            string sql = Dialect(connection.Sql) switch
+            {
+                DBaseType.SQLite => "SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0 COLLATE NOCASE",
+                DBaseType.Oracle => "SELECT COUNT(*) FROM ALL_TABLES WHERE TABLE_NAME = @p0",
+                _ => "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0"
+            };
+            using DbCommand command = CreateCommand(opened, sql, new object[] { table });
             return Convert.ToInt64(command.ExecuteScalar()) > 0;
         }
 
@@ -163,7 +235,14 @@ namespace Mivanix.EslControl
         public static int TriggerCount(string table, Connection connection)
         {
             using DbConnection opened = OpenConnection(connection);
-            using DbCommand command = CreateCommand(opened, "SELECT COUNT(*) FROM sqlite_master WHERE type = 'trigger' AND tbl_name = @p0 COLLATE NOCASE", new object[] { table });
+            string sql = Dialect(connection.Sql) switch
+            {
+                DBaseType.SQLite => "SELECT COUNT(*) FROM sqlite_master WHERE type = 'trigger' AND tbl_name = @p0 COLLATE NOCASE",
+                DBaseType.SQLServer => "SELECT COUNT(*) FROM sys.triggers WHERE parent_id = OBJECT_ID(@p0)",
+                DBaseType.Oracle => "SELECT COUNT(*) FROM ALL_TRIGGERS WHERE TABLE_NAME = @p0",
+                _ => "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TRIGGERS WHERE EVENT_OBJECT_TABLE = @p0"
+            };
+            using DbCommand command = CreateCommand(opened, sql, new object[] { table });
             return Convert.ToInt32(command.ExecuteScalar());
         }
 
@@ -177,10 +256,26 @@ namespace Mivanix.EslControl
         {
             DbCommand command = connection.CreateCommand();
             command.CommandText = sql;
+            if (connection is OdbcConnection)
+            {
+                // ODBC binds by position: each @pN becomes a ? with its value in order of appearance
+                var order = new List<int>();
+                command.CommandText = Regex.Replace(sql, @"@p(\d+)", m => { order.Add(int.Parse(m.Groups[1].Value)); return "?"; });
+                foreach (int i in order)
+                {
+                    command.Parameters.Add(new OdbcParameter("p" + i, values[i] ?? DBNull.Value));
+                }
+                return command;
+            }
+            if (command is OracleCommand oracle)
+            {
+                oracle.BindByName = true;
+                command.CommandText = Regex.Replace(sql, @"@p(\d+)", ":p$1");
+            }
             for (int i = 0; i < values.Length; i++)
             {
                 DbParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "@p" + i;
+                parameter.ParameterName = (command is OracleCommand ? "p" : "@p") + i;
                 parameter.Value = values[i] ?? DBNull.Value;
                 command.Parameters.Add(parameter);
             }
