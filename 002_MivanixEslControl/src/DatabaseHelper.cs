@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Data.SqlClient;
 using Microsoft.Data.Sqlite;
 using Oracle.ManagedDataAccess.Client;
+using Renci.SshNet;
 using Microsoft.Extensions.Primitives;
 
 namespace Mivanix.EslControl
@@ -30,11 +31,9 @@ namespace Mivanix.EslControl
         /// Oracle, ODBC (Generic too; the driver by the SqlFormat dialect) or SQLite, a file under the data
         /// root named after its database (the logging connection's default "esl" is esl.db).
         /// </summary>
-        private static DbConnection CreateConnection(Connection connection)
+        private static DbConnection CreateConnection(Connection connection, string host, int port)
         {
             Sql sql = connection.Sql;
-            string host = string.IsNullOrWhiteSpace(sql.Host) ? "127.0.0.1" : sql.Host;
-            int port = sql.Port > 0 ? sql.Port : sql.InitPort;
             switch (sql.SqlConnectionFormat)
             {
                 case DBaseType.SQLite:
@@ -44,12 +43,14 @@ namespace Mivanix.EslControl
                     return new SqlConnection(new SqlConnectionStringBuilder
                     {
                         DataSource = port > 0 ? host + "," + port : host, InitialCatalog = sql.Database, UserID = sql.UserName,
-                        Password = sql.Password ?? "", TrustServerCertificate = true, ConnectTimeout = 10
+                        Password = sql.Password ?? "", TrustServerCertificate = true, ConnectTimeout = 10,
+                        Pooling = sql.ConnectionMethod != ConnectionMethod.OverSSH
                     }.ToString());
                 case DBaseType.Oracle:
                     return new OracleConnection(new OracleConnectionStringBuilder
                     {
-                        DataSource = host + ":" + (port > 0 ? port : 1521) + "/" + sql.Database, UserID = sql.UserName, Password = sql.Password ?? "", ConnectionTimeout = 10
+                        DataSource = host + ":" + (port > 0 ? port : 1521) + "/" + sql.Database, UserID = sql.UserName, Password = sql.Password ?? "", ConnectionTimeout = 10,
+                        Pooling = sql.ConnectionMethod != ConnectionMethod.OverSSH
                     }.ToString());
                 case DBaseType.ODBC:
                 case DBaseType.Generic:
@@ -92,19 +93,72 @@ namespace Mivanix.EslControl
             return dialect == DBaseType.None || dialect == DBaseType.ODBC ? DBaseType.Generic : dialect;
         }
 
+        /// <summary>
+        /// Opens a connection. Over SSH the SQL server (Sql.Host and the port as entered, as seen from the SSH
+        /// server) is reached through a local port forwarded by the SSH server of the connection, closed with it.
+        /// </summary>
         public static DbConnection OpenConnection(Connection connection)
         {
-            DbConnection opened = CreateConnection(connection);
+            Sql sql = connection.Sql;
+            string host = string.IsNullOrWhiteSpace(sql.Host) ? "127.0.0.1" : sql.Host;
+            SshClient ssh = null;
+            DbConnection opened = null;
             try
             {
+                if (sql.ConnectionMethod == ConnectionMethod.OverSSH && sql.SqlConnectionFormat != DBaseType.SQLite)
+                {
+                    ssh = OpenTunnel(connection, host, sql.InitPort > 0 ? sql.InitPort : DefaultPort(Dialect(sql)), out int local);
+                    opened = CreateConnection(connection, "127.0.0.1", local);
+                    SshClient tunnel = ssh;
+                    opened.Disposed += (sender, e) => tunnel.Dispose();
+                }
+                else
+                {
+                    opened = CreateConnection(connection, host, sql.Port > 0 ? sql.Port : sql.InitPort);
+                }
                 opened.Open();
             }
             catch
             {
-                opened.Dispose();
+                opened?.Dispose();
+                ssh?.Dispose();
                 throw;
             }
             return opened;
+        }
+
+        private static int DefaultPort(DBaseType dialect)
+        {
+            return dialect switch { DBaseType.SQLServer => 1433, DBaseType.Oracle => 1521, DBaseType.Db2 => 50000, _ => 3306 };
+        }
+
+        /// <summary>Connects to the SSH server of connection (its host key checked) and forwards a free local port to host:port.</summary>
+        private static SshClient OpenTunnel(Connection connection, string host, int port, out int local)
+        {
+            using SftpClient settings = SftpHelper.GetSftpClient(connection, false);
+            var ssh = new SshClient(settings.ConnectionInfo);
+            Ssh known = connection.Ssh;
+            if (known.VerifyHostKey)
+            {
+                string expected = (known.HostKeyFingerprint ?? "").Trim();
+                ssh.HostKeyReceived += (sender, e) => e.CanTrust =
+                    string.Equals(expected.Replace("SHA256:", "").TrimEnd('='), e.FingerPrintSHA256.TrimEnd('='), StringComparison.Ordinal)
+                    || string.Equals(expected.Replace("MD5:", "").Replace(":", ""), e.FingerPrintMD5.Replace(":", ""), StringComparison.OrdinalIgnoreCase);
+            }
+            try
+            {
+                ssh.Connect();
+                var forwarded = new ForwardedPortLocal("127.0.0.1", 0, host, (uint)port);
+                ssh.AddForwardedPort(forwarded);
+                forwarded.Start();
+                local = (int)forwarded.BoundPort;
+                return ssh;
+            }
+            catch
+            {
+                ssh.Dispose();
+                throw;
+            }
         }
 
         public static DbConnection OpenLoggingConnection()
