@@ -20,6 +20,8 @@ namespace EslWebServer.Tests
             lock (EnvironmentLock)
             {
                 Environment.SetEnvironmentVariable("EWS_PERSISTENT_DATA_DIR", DataRoot);
+                // Many hosts start in one run: polling watchers keep them under the user's inotify limit.
+                Environment.SetEnvironmentVariable("DOTNET_USE_POLLING_FILE_WATCHER", "true");
             }
         }
 
