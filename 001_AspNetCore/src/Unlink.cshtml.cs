@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Link_Unlink), @"mvc.1.0.view", @"/Views/Link/Unlink.cshtml")]
 namespace AspNetCore
 {
     #line hidden
@@ -11,7 +12,6 @@ namespace AspNetCore
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     using Microsoft.AspNetCore.Razor;
     using Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
-    using CALTETO_Web_API;
     using Microsoft.AspNetCore.Mvc.Localization;
     using Mivanix.EslControl.Languages;
     using Mivanix.EslControl;

@@ -45,6 +45,12 @@ namespace Mivanix.EslControl
             return LinkTableHelper.WriteLinks(links, unlink);
         }
 
+        /// <summary>Removes the links from the link table; the number removed.</summary>
+        public static int UnlinkEsls(List<EslLink> links)
+        {
+            return LinkTableHelper.WriteLinks(links, true);
+        }
+
         /// <summary>
         /// The links as the lines of a links CSV: a header "MAC;ID;Layer", then one line per link,
         /// fields split by the database settings' field separator.

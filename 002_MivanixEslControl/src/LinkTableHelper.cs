@@ -178,6 +178,24 @@ namespace Mivanix.EslControl
             return changes.Count;
         }
 
+        /// <summary>
+        /// The links of labels not heard from within the cutoff: a label's last poll, or for a label
+        /// no base station knows, the start of this process; null when there are none.
+        /// </summary>
+        public static List<EslLink> FindInactiveLinks(TimeSpan cutoff)
+        {
+            DateTime since = DateTime.UtcNow - cutoff;
+            DateTime started = System.Diagnostics.Process.GetCurrentProcess().StartTime.ToUniversalTime();
+            IDictionary<ulong, EslLabel> labels = EslNetworkController.EslList;
+            List<EslLink> inactive;
+            lock (LinkTableLockObject)
+            {
+                inactive = IndexedLinksByMac?.Where(kv => (labels.TryGetValue(kv.Key, out EslLabel label) ? label.LastPoll : started) < since)
+                    .SelectMany(kv => kv.Value).ToList();
+            }
+            return inactive?.Count > 0 ? inactive : null;
+        }
+
         public static bool EnableLayeringAndReloadLinks()
         {
             return SetLayering(true);

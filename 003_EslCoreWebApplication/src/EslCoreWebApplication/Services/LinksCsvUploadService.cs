@@ -2,6 +2,8 @@ using System.Data;
 using System.Globalization;
 using CsvHelper;
 using CsvHelper.Configuration;
+using EslCoreWebApplication.General;
+using Microsoft.AspNetCore.Http;
 using Mivanix.EslControl;
 using Mivanix.EslControl.Languages;
 using Mivanix.EslControl.Properties;
@@ -49,6 +51,18 @@ namespace EslCoreWebApplication.Services
                 result.Result = "OK";
             }
             return result;
+        }
+
+        /// <summary>Stores the uploaded file and changes the links it names.</summary>
+        public async Task<EslServerApiObject> UploadChangeLinkFileAsync(IFormFile file)
+        {
+            return ProcessUploadedLinkFile(await UploadFile.Upload(file, $"link_{DateTime.Now:yyyyMMdd_HHmmss}.csv"));
+        }
+
+        /// <summary>Stores the uploaded file as links.csv and replaces the link table with it.</summary>
+        public async Task<EslServerApiObject> UploadReplacementLinkFileAsync(IFormFile file)
+        {
+            return ProcessUploadedLinkFile(await UploadFile.Upload(file, "links.csv"));
         }
 
         private static List<EslLink> Parse(string csv, out string error)
