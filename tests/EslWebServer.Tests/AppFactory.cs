@@ -99,6 +99,18 @@ namespace EslWebServer.Tests
             return await SignInAsync(username, password);
         }
 
+        /// <summary>
+        /// A client that sends an API key stored for the user (admin1 by default).
+        /// </summary>
+        public HttpClient CreateApiClient(string username = "admin1")
+        {
+            Guid key = Mivanix.EslControl.AccountTableHelper.GenerateRandomUniqueApiKey(out _);
+            Mivanix.EslControl.AccountTableHelper.StoreApiKeyForUser(username, key, out _);
+            HttpClient api = CreatePlainClient();
+            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            return api;
+        }
+
         public static FormUrlEncodedContent Form(params (string Key, string Value)[] fields)
         {
             return new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value)));

@@ -12,10 +12,7 @@ namespace EslWebServer.Tests
         private static async Task<string> UploadAsync(AppFactory factory, params (string Name, byte[] Data)[] files)
         {
             await factory.FirstAdminAsync();
-            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
-            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
-            HttpClient api = factory.CreatePlainClient();
-            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            HttpClient api = factory.CreateApiClient();
             var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             {

@@ -19,11 +19,8 @@ namespace EslWebServer.Tests
         private static async Task<(HttpClient Page, HttpClient Api, string Key)> StartAsync(AppFactory factory)
         {
             HttpClient page = await factory.FirstAdminAsync();
-            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
-            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
-            HttpClient api = factory.CreatePlainClient();
-            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
-            return (page, api, key.ToString());
+            HttpClient api = factory.CreateApiClient();
+            return (page, api, api.DefaultRequestHeaders.GetValues("x-api-key").First());
         }
 
         /// <summary>

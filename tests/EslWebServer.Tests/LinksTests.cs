@@ -16,10 +16,7 @@ namespace EslWebServer.Tests
         {
             var factory = new AppFactory();
             await factory.FirstAdminAsync();
-            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
-            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
-            HttpClient api = factory.CreatePlainClient();
-            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            HttpClient api = factory.CreateApiClient();
             // Links are put in place behind the licence check, which no unlicensed system passes.
             Assert.Equal(2, EslLink.LinkEsls(new List<EslLink> { Link(Mac1, "P1", null), Link(Mac2, "P2", null) }));
             return (factory, api);

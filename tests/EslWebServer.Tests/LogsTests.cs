@@ -16,10 +16,7 @@ namespace EslWebServer.Tests
             EslController.LogUserAction("admin1", "unlinked a label");
             var upload = new MultipartFormDataContent { { new ByteArrayContent("not an image"u8.ToArray()), "file", "photo.png" } };
             Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/Account/UploadProfile", upload)).StatusCode);
-            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
-            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
-            HttpClient api = factory.CreatePlainClient();
-            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            HttpClient api = factory.CreateApiClient();
 
             // Latest first; a page past the last gives the last page, and the headers say so.
             HttpResponseMessage page = await api.GetAsync("/api/Logs/eventlog/1/5");

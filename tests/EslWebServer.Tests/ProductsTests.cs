@@ -56,10 +56,7 @@ namespace EslWebServer.Tests
 
         private static HttpClient Api(AppFactory factory)
         {
-            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
-            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
-            HttpClient api = factory.CreatePlainClient();
-            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            HttpClient api = factory.CreateApiClient();
             return api;
         }
 

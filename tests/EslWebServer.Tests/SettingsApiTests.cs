@@ -12,10 +12,7 @@ namespace EslWebServer.Tests
         {
             using AppFactory factory = new();
             await factory.FirstAdminAsync();
-            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
-            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
-            HttpClient api = factory.CreatePlainClient();
-            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            HttpClient api = factory.CreateApiClient();
 
             string all = await api.GetStringAsync("/api/Settings/Application");
             Assert.Contains("IdleTimeoutSeconds", all);

@@ -11,10 +11,7 @@ namespace EslWebServer.Tests
         {
             using AppFactory factory = new();
             await factory.FirstAdminAsync();
-            Guid key = AccountTableHelper.GenerateRandomUniqueApiKey(out _);
-            AccountTableHelper.StoreApiKeyForUser("admin1", key, out _);
-            HttpClient api = factory.CreatePlainClient();
-            api.DefaultRequestHeaders.Add("x-api-key", key.ToString());
+            HttpClient api = factory.CreateApiClient();
             string previousConfig = Config.Ebs50M4ConfigFile;
             try
             {
