@@ -1,4 +1,3 @@
-using System.Data;
 using EslCoreWebApplication.Services;
 using Microsoft.AspNetCore.SignalR;
 using Mivanix.EslControl;
@@ -6,39 +5,23 @@ using Mivanix.EslControl;
 namespace EslCoreWebApplication
 {
     /// <summary>
-    /// Sends the changes of the product table to the SSE clients of "products-changes" (a row as
-    /// insert, update or delete; a reset when the table was read anew) and records them in the
-    /// change epoch store.
+    /// Sends the changes of the product table to the SSE clients of "products-changes".
     /// </summary>
-    public class ProductsHubMethods : BaseHubMethods, IDisposable
+    public class ProductsHubMethods : TableChangeHubMethods, IDisposable
     {
         public const string Channel = "products-changes";
-        private readonly ChangeEpochStore _changeEpochStore;
 
         public ProductsHubMethods(IHubContext<Hub> hubContext, IServiceScopeFactory serviceScopeFactory, ChangeEpochStore changeEpochStore)
-            : base(hubContext, serviceScopeFactory)
+            : base(hubContext, serviceScopeFactory, changeEpochStore, Channel)
         {
-            _changeEpochStore = changeEpochStore;
-            ProductTableHelper.ProductChanged += OnProductChanged;
-            ProductTableHelper.ProductTableReset += OnProductTableReset;
-        }
-
-        private void OnProductChanged(DataRow row, string changeType)
-        {
-            _changeEpochStore.Touch(Channel);
-            OnDataChangedEvent(row, Channel, changeType);
-        }
-
-        private void OnProductTableReset()
-        {
-            _changeEpochStore.Touch(Channel);
-            OnTableReset(Channel);
+            ProductTableHelper.ProductChanged += OnRowChanged;
+            ProductTableHelper.ProductTableReset += OnReset;
         }
 
         public void Dispose()
         {
-            ProductTableHelper.ProductChanged -= OnProductChanged;
-            ProductTableHelper.ProductTableReset -= OnProductTableReset;
+            ProductTableHelper.ProductChanged -= OnRowChanged;
+            ProductTableHelper.ProductTableReset -= OnReset;
         }
     }
 }
