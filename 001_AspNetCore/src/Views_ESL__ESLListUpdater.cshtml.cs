@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_ESL__ESLListUpdater), @"mvc.1.0.view", @"/Views/ESL/_ESLListUpdater.cshtml")]
 
 namespace AspNetCore
 {
@@ -26,22 +27,18 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 5 "C:\Users\developer\Documents\Projects\EslCoreWebApplication\EslWebsite\Views\_ViewImports.cshtml"
-    using EslController.ESData;
 
     #line default
     #line hidden
     #line 6 "C:\Users\developer\Documents\Projects\EslCoreWebApplication\EslWebsite\Views\_ViewImports.cshtml"
-    using EslController.ESData.ESLCommand;
 
     #line default
     #line hidden
     #line 7 "C:\Users\developer\Documents\Projects\EslCoreWebApplication\EslWebsite\Views\_ViewImports.cshtml"
-    using EslController.ESData.ESMacros;
 
     #line default
     #line hidden
     #line 8 "C:\Users\developer\Documents\Projects\EslCoreWebApplication\EslWebsite\Views\_ViewImports.cshtml"
-    using EslController.ESData.Tags;
 
     #line default
     #line hidden

@@ -192,7 +192,14 @@ namespace Mivanix.EslControl
             LinkTableHelper.CreateTable();
             SystemDatabaseOpen = true;
             TableHelper.ReloadAccounts();
+            ReadStatusTables();
             LinkTableHelper.ReloadLinks(true);
+        }
+
+        /// <summary>Reads the label status table of the logging connection into TableHelper.LabelStatus.</summary>
+        public static void ReadStatusTables()
+        {
+            TableHelper.ReloadLabelStatus();
         }
 
         /// <summary>

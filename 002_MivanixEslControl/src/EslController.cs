@@ -45,6 +45,8 @@ namespace Mivanix.EslControl
                 BootPhase = "Reading the product data";
                 EslDatabaseWatcher.Start();
                 BootPhase = "Starting base stations";
+                LabelStatusHelper.Start();
+                BaseStationTableHelper.Start();
                 EbsController.Start();
                 EslImageUpdater.Start();
                 EslFileWatcher.Start();
@@ -66,6 +68,8 @@ namespace Mivanix.EslControl
                 BootPhase = "Stopping";
                 EslImageUpdater.Stop();
                 EbsController.Stop();
+                LabelStatusHelper.Stop();
+                BaseStationTableHelper.Stop();
                 EslDatabaseWatcher.Stop();
                 EslFileWatcher.Stop();
                 SettingsManager.Save();

@@ -45,6 +45,37 @@ namespace Mivanix.EslControl
             }
         }
 
+        /// <summary>The label status table (LABELSTATUS, LabelStatusHelper writes it), keyed by MAC; empty while the logging connection is down.</summary>
+        public static DataTable LabelStatus
+        {
+            get { return LogTableHelper.LoggingConnectionOK && _labelStatus != null ? _labelStatus : Disconnected("LabelStatus", "MAC", LabelStatusHelper.LabelStatusColumns.Skip(1).ToArray()); }
+        }
+        private static volatile DataTable _labelStatus;
+        private static readonly object LabelStatusLock = new();
+
+        internal static void ReloadLabelStatus()
+        {
+            lock (LabelStatusLock)
+            {
+                _labelStatus = Load(LabelStatusHelper.LabelStatusTable, "LabelStatus", "MAC");
+            }
+        }
+
+        /// <summary>Puts a label's row (the values in the order of the columns) into a fresh copy of the label status table.</summary>
+        internal static void SetLabelStatus(object[] values)
+        {
+            lock (LabelStatusLock)
+            {
+                if (_labelStatus == null)
+                {
+                    return;
+                }
+                DataTable copy = _labelStatus.Copy();
+                copy.LoadDataRow(values, LoadOption.OverwriteChanges);
+                _labelStatus = copy;
+            }
+        }
+
         /// <summary>Reads the link table anew (null when it cannot be read) and returns it.</summary>
         internal static DataTable ReloadLinks()
         {

@@ -49,5 +49,29 @@ namespace EslWebServer.Tests
             Assert.Empty(LogTableHelper.GetLog("LogMessages", 0, true, ref pageNr, ref perPage, out items, out int pages, "offers", 2).Rows);
             Assert.Equal(0, pages);
         }
+   
+        [Fact]
+        public async Task LabelAndStationStatusAreWrittenAsTheStandInReports()
+        {
+            using AppFactory factory = new();
+            await factory.FirstAdminAsync();
+            HttpClient api = factory.CreateApiClient();
+            using var ebs = new EbsStandIn.Station { Name = "Aisle 3" }.AddLabels("AA:BB:CC:DD:EE:07").Start(0);
+            EbsController.AddBaseStation(System.Net.IPAddress.Loopback, (ushort)ebs.Port, EslBaseStationVariant.EBS40, null);
+            EslBaseStation bs = EslNetworkController.FindBaseStation(System.Net.IPAddress.Loopback);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => TableHelper.LabelStatus.Rows.Find("0000AABBCCDDEE07") != null, 15000));
+                JsonElement label = JsonDocument.Parse(await api.GetStringAsync("/api/Logs/LabelStatus")).RootElement.GetProperty("wrappedData").EnumerateArray().Single();
+                Assert.Equal("0000AABBCCDDEE07", label.GetProperty("MAC").GetString());
+                Assert.Equal("Aisle 3", label.GetProperty("BASESTATION").GetString());
+                Assert.Contains("Aisle 3", await api.GetStringAsync("/api/Logs/BaseStationStatus"));
+            }
+            finally
+            {
+                EbsController.RemoveBaseStation(bs);
+            }
+            Assert.Equal(LabelStatusHelper.Offline, TableHelper.LabelStatus.Rows.Find("0000AABBCCDDEE07")["STATUS"]);
+        }
     }
 }
