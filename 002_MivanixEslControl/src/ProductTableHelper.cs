@@ -209,6 +209,21 @@ namespace Mivanix.EslControl
         }
 
         /// <summary>
+        /// The description of the one product whose Id is id; for the configured unlinked id without
+        /// such a product the name of the default image, else empty.
+        /// </summary>
+        public static string GetProductDescription(string id)
+        {
+            List<DataRow> rows = GetProductData(id, false, -1, true);
+            string column = DatabaseSettings.Default.Settings.Data.Columns.Description;
+            if (rows.Count == 1 && rows[0].Table.Columns.Contains(column))
+            {
+                return Convert.ToString(rows[0][column]);
+            }
+            return rows.Count == 0 && EslImageInfo.IsConfiguredUnlinkedId(id) ? Languages.Strings.DefaultESLImage : "";
+        }
+
+        /// <summary>
         /// Reads the row with these key values (in the order of the configured key) from the data
         /// source, with the local changes of a read-only source; null when there is none.
         /// </summary>

@@ -57,6 +57,7 @@ namespace EslCoreWebApplication
             services.AddSingleton<EslControllerInitializerSingleton>();
             services.AddSingleton<DashboardHubMethods>();
             services.AddSingleton<EBSHubMethods>();
+            services.AddSingleton<ESLHubMethods>();
             services.AddTransient<IRazorPartialToStringRenderer, RazorPartialToStringRenderer>();
             services.AddScoped<AccountService>();
             services.AddSingleton<ChangeEpochStore>();
@@ -137,6 +138,7 @@ namespace EslCoreWebApplication
             app.MapHub<UserHub>("/userHub");
             app.MapHub<DashboardHub>("/dashboardHub");
             app.MapHub<EBSHub>("/EBSHub");
+            app.MapHub<ESLHub>("/ESLHub");
         }
     }
 }
