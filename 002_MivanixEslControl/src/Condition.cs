@@ -19,13 +19,15 @@ namespace Mivanix.EslControl
         private static readonly Regex Term = new(@"^%(?<field>[^%\s]+)%(?<op><>|=)(?<value>.*?)(?: @(?<seconds>\d{1,9})s)?$", RegexOptions.Singleline);
 
         /// <summary>
-        /// The fields a template condition can test: the calendar table's columns, or the product table's.
+        /// The fields a template condition can test and a template draw: those of a calendar-linked
+        /// label (its link id, the calendar, its current event and the next one), or the product table's.
         /// </summary>
         public static List<string> GetColumns(bool isCalendar)
         {
             if (isCalendar)
             {
-                return new List<string> { "ID", "UID", "NAME", "URL", "LOOKAHEAD", "LASTSYNC", "SYNCERROR", "EVENTS" };
+                return new List<string> { "ID", "UID", "NAME", "URL", "LASTSYNC", "SYNCERROR", "SUMMARY", "LOCATION", "START", "END",
+                    "NEXT_SUMMARY", "NEXT_LOCATION", "NEXT_START", "NEXT_END" };
             }
             return TableHelper.Products?.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).ToList() ?? new List<string>();
         }

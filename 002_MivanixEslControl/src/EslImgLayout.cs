@@ -98,10 +98,10 @@ namespace Mivanix.EslControl
             }))).Save(path);
         }
 
-        /// <summary>Draws a layout with the product's values (columns of TableHelper.Products) onto the canvas.</summary>
-        public static void Draw(SKCanvas canvas, EslTemplate template, object[] productData)
+        /// <summary>Draws a layout with the product's values (columns of TableHelper.Products unless given) onto the canvas.</summary>
+        public static void Draw(SKCanvas canvas, EslTemplate template, object[] productData, DataColumnCollection columns = null)
         {
-            DataColumnCollection columns = TableHelper.Products?.Columns;
+            columns ??= TableHelper.Products?.Columns;
             string folder = Settings.Default.NormalizedTemplateFolder;
             foreach (XElement e in template.Layout?.Elements() ?? Enumerable.Empty<XElement>())
             {

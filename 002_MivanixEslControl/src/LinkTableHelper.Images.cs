@@ -7,14 +7,15 @@ namespace Mivanix.EslControl
         /// <summary>
         /// Renders every linked label's image from its links (Template.RenderLabel) and, when it
         /// changed or with force, stores it in the IMAGES table and hands it to the label if the
-        /// label is known on a base station.
+        /// label is known on a base station. With an id, only the labels linked to that id.
         /// </summary>
-        public static void UpdateLinks(bool force)
+        public static void UpdateLinks(bool force, string id = null)
         {
             List<List<EslLink>> labels;
             lock (LinkTableLockObject)
             {
-                labels = IndexedLinksByMac?.Values.Select(l => l.ToList()).ToList() ?? new();
+                labels = IndexedLinksByMac?.Values.Where(l => id == null || l.Any(k => string.Equals(k.UniqueId, id, StringComparison.OrdinalIgnoreCase)))
+                    .Select(l => l.ToList()).ToList() ?? new();
             }
             foreach (List<EslLink> links in labels)
             {

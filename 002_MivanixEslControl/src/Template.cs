@@ -23,6 +23,15 @@ namespace Mivanix.EslControl
 
         private static readonly object Lock = new();
 
+        /// <summary>The table name of a calendar-linked label's data row.</summary>
+        public const string CalendarTable = "CALENDAR";
+
+        /// <summary>
+        /// The data row (columns Condition.GetColumns(true), table CalendarTable) of a calendar link id;
+        /// null for an id that names no calendar. Set by the web app, which keeps the calendars.
+        /// </summary>
+        public static Func<string, DataRow> CalendarData { get; set; }
+
         private static string Folder => Settings.Default.NormalizedTemplateFolder;
         private static string SelectorFile => Path.Combine(Folder, "selector.json");
 
@@ -72,22 +81,30 @@ namespace Mivanix.EslControl
             {
                 throw new ArgumentException("No template.");
             }
-            return Render(new() { (templates, productData) });
+            return Render(new() { (templates, productData, null) });
         }
 
         /// <summary>
         /// The layouts for a link: from the first enabled template of the label's variant and the page
         /// whose condition holds for the product (all terms, or any with OR; "%UNLINKED%" stands for
-        /// the unlinked id), else from the first enabled default template (no condition).
+        /// the unlinked id), else from the first enabled default template (no condition). A calendar's
+        /// row takes only templates whose rule is for calendars (tests calendar fields only), no default.
         /// </summary>
         public static List<EslTemplate> SelectTemplates(EslLink link, DataRow product, int page = 0)
         {
             char? letter = link?.Variant?.DisplayType?.Letter;
             List<EslTemplate> candidates = InitTemplateSelector().Where(t => t.enabled && t.template.Page == page
                 && (letter == null || t.template.Variant.Contains(letter.Value))).Select(t => t.template).ToList();
-            EslTemplate chosen = candidates.FirstOrDefault(t => t.Condition != null && Holds(t.Condition, product, link))
-                ?? candidates.FirstOrDefault(t => t.Condition == null);
+            bool calendar = product?.Table.TableName == CalendarTable;
+            EslTemplate chosen = candidates.FirstOrDefault(t => t.Condition != null && (!calendar || IsCalendarRule(t.Condition)) && Holds(t.Condition, product, link))
+                ?? (calendar ? null : candidates.FirstOrDefault(t => t.Condition == null));
             return chosen == null ? new List<EslTemplate>() : EslImgLayout.ParseTemplateFile(Path.Combine(Folder, chosen.FileName), product?.ItemArray, link, page);
+        }
+
+        private static bool IsCalendarRule(string condition)
+        {
+            List<string> fields = Mivanix.EslControl.Condition.GetColumns(true);
+            return Mivanix.EslControl.Condition.GetSelectionsList(condition).All(t => fields.Contains(t.field, StringComparer.OrdinalIgnoreCase));
         }
 
         private static bool Holds(string condition, DataRow product, EslLink link)
@@ -110,29 +127,30 @@ namespace Mivanix.EslControl
         /// </summary>
         public static byte[] RenderLabel(List<EslLink> links)
         {
-            var layers = new List<(List<EslTemplate> layouts, object[] data)>();
+            var layers = new List<(List<EslTemplate> layouts, object[] data, DataColumnCollection columns)>();
             foreach (EslLink link in links)
             {
-                DataRow product = string.IsNullOrEmpty(link.UniqueId) ? null : ProductTableHelper.GetProductData(link.UniqueId, false, 1, true).FirstOrDefault();
+                DataRow product = string.IsNullOrEmpty(link.UniqueId) ? null
+                    : CalendarData?.Invoke(link.UniqueId) ?? ProductTableHelper.GetProductData(link.UniqueId, false, 1, true).FirstOrDefault();
                 List<EslTemplate> layouts = SelectTemplates(link, product).Where(t => !Settings.Default.Layering || t.Layer == (link.Layer ?? "")).ToList();
                 if (layouts.Count > 0)
                 {
-                    layers.Add((layouts, product?.ItemArray));
+                    layers.Add((layouts, product?.ItemArray, product?.Table.Columns));
                 }
             }
             return layers.Count == 0 ? null : Render(layers);
         }
 
-        private static byte[] Render(List<(List<EslTemplate> layouts, object[] data)> layers)
+        private static byte[] Render(List<(List<EslTemplate> layouts, object[] data, DataColumnCollection columns)> layers)
         {
             EslTemplate first = layers[0].layouts[0];
             using var bitmap = new SKBitmap(first.Width, first.Height);
             using (var canvas = new SKCanvas(bitmap))
             {
                 canvas.Clear(SKColors.White);
-                foreach ((List<EslTemplate> layouts, object[] data) in layers)
+                foreach ((List<EslTemplate> layouts, object[] data, DataColumnCollection columns) in layers)
                 {
-                    layouts.ForEach(t => EslImgLayout.Draw(canvas, t, data));
+                    layouts.ForEach(t => EslImgLayout.Draw(canvas, t, data, columns));
                 }
             }
             using SKData png = bitmap.Encode(SKEncodedImageFormat.Png, 100);

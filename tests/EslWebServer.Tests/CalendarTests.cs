@@ -172,6 +172,52 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task ALabelLinkedToACalendarShowsItsCurrentEventUntilTheCalendarIsDeleted()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            using IcsFeed feed = new(("Standup", 0), ("Review", 2));
+            var mac = new MAC_Address("4800000000000001");
+            string Layout(string text) => "<Layouts><Template Variant=\"H\"><Text X=\"2\" Y=\"2\" Size=\"20\">" + text + "</Text></Template></Layouts>";
+            Directory.CreateDirectory(Settings.Default.NormalizedTemplateFolder);
+            File.WriteAllText(Path.Combine(Settings.Default.NormalizedTemplateFolder, "room.xml"), Layout("%SUMMARY%"));
+            Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/Save", Form(("fileName", "room.xml"), ("page", "0"), ("or", "false"), ("_default", "false"),
+                ("unlinked", "false"), ("conditions[0][0]", "NAME"), ("conditions[0][1]", "="), ("conditions[0][2]", "Room"), ("conditions[0][3]", "")))).StatusCode);
+            string expected = Path.Combine(factory.DataRoot, "expected.xml");
+            byte[] Showing(string summary)
+            {
+                File.WriteAllText(expected, Layout(summary));
+                return Template.Preview(EslImgLayout.ParseTemplateFile(expected));
+            }
+            byte[] Stored() => ImageTableHelper.GetImageFromDatabase(mac, out DataRow row) ? (byte[])row["Image"] : null;
+
+            string id = "CAL_" + (await AddCalendar(admin, "Room", feed.Url))["UID"];
+            Assert.Contains(id, await admin.GetStringAsync("/ICalendar/QuickLinkCalendar"));
+            // The label is linked already: relinking it is not held by the unlicensed label limit.
+            EslLink.LinkEsls(new List<EslLink> { new("P1", EslNetworkController.EslVariantByAddress(mac), mac, null) });
+            await admin.PostAsync("/Link/Link", Form(("MAC", mac.ToString()), ("id", id), ("forced", "false")));
+            Assert.Equal(id, LinkTableHelper.FindLinkRow(mac.ToString(), null)?["ID"]);
+            Assert.Equal(Showing("Standup"), Stored());
+
+            feed.Set(("Retro", 0), ("Review", 2));
+            try
+            {
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/ICalendar/CalendarSyncEnabledSetting", Form(("settingVal", "true")))).StatusCode);
+                Assert.Equal(HttpStatusCode.Redirect, (await admin.PostAsync("/ICalendar/SyncCalendarsNow", null)).StatusCode);
+                Assert.Equal(Showing("Retro"), Stored());
+            }
+            finally
+            {
+                await admin.PostAsync("/ICalendar/CalendarSyncEnabledSetting", Form(("settingVal", "false")));
+            }
+
+            int calendar = Convert.ToInt32(TableHelper.ICalendarData.Rows[0]["ID"]);
+            Assert.Equal(HttpStatusCode.OK, (await admin.DeleteAsync($"/ICalendar/Delete?id={calendar}")).StatusCode);
+            Assert.Null(Stored());
+            Assert.Null(LinkTableHelper.FindLinkRow(mac.ToString(), null));
+        }
+
+        [Fact]
         public async Task TheLinkPrefixMustBeLettersDigitsUnderscoresOrDashes()
         {
             using AppFactory factory = new();

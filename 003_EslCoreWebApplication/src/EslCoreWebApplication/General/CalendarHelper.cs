@@ -49,6 +49,36 @@ namespace EslCoreWebApplication.General
             return row == null ? string.Empty : $"{row["NAME"]} ({((string)row["UID"])[..8]})";
         }
 
+        /// <summary>The link id of a stored calendar; null when there is none with this ID.</summary>
+        public static string LinkId(int id)
+        {
+            DataRow row = TableHelper.ICalendarData?.Rows.Find((long)id);
+            return row == null ? null : Settings.Default.CalendarLinkTablePrefix + row["UID"];
+        }
+
+        /// <summary>
+        /// The row a label linked to the calendar is drawn with (Template.CalendarData): the columns
+        /// Condition.GetColumns(true), with the event going on now and the next one to start; null
+        /// when the id names no calendar.
+        /// </summary>
+        public static DataRow GetLinkData(string id)
+        {
+            DataRow row = FindByLinkId(id);
+            if (row == null)
+            {
+                return null;
+            }
+            var calendar = new ICalendarModel(row);
+            DateTime now = DateTime.Now;
+            ICalendarModel.EventInfo current = calendar.Events.FirstOrDefault(e => e.Start <= now && e.End > now);
+            ICalendarModel.EventInfo next = calendar.Events.FirstOrDefault(e => e.Start > now);
+            var table = new DataTable(Template.CalendarTable);
+            Condition.GetColumns(true).ForEach(c => table.Columns.Add(c));
+            return table.Rows.Add(id, calendar.Uid, calendar.CalendarName, calendar.CalendarUrl, calendar.LastSync?.ToString("g"), calendar.SyncError,
+                current?.Summary, current?.Location, current?.Start.ToString("g"), current?.End.ToString("g"),
+                next?.Summary, next?.Location, next?.Start.ToString("g"), next?.End.ToString("g"));
+        }
+
         public static bool TryGetModelById(int id, out ICalendarModel? model)
         {
             DataRow row = TableHelper.ICalendarData?.Rows.Find((long)id);
