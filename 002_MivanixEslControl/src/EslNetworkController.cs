@@ -31,6 +31,7 @@ namespace Mivanix.EslControl
         public static event Action<EslBaseStation, EslEventArgs> EslPollEvent;
         public static event Action<EslBaseStation, EslEventArgs> EslImageUpdateEvent;
         public static event Action<EslBaseStation, EslEventArgs> EslCommandEvent;
+        public static event Action<EslBaseStation, EslEventArgs> EslInputEvent;
 
         private static readonly List<EslBaseStation> _stations = new List<EslBaseStation>();
         private static readonly ConcurrentDictionary<ulong, EslLabel> _labels = new ConcurrentDictionary<ulong, EslLabel>();
@@ -74,6 +75,7 @@ namespace Mivanix.EslControl
             bs.EslPollEvent += OnPoll;
             bs.EslImageUpdateEvent += OnImageUpdate;
             bs.EslCommandEvent += OnEslCommand;
+            bs.EslInputEvent += OnInput;
             HookBleEvents();
             LogMessage(bs, "Added");
         }
@@ -93,6 +95,7 @@ namespace Mivanix.EslControl
             bs.EslPollEvent -= OnPoll;
             bs.EslImageUpdateEvent -= OnImageUpdate;
             bs.EslCommandEvent -= OnEslCommand;
+            bs.EslInputEvent -= OnInput;
             foreach (var kv in _labels.Where(kv => kv.Value.BaseStation == bs).ToList())
                 _labels.TryRemove(kv.Key, out _);
             LogMessage(bs, "Removed");
@@ -137,6 +140,7 @@ namespace Mivanix.EslControl
 
         private static void OnImageUpdate(object sender, EslEventArgs e) => EslImageUpdateEvent?.Invoke(sender as EslBaseStation, e);
         private static void OnEslCommand(object sender, EslEventArgs e) => EslCommandEvent?.Invoke(sender as EslBaseStation, e);
+        private static void OnInput(object sender, EslEventArgs e) => EslInputEvent?.Invoke(sender as EslBaseStation, e);
 
         public static EslBaseStation FindBaseStation(MAC_Address mac)
         {

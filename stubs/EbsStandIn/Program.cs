@@ -1,5 +1,6 @@
 // Stand-in for an EBS-30/40/41/50 base station device, for local tests only: command line.
 // dotnet run --project stubs/EbsStandIn -- --port 11002 --mac 00:1A:B6:00:00:01 --labels AA:BB:CC:DD:EE:01,AA:BB:CC:DD:EE:02
+// While it runs, a line "input <label MAC> [input number, default 1]" on stdin sends that label's input event (button press).
 namespace EbsStandIn
 {
     public static class Program
@@ -31,6 +32,16 @@ namespace EbsStandIn
             st.Line += Console.WriteLine;
             st.Start(port);
             Console.WriteLine($"EBS stand-in {st.Version} {Frame.MacText(st.Mac)} listening on 127.0.0.1:{st.Port}");
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length >= 2 && words[0] == "input")
+                        Console.WriteLine(st.SendInput(words[1], words.Length > 2 ? byte.Parse(words[2]) : (byte)1) ? "input sent" : "input not sent: no host or unknown label");
+                }
+            }) { IsBackground = true }.Start();
             var done = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => done.Set();

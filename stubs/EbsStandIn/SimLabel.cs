@@ -10,6 +10,7 @@ namespace EbsStandIn
         public ushort FirmwareVersion = 150, PollInterval = 60, Battery = 300;
         public bool Associated = true, Reported;
         public int ImagesDone;
+        uint inputSeq;
         readonly Dictionary<byte, HashSet<ushort>> packets = new();
 
         public SimLabel(ulong mac) => Mac = mac;
@@ -19,6 +20,13 @@ namespace EbsStandIn
         /// <summary>INFO tags: display variant, version, battery (1/100 V), poll interval, image id.</summary>
         public Frame Info() => R(EslId.INFO, 0, DisplayVariant, 1, (byte)(FirmwareVersion >> 8), (byte)FirmwareVersion,
             2, (byte)(Battery >> 8), (byte)Battery, 4, (byte)(PollInterval >> 8), (byte)PollInterval, 7, ImageId);
+
+        /// <summary>An input event (button press): [input, input &lt;&lt; 4 | ack/nak 0, sequence number (4 bytes, big-endian)].</summary>
+        public Frame Input(byte input)
+        {
+            uint seq = ++inputSeq;
+            return R(EslId.INPUT_EVENT, input, (byte)(input << 4), (byte)(seq >> 24), (byte)(seq >> 16), (byte)(seq >> 8), (byte)seq);
+        }
 
         Frame Joined(Station st) => R(EslId.ASSOCIATE, 1, st.Channel, (byte)(st.PanId >> 8), (byte)st.PanId);
 

@@ -203,6 +203,17 @@ namespace EbsStandIn
                     Send(l, lb.Info());
         }
 
+        /// <summary>Sends a label's input event (a button press) to the host; false when no host is connected or the label is unknown.</summary>
+        public bool SendInput(string mac, byte input = 1)
+        {
+            var l = link;
+            var lb = Labels.Find(x => x.Mac == Frame.ParseMac(mac.Trim()));
+            if (l == null || l.Closed || lb == null)
+                return false;
+            Send(l, lb.Input(input));
+            return true;
+        }
+
         /// <summary>Keep-alive 'P' every PingSeconds; label reports every PollSeconds once the host knows channel and PAN id.</summary>
         async Task TickLoop(CancellationToken ct)
         {

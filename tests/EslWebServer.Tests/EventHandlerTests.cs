@@ -45,6 +45,47 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task ALabelsInputEventSendsTheRequestOfEachRuleThatHoldsWhileActionsAreOn()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            using var receiver = new HttpStandIns.Receiver();
+            receiver.Start(0);
+            foreach ((int id, string linked) in new[] { (0, "P1"), (1, "P2") })
+            {
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/EventHandler/Save", Form(("ID", id.ToString()), ("eventEnabled", "true"), ("or", "false"),
+                    ("trigger", "ESL"), ("Event", "LABEL_ACTION_ACTIVATED"), ("action", "POST"), ("parameters", receiver.Root + "hook/" + linked + "?mac=%MAC%"),
+                    ("headers", "X-Label: %ID%\nContent-Type: application/json"), ("body", "{\"button\": %BUTTON%}"),
+                    ("conditions[0][0]", "ID"), ("conditions[0][1]", "="), ("conditions[0][2]", linked), ("conditions[0][3]", "")))).StatusCode);
+            }
+            var mac = new MAC_Address(0xAABBCCDDEE01UL);
+            EslLink.LinkEsls(new List<EslLink> { new("P1", EslNetworkController.EslVariantByAddress(mac), mac, null) });
+            using var ebs = new EbsStandIn.Station().AddLabels("AA:BB:CC:DD:EE:01").Start(0);
+            EbsController.AddBaseStation(IPAddress.Loopback, (ushort)ebs.Port, EslBaseStationVariant.EBS40, null);
+            EslBaseStation bs = EslNetworkController.FindBaseStation(IPAddress.Loopback);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => EslNetworkController.EslList.ContainsKey(mac.Int64), 15000));
+                Assert.True(ebs.SendInput("AA:BB:CC:DD:EE:01", 2));
+                Assert.True(SpinWait.SpinUntil(() => !receiver.Requests.IsEmpty, 10000));
+                await Task.Delay(1000);
+                HttpStandIns.Receiver.Request request = Assert.Single(receiver.Requests);
+                Assert.Equal(("POST", "/hook/P1?mac=0000AABBCCDDEE01", "P1", "{\"button\": 2}"), (request.Method, request.Path, request.Headers["X-Label"], request.Body));
+                Assert.StartsWith("application/json", request.Headers["Content-Type"]);
+
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/EventHandler/TriggerActionsEnabledSetting", Form(("settingVal", "false")))).StatusCode);
+                Assert.True(ebs.SendInput("AA:BB:CC:DD:EE:01", 2));
+                await Task.Delay(1000);
+                Assert.Single(receiver.Requests);
+            }
+            finally
+            {
+                Settings.Default.TriggerActionsEnabled = true;
+                EbsController.RemoveBaseStation(bs);
+            }
+        }
+
+        [Fact]
         public async Task EventHandlersAreListed()
         {
             using AppFactory factory = new();
