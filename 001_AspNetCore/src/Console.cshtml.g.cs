@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Advanced_Console), @"mvc.1.0.view", @"/Views/Advanced/Console.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCore
@@ -8,12 +9,10 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 2 "/Users/developer/Documents/CISServer_new/Mivanix.EslControl.Web/Views/_ViewImports.cshtml"
-    using EslNetworkController;
 
     #line default
     #line hidden
     #line 3 "/Users/developer/Documents/CISServer_new/Mivanix.EslControl.Web/Views/_ViewImports.cshtml"
-    using EslController;
 
     #line default
     #line hidden
