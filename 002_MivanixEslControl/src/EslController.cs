@@ -49,6 +49,11 @@ namespace Mivanix.EslControl
                 EslImageUpdater.Start();
                 EslFileWatcher.Start();
                 ImportExportHelper.StartScheduledBackups();
+                if (Settings.Default.TemplatesSFTPAutoFetchEnabled && Settings.Default.TemplatesSFTPIntervalValue > 0
+                    && Enum.TryParse(Settings.Default.TemplatesSFTPIntervalUnit, out TemplateHelper.IntervalUnits unit))
+                {
+                    TemplateHelper.InitAutoFetchTimer(Settings.Default.TemplatesSFTPIntervalValue, unit);
+                }
                 Running = true;
                 BootPhase = "Ready";
                 LogMessage("EWS started, version " + Version);

@@ -1,7 +1,6 @@
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text.Json;
 using Mivanix.EslControl;
 using Mivanix.EslControl.Properties;
@@ -64,29 +63,38 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
-        public async Task SftpBackupSettingsAreSavedAndAnUnreachableServerIsReported()
+        public async Task BackupIsExportedToSftpListedAndImportedFromItAndAWrongHostKeyIsRefused()
         {
+            using SshServer sshd = new();
+            Directory.CreateDirectory(Path.Combine(sshd.DataFolder, "backups"));
             using AppFactory factory = new();
             HttpClient admin = await factory.FirstAdminAsync();
-            TcpListener listener = new(IPAddress.Loopback, 0);
-            listener.Start();
-            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            string key = Path.Combine(factory.DataRoot, "upload_key");
+            File.Copy(sshd.ClientKeyFile, key);
+            FormUrlEncodedContent Login(string fingerprint) => Form(("Ssh.Host", "127.0.0.1"), ("Ssh.Port", sshd.Port.ToString()), ("Ssh.UserName", sshd.UserName),
+                ("Ssh.UseKeyFile", "true"), ("Ssh.KeyFilePath", key), ("Ssh.VerifyHostKey", "true"), ("Ssh.HostKeyFingerprint", fingerprint));
 
-            HttpResponseMessage connect = await admin.PostAsync("/Backup/ConnectSFTP", Form(("Ssh.Host", "127.0.0.1"), ("Ssh.Port", closedPort.ToString()),
-                ("Ssh.UserName", "backup"), ("Ssh.Password", "pw")));
-            Assert.Equal(HttpStatusCode.BadRequest, connect.StatusCode);
-
-            HttpResponseMessage complete = await admin.PostAsJsonAsync("/Backup/CompleteSFTPSetup",
-                new { Hostname = "127.0.0.1", Port = closedPort, Username = "backup", Path = "/backups", IntervalValue = 2, IntervalUnit = (int)TemplateHelper.IntervalUnits.Hours });
-            Assert.Equal(HttpStatusCode.OK, complete.StatusCode);
+            HttpResponseMessage refused = await admin.PostAsync("/Backup/ConnectSFTP", Login("SHA256:" + new string('A', 43)));
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("Host key", await refused.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Backup/ConnectSFTP", Login(sshd.HostKeyFingerprint))).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("/Backup/CompleteSFTPSetup", new { Hostname = "127.0.0.1", sshd.Port,
+                Username = sshd.UserName, Path = "backups", IntervalValue = 2, IntervalUnit = (int)TemplateHelper.IntervalUnits.Hours })).StatusCode);
             Settings saved = JsonSerializer.Deserialize<Settings>(File.ReadAllText(SettingsManager.FilePath))!;
-            Assert.Equal((true, "/backups", 2, "Hours"), (saved.BackupSFTPEnabled, saved.BackupSFTPFolder, saved.BackupSFTPIntervalValue, saved.BackupSFTPIntervalUnit));
-            Assert.Contains("\"Host\": \"127.0.0.1\"", File.ReadAllText(DatabaseSettings.FilePath));
-            Assert.Equal(closedPort, DatabaseSettings.Default.BackupConnection.Ssh.Port);
+            Assert.Equal((true, "backups", 2, "Hours"), (saved.BackupSFTPEnabled, saved.BackupSFTPFolder, saved.BackupSFTPIntervalValue, saved.BackupSFTPIntervalUnit));
 
-            Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/Backup/BackupToSftp", null)).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, (await admin.GetAsync("/Backup/GetSftpConfigfiles")).StatusCode);
+            Settings.Default.CurrencySymbol = "£";
+            SettingsManager.Save();
+            HttpResponseMessage export = await admin.PostAsync("/Backup/BackupToSftp", null);
+            Assert.Equal(HttpStatusCode.OK, export.StatusCode);
+            string name = await export.Content.ReadAsStringAsync();
+            Assert.True(File.Exists(Path.Combine(sshd.DataFolder, "backups", name)));
+            Assert.Equal(new[] { name }, await admin.GetFromJsonAsync<string[]>("/Backup/GetSftpConfigfiles"));
+
+            Settings.Default.CurrencySymbol = "$";
+            HttpResponseMessage import = await admin.PostAsync("/Backup/LoadConfigFileFromSftp", Form(("configFileName", name), ("importSystemSpecificSettings", "false")));
+            Assert.True(JsonDocument.Parse(await import.Content.ReadAsStringAsync()).RootElement.GetProperty("success").GetBoolean());
+            Assert.Equal("£", Settings.Default.CurrencySymbol);
             Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Backup/SetSFTPBackup", Form(("SFTPBackupEnabled", "false")))).StatusCode);
             Assert.False(JsonSerializer.Deserialize<Settings>(File.ReadAllText(SettingsManager.FilePath))!.BackupSFTPEnabled);
         }

@@ -2,6 +2,7 @@ using System.Data;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Data.Sqlite;
@@ -174,18 +175,31 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
-        public async Task SftpSetupReportsAnUnreachableServerAndAutoFetchIsSwitchedOff()
+        public async Task SftpAutoFetchBringsAFilePutOnTheServerIntoTheTemplateFolder()
         {
+            using var sshd = new SshServer();
+            Directory.CreateDirectory(Path.Combine(sshd.DataFolder, "tpl"));
+            File.WriteAllText(Path.Combine(sshd.DataFolder, "tpl", "fetched.xml"), Layout);
             var (factory, admin) = await StartAsync();
             using (factory)
             {
                 Assert.Contains("SFTP auto-fetching", await admin.GetStringAsync("/Template/SetSFTPConnection"));
-                Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/Template/ConnectSFTP",
-                    Form(("Ssh.Host", "127.0.0.1"), ("Ssh.Port", "1"), ("Ssh.UserName", "u"), ("Ssh.Password", "p")))).StatusCode);
-                HttpResponseMessage step = await admin.PostAsync("/Template/RequestSFTPIntervalSelector",
-                    new StringContent("{\"Hostname\":\"127.0.0.1\",\"Port\":\"22\",\"Path\":\"tpl/\"}", Encoding.UTF8, "application/json"));
-                Assert.Contains("127.0.0.1:tpl/", await step.Content.ReadAsStringAsync());
-                Settings.Default.TemplatesSFTPAutoFetchEnabled = true;
+                string key = Path.Combine(factory.DataRoot, "upload_key");
+                File.Copy(sshd.ClientKeyFile, key);
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/ConnectSFTP", Form(("Ssh.Host", "127.0.0.1"), ("Ssh.Port", sshd.Port.ToString()),
+                    ("Ssh.UserName", sshd.UserName), ("Ssh.UseKeyFile", "true"), ("Ssh.KeyFilePath", key), ("Ssh.VerifyHostKey", "true"),
+                    ("Ssh.HostKeyFingerprint", sshd.HostKeyFingerprint)))).StatusCode);
+                var model = new { Hostname = "127.0.0.1", sshd.Port, Username = sshd.UserName, Path = "", IntervalValue = 1, IntervalUnit = (int)TemplateHelper.IntervalUnits.Hours };
+                Assert.Contains("data-name=\"" + sshd.DataFolder + "/tpl\"", await (await admin.PostAsJsonAsync("/Template/SftpRequestFolder", model)).Content.ReadAsStringAsync());
+                Assert.Contains("127.0.0.1:tpl", await (await admin.PostAsJsonAsync("/Template/RequestSFTPIntervalSelector", model with { Path = "tpl" })).Content.ReadAsStringAsync());
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("/Template/CompleteSFTPSetup", model with { Path = "tpl" })).StatusCode);
+
+                string fetched = Path.Combine(Settings.Default.NormalizedTemplateFolder, "fetched.xml");
+                for (int i = 0; i < 100 && !File.Exists(fetched); i++)
+                {
+                    await Task.Delay(100);
+                }
+                Assert.Equal(Layout, File.ReadAllText(fetched));
                 Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/SetSFTPAutoFetch", Form(("SFTPAutoFetchEnabled", "false")))).StatusCode);
                 Assert.False(Settings.Default.TemplatesSFTPAutoFetchEnabled);
             }
