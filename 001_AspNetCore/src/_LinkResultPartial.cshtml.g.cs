@@ -119,6 +119,33 @@ using Mivanix.EslControl;
             BeginContext(633, 2, true);
             WriteLiteral("\r\n");
             EndContext();
+            // The layers of a label to pick from: each posts the link (with ProductId) or the unlink of that layer.
+            if (ViewData["MultiLayerResult"] is string[] layers)
+            {
+                WriteLiteral("<div class=\"layer-choice col-md-8\" style=\"max-width:450px\" data-mac=\"");
+                Write((string)ViewData["EslMac"]);
+                WriteLiteral("\" data-id=\"");
+                Write((string)ViewData["ProductId"]);
+                WriteLiteral("\">\r\n    <h4>");
+                Write((string)ViewData["EslMac"]);
+                WriteLiteral("</h4>\r\n    <div class=\"list-group\">\r\n");
+                foreach (var layer in layers)
+                {
+                    WriteLiteral("        <button type=\"button\" class=\"list-group-item list-group-item-action\" data-layer=\"");
+                    Write(layer);
+                    WriteLiteral("\">");
+                    Write(string.IsNullOrEmpty(layer) ? Mivanix.EslControl.Languages.Strings.LayerNoName : layer);
+                    WriteLiteral("</button>\r\n");
+                }
+                WriteLiteral("    </div>\r\n</div>\r\n<script>\r\n    $('.layer-choice [data-layer]').off('click').on('click', function () {\r\n" +
+                    "        var box = $(this).closest('.layer-choice'), id = box.attr('data-id');\r\n        $.post(id ? '");
+                Write(Url.Action("Link", "Link"));
+                WriteLiteral("' : '");
+                Write(Url.Action("UnlinkLayerESL", "Link"));
+                WriteLiteral("', { MAC: box.attr('data-mac'), id: id, forced: false, layer: $(this).attr('data-layer') })\r\n" +
+                    "            .always(function (r) { box.replaceWith(typeof r === 'string' ? r : r.responseText); });\r\n    });\r\n</script>\r\n");
+            }
+
 #line 32 "C:\Users\devuser\source\repos\WebApp\EslCoreWebApplication\Views\Link\_LinkResultPartial.cshtml"
  if (ViewData["MultiProductSearchName"] != null)
 {

@@ -85,7 +85,7 @@ namespace Mivanix.EslControl
             EslBaseStation bs = Create(ip, port, variant, mac);
             lock (_lock)
             {
-                SaveEntries(StationEntries().Where(e => e.Split('|')[0] != ip?.ToString())
+                SaveEntries(StationEntries().Where(e => !IsStation(e, ip?.ToString(), bs.Port, null))
                     .Append(ip + "|" + bs.Port + "|" + variant + "|" + (mac?.IsValid == true ? mac.ToString() : "")));
             }
             EslController.LogMessage("Base station added: " + ip + ":" + bs.Port + " " + variant);
@@ -110,7 +110,7 @@ namespace Mivanix.EslControl
             if (bs != null)
                 RemoveBaseStation(bs);
             else
-                Forget(ip?.ToString(), null);
+                Forget(ip?.ToString(), null, null);
         }
 
         public static void RemoveBaseStation(EslBaseStation bs)
@@ -119,7 +119,7 @@ namespace Mivanix.EslControl
                 return;
             EslNetworkController.Remove(bs);
             bs.Dispose();
-            Forget(bs.IpAddress?.ToString(), bs.MAC);
+            Forget(bs.IpAddress?.ToString(), bs.Port, bs.MAC);
             EslController.LogMessage("Base station removed: " + bs);
         }
 
@@ -132,16 +132,20 @@ namespace Mivanix.EslControl
             return true;
         }
 
-        private static void Forget(string ip, MAC_Address mac)
+        /// <summary>Forgets the list entries of the station: its IP and port (any port when null) or its MAC.</summary>
+        private static void Forget(string ip, ushort? port, MAC_Address mac)
         {
             lock (_lock)
             {
-                SaveEntries(StationEntries().Where(e =>
-                {
-                    string[] f = e.Split('|');
-                    return f[0] != ip && !(mac != null && f.Length > 3 && f[3].Length > 0 && new MAC_Address(f[3]) == mac);
-                }));
+                SaveEntries(StationEntries().Where(e => !IsStation(e, ip, port, mac)));
             }
+        }
+
+        private static bool IsStation(string entry, string ip, ushort? port, MAC_Address mac)
+        {
+            string[] f = entry.Split('|');
+            return f[0] == ip && (port == null || (f.Length > 1 && f[1] == port.ToString()))
+                || mac != null && f.Length > 3 && f[3].Length > 0 && new MAC_Address(f[3]) == mac;
         }
 
         private static string[] StationEntries() => (Settings.Default.BaseStationList ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries);
@@ -179,7 +183,8 @@ namespace Mivanix.EslControl
             bs.Start();
         }
 
-        private static void WatchReactivation()
+        /// <summary>Raises ReactivationStateChanged when a station started or stopped reactivating.</summary>
+        internal static void WatchReactivation()
         {
             bool changed = false;
             lock (_reactivating)

@@ -163,6 +163,11 @@ namespace Mivanix.EslControl
             }
             EslController.LogUserAction(apiUser, bs, action + (enable ? " " + minutes : ""));
             int count = bs.ReactivateESLs(enable, minutes);
+            if (count >= 0)
+            {
+                bs.Reactivating = enable;
+                EbsController.WatchReactivation();
+            }
             return count < 0
                 ? new EslServerApiObject(action, mac, "ERROR: The base station did not answer or its firmware is too old (" + count + ")")
                 : new EslServerApiObject(action, mac, "OK", count);

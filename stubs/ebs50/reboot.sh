@@ -1,4 +1,4 @@
 #!/bin/bash
 # Stand-in for the EBS-50 system script reboot.sh: records the request in state/reboots (it does not reboot).
-dir="$(dirname "$0")"; mkdir -p "$dir/state"
-date -u +%FT%TZ >> "$dir/state/reboots"
+st="${EWS_EBS50_STATE_DIR:-$(dirname "$0")/state}"; mkdir -p "$st"
+date -u +%FT%TZ >> "$st/reboots"

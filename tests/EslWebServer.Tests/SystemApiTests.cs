@@ -25,15 +25,17 @@ namespace EslWebServer.Tests
                     File.Copy(file, Path.Combine(scripts, Path.GetFileName(file)));
                 }
                 Environment.SetEnvironmentVariable("EWS_SYSTEM_SCRIPTS_DIR", scripts);
+                Environment.SetEnvironmentVariable("EWS_EBS50_STATE_DIR", Path.Combine(factory.DataRoot, "state"));
                 Config.Ebs50M4ConfigFile = Path.Combine(scripts, "m4config.ini");
 
                 Assert.Equal(HttpStatusCode.OK, (await api.PostAsync("/api/v1.0/System/softwarerestart", null)).StatusCode);
-                Assert.True(File.Exists(Path.Combine(scripts, "state", "restarts")));
+                Assert.True(File.Exists(Path.Combine(factory.DataRoot, "state", "restarts")));
             }
             finally
             {
                 Config.Ebs50M4ConfigFile = previousConfig;
                 Environment.SetEnvironmentVariable("EWS_SYSTEM_SCRIPTS_DIR", null);
+                Environment.SetEnvironmentVariable("EWS_EBS50_STATE_DIR", null);
             }
         }
 

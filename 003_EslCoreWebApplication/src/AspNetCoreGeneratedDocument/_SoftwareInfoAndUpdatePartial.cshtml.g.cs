@@ -737,7 +737,7 @@ if (Model.FirmwareUpdatePermission) {
                         ""firmwareFileName"": $(""#USBMenderImagesSelectBox option:selected"").val()
                     },
                     success: function (json) {
-                        if (json.Response == ""success"") {
+                        if (json.item1 == ""success"") {
                             $(""#firmwareUpdateSuccessMessage"").html(""");
 #nullable restore
 #line (378,72)-(378,126) "/Views/Shared/_SoftwareInfoAndUpdatePartial.cshtml"
@@ -746,7 +746,7 @@ if (Model.FirmwareUpdatePermission) {
 #line default
 #line hidden
 #nullable disable
-            WriteLiteral(".\");\r\n                            $(\"#firmwareUpdateRebootRow\").attr(\"hidden\", false);\r\n                        }\r\n                        else if (json.Response == \"updating\") {\r\n                            $(\"#firmwareUpdateErrorMessage\").html(\"");
+            WriteLiteral(".\");\r\n                            $(\"#firmwareUpdateRebootRow\").attr(\"hidden\", false);\r\n                        }\r\n                        else if (json.item1 == \"updating\") {\r\n                            $(\"#firmwareUpdateErrorMessage\").html(\"");
 #nullable restore
 #line (381,69)-(381,126) "/Views/Shared/_SoftwareInfoAndUpdatePartial.cshtml"
                                                             Write(Strings.FirmwareUpdateInProgress);
@@ -754,7 +754,7 @@ if (Model.FirmwareUpdatePermission) {
 #line default
 #line hidden
 #nullable disable
-            WriteLiteral(".\");\r\n                            $(\"#firmwareUpdateSuccessMessage\").html(\"\");\r\n                        }\r\n                        else {\r\n                            $(\"#firmwareUpdateErrorMessage\").html(json.Error);\r\n                            $(\"#firmwareUpdateSuccessMessage\").html(\"\");\r\n                        }\r\n                    }\r\n                });\r\n            });\r\n\r\n            var firmwareFiles;\r\n            var chunkSize = 1048576; //1 MB\r\n            var reader = new FileReader();\r\n            var firmwareData;\r\n            var currentHashValue;\r\n\r\n            function firmwareUpdateFileImported(e) {\r\n                e.preventDefault();\r\n                $(\"#firmwareUpdateRebootRow\").attr(\"hidden\", true);\r\n                if ($(\'#firmwareFile input\')[0].files.length > 0) {\r\n                    $(\"#menderFilePath\").attr(\"title\", $(\'#firmwareFile input\')[0].files[0].name);\r\n                    reader.readAsArrayBuffer($(\'#firmwareFile input\')[0].files[0]);\r\n                    reader.onload = function () {\r\n                        firmwareData = reader.result;\r\n                        reader = null;\r\n\r\n                        beginUploadFirmware();\r\n                    };\r\n                }\r\n            }\r\n\r\n            function beginUploadFirmware() {\r\n                $.ajax({\r\n                    url: \'");
+            WriteLiteral(".\");\r\n                            $(\"#firmwareUpdateSuccessMessage\").html(\"\");\r\n                        }\r\n                        else {\r\n                            $(\"#firmwareUpdateErrorMessage\").html(json.item2);\r\n                            $(\"#firmwareUpdateSuccessMessage\").html(\"\");\r\n                        }\r\n                    }\r\n                });\r\n            });\r\n\r\n            var firmwareFiles;\r\n            var chunkSize = 1048576; //1 MB\r\n            var reader = new FileReader();\r\n            var firmwareData;\r\n            var currentHashValue;\r\n\r\n            function firmwareUpdateFileImported(e) {\r\n                e.preventDefault();\r\n                $(\"#firmwareUpdateRebootRow\").attr(\"hidden\", true);\r\n                if ($(\'#firmwareFile input\')[0].files.length > 0) {\r\n                    $(\"#menderFilePath\").attr(\"title\", $(\'#firmwareFile input\')[0].files[0].name);\r\n                    reader.readAsArrayBuffer($(\'#firmwareFile input\')[0].files[0]);\r\n                    reader.onload = function () {\r\n                        firmwareData = reader.result;\r\n                        reader = null;\r\n\r\n                        beginUploadFirmware();\r\n                    };\r\n                }\r\n            }\r\n\r\n            function beginUploadFirmware() {\r\n                $.ajax({\r\n                    url: \'");
 #nullable restore
 #line (408,26)-(408,100) "/Views/Shared/_SoftwareInfoAndUpdatePartial.cshtml"
                      Write(Url.Action("BeginUploadFirmware", "System"));
@@ -814,7 +814,7 @@ if (Model.FirmwareUpdatePermission) {
                             expectedHash = (256 * expectedHash + bytes[i]) % 1000000007;
                         }
 
-                        if(expectedHash === json.CurrentHashValue) {
+                        if(expectedHash === json.item1) {
                             currentHashValue = expectedHash;
                             var until = Math.min(firmwareData.byteLength, fileIdx + chunkSize);
                             var progress = (until / firmwareData.byteLength) * 100;
@@ -879,7 +879,7 @@ if (Model.FirmwareUpdatePermission) {
                     type: 'POST',
                     headers: { [csrfH]: csrfT },
                     success: function (json) {
-                        if (json.Response == ""success"") {
+                        if (json.item1 == ""success"") {
                             installationCompleted = true;
                             $(""#firmwareUpdateSuccessMessage"").html(""");
 #nullable restore
@@ -889,7 +889,7 @@ if (Model.FirmwareUpdatePermission) {
 #line default
 #line hidden
 #nullable disable
-            WriteLiteral(".\");\r\n                            $(\"#firmwareUpdateRebootRow\").attr(\"hidden\", false);\r\n                        }\r\n                        else {\r\n                            $(\"#firmwareUploadProgressRow\").attr(\"hidden\", true);\r\n                            $(\"#firmwareUpdateSuccessMessage\").html(\"\");\r\n                            $(\"#firmwareUpdateErrorMessage\").html(json.Error);\r\n                        }\r\n                    },\r\n                    complete: function () {\r\n                        if (!installationCompleted)\r\n                            onlineButtons.prop(\'disabled\', false);\r\n                    }\r\n                });\r\n            }\r\n\r\n            function clearFirmwareTempAndReboot() {\r\n                $(\'#rebootToInstallModal\').modal(\"show\");\r\n\r\n                $.ajax({\r\n                    type: \"POST\",\r\n                        url: \'");
+            WriteLiteral(".\");\r\n                            $(\"#firmwareUpdateRebootRow\").attr(\"hidden\", false);\r\n                        }\r\n                        else {\r\n                            $(\"#firmwareUploadProgressRow\").attr(\"hidden\", true);\r\n                            $(\"#firmwareUpdateSuccessMessage\").html(\"\");\r\n                            $(\"#firmwareUpdateErrorMessage\").html(json.item2);\r\n                        }\r\n                    },\r\n                    complete: function () {\r\n                        if (!installationCompleted)\r\n                            onlineButtons.prop(\'disabled\', false);\r\n                    }\r\n                });\r\n            }\r\n\r\n            function clearFirmwareTempAndReboot() {\r\n                $(\'#rebootToInstallModal\').modal(\"show\");\r\n\r\n                $.ajax({\r\n                    type: \"POST\",\r\n                        url: \'");
 #nullable restore
 #line (508,27)-(508,98) "/Views/Shared/_SoftwareInfoAndUpdatePartial.cshtml"
                      Write(Url.Action("ClearFirmwareFolderAndReboot", "System"));

@@ -339,7 +339,7 @@ namespace EslCoreWebApplication.Controllers
         [HttpDelete("Roaming")]
         public EslServerApiObject RoamingChange(bool roamingEnabled = false)
         {
-            Settings.Default.RoamingEnabled = roamingEnabled;
+            Settings.Default.RoamingEnabled = Config.RoamingEnabled = roamingEnabled;
             // Saved straight away so the change survives a restart.
             SettingsManager.Save();
             return RoamingStatus();
