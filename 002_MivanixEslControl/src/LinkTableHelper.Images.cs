@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using Mivanix.EslControl.Properties;
 
 namespace Mivanix.EslControl
 {
@@ -18,37 +19,54 @@ namespace Mivanix.EslControl
             }
             foreach (List<EslLink> links in labels)
             {
-                MAC_Address mac = links[0].MAC;
-                try
+                UpdateImage(links, force);
+            }
+        }
+
+        /// <summary>
+        /// With Settings.DefaultImageOnUnlink on, gives each label left without links the image of
+        /// the unlinked id (as if linked to Settings.UnlinkedId), as UpdateLinks does.
+        /// </summary>
+        private static void ShowUnlinkedImages(IEnumerable<MAC_Address> macs)
+        {
+            foreach (MAC_Address mac in macs.DistinctBy(m => m.Int64).Where(m => IndexedLinksByMac?.ContainsKey(m.Int64) != true))
+            {
+                UpdateImage(new List<EslLink> { new(Settings.Default.UnlinkedId, EslNetworkController.EslVariantByAddress(mac), mac, null) }, true);
+            }
+        }
+
+        private static void UpdateImage(List<EslLink> links, bool force)
+        {
+            MAC_Address mac = links[0].MAC;
+            try
+            {
+                byte[] png = Template.RenderLabel(links);
+                if (png == null)
                 {
-                    byte[] png = Template.RenderLabel(links);
-                    if (png == null)
+                    return;
+                }
+                string md5 = Convert.ToHexString(MD5.HashData(png));
+                lock (ImageTableHelper.ImageTableLockObject)
+                {
+                    if (!force && ImageTableHelper.GetImageFromDatabase(mac, out var row) && Convert.ToString(row["MD5"]) == md5)
                     {
-                        continue;
+                        return;
                     }
-                    string md5 = Convert.ToHexString(MD5.HashData(png));
-                    lock (ImageTableHelper.ImageTableLockObject)
+                    DatabaseHelper.ExecuteNonQuery("DELETE FROM IMAGES WHERE MAC = @p0", mac.ToString());
+                    DatabaseHelper.ExecuteNonQuery("INSERT INTO IMAGES (MAC, Image, MD5, IMAGE_ID, TIME) VALUES (@p0, @p1, @p2, 1, @p3)",
+                        mac.ToString(), png, md5, DateTime.Now.ToString("s"));
+                }
+                if (EslNetworkController.EslList.TryGetValue(mac.Int64, out EslLabel label) && label is RfEslLabel rf && rf.BaseStation != null)
+                {
+                    if (rf.AddImage(new EslImage { Id = 1, ImageArray = png, MD5 = md5 }) > 0)
                     {
-                        if (!force && ImageTableHelper.GetImageFromDatabase(mac, out var row) && Convert.ToString(row["MD5"]) == md5)
-                        {
-                            continue;
-                        }
-                        DatabaseHelper.ExecuteNonQuery("DELETE FROM IMAGES WHERE MAC = @p0", mac.ToString());
-                        DatabaseHelper.ExecuteNonQuery("INSERT INTO IMAGES (MAC, Image, MD5, IMAGE_ID, TIME) VALUES (@p0, @p1, @p2, 1, @p3)",
-                            mac.ToString(), png, md5, DateTime.Now.ToString("s"));
-                    }
-                    if (EslNetworkController.EslList.TryGetValue(mac.Int64, out EslLabel label) && label is RfEslLabel rf && rf.BaseStation != null)
-                    {
-                        if (rf.AddImage(new EslImage { Id = 1, ImageArray = png, MD5 = md5 }) > 0)
-                        {
-                            rf.StartImageUpdate();
-                        }
+                        rf.StartImageUpdate();
                     }
                 }
-                catch (Exception ex)
-                {
-                    EslController.LogException("Image of " + mac + " could not be made: " + ex.Message);
-                }
+            }
+            catch (Exception ex)
+            {
+                EslController.LogException("Image of " + mac + " could not be made: " + ex.Message);
             }
         }
     }

@@ -175,6 +175,10 @@ namespace Mivanix.EslControl
                 }
                 LinkChanged?.Invoke(row, type);
             }
+            if (unlink && Settings.Default.DefaultImageOnUnlink)
+            {
+                ShowUnlinkedImages(changes.Select(c => c.Link.MAC));
+            }
             return changes.Count;
         }
 

@@ -41,7 +41,10 @@ namespace Mivanix.EslControl
             File.WriteAllText(SelectorFile, JsonSerializer.Serialize(entries));
         }
 
-        /// <summary>The templates in selector order with their enabled flag; files that do not parse are left out.</summary>
+        /// <summary>
+        /// The templates in selector order with their enabled flag, one per panel (Variant) a file has
+        /// layouts for; files that do not parse are left out.
+        /// </summary>
         public static List<(EslTemplate template, bool enabled)> InitTemplateSelector()
         {
             var result = new List<(EslTemplate, bool)>();
@@ -51,10 +54,12 @@ namespace Mivanix.EslControl
                 {
                     try
                     {
-                        EslTemplate first = EslImgLayout.ParseTemplateFile(Path.Combine(Folder, entry.FileName)).First();
-                        first.Page = entry.Page;
-                        first.Condition = entry.Condition;
-                        result.Add((first, entry.Enabled));
+                        foreach (EslTemplate first in EslImgLayout.ParseTemplateFile(Path.Combine(Folder, entry.FileName)).DistinctBy(t => t.Variant))
+                        {
+                            first.Page = entry.Page;
+                            first.Condition = entry.Condition;
+                            result.Add((first, entry.Enabled));
+                        }
                     }
                     catch (Exception ex)
                     {

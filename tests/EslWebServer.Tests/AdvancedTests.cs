@@ -1,8 +1,11 @@
 using System.Net;
 using System.Runtime.InteropServices;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using EslCoreWebApplication;
 using EslCoreWebApplication.General;
 using HttpStandIns;
+using Mivanix.EslControl;
 using Mivanix.EslControl.Properties;
 using static EslWebServer.Tests.AppFactory;
 
@@ -89,6 +92,40 @@ namespace EslWebServer.Tests
             Assert.Equal(HttpStatusCode.NoContent, (await admin.GetAsync("/Advanced/CheckForUpdate")).StatusCode);
             // Downloads are for the EBS-50 only
             Assert.Equal(HttpStatusCode.NotFound, (await admin.PostAsync("/Advanced/DownloadUpdate", null)).StatusCode);
+        }
+
+        [Fact]
+        public async Task TheFirmwarePageReadsTheUploadAndInstallAnswersByTheirNames()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            // The upload and its script are on the EBS-50 only.
+            string previousConfig = Config.Ebs50M4ConfigFile;
+            Config.Ebs50M4ConfigFile = Path.Combine(factory.DataRoot, "m4config.ini");
+            File.WriteAllText(Config.Ebs50M4ConfigFile, "[radio]\n");
+            string html = await admin.GetStringAsync("/Advanced/FirmwareStatus");
+            Config.Ebs50M4ConfigFile = previousConfig;
+            string hash = Regex.Match(html, @"expectedHash === json\.(\w+)").Groups[1].Value;
+            string result = Regex.Match(html, @"if \(json\.(\w+) == ""success""\)").Groups[1].Value;
+            string error = Regex.Match(html, @"\.html\(json\.(\w+)\)").Groups[1].Value;
+            static async Task<JsonElement> Json(HttpResponseMessage r) => JsonDocument.Parse(await r.Content.ReadAsStringAsync()).RootElement;
+
+            bool existed = Directory.Exists(SystemUpdateHelper.FirmwareFolder);
+            try
+            {
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/System/BeginUploadFirmware", null)).StatusCode);
+                JsonElement chunk = await Json(await admin.PostAsync("/System/UploadFirmware", Form(("contents", Convert.ToBase64String(new byte[] { 1, 2 })))));
+                Assert.Equal(258, chunk.GetProperty(hash).GetInt64());
+            }
+            finally
+            {
+                if (!existed)
+                {
+                    Directory.Delete(SystemUpdateHelper.FirmwareFolder, true);
+                }
+            }
+            JsonElement usb = await Json(await admin.PostAsync("/System/FirmwareUpdateFromUSBFile", Form(("firmwareFileName", "../etc/x.mender"))));
+            Assert.Equal(("error", "Invalid firmware file name"), (usb.GetProperty(result).GetString(), usb.GetProperty(error).GetString()));
         }
 
         [Fact]

@@ -110,6 +110,63 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task TwoStationsOnOneHostAreKeptApartAndOneIsRemovedThroughThePage()
+        {
+            using AppFactory factory = new();
+            var (page, _, _) = await StartAsync(factory);
+            using var one = new EbsStandIn.Station().Start(0);
+            using var two = new EbsStandIn.Station { Mac = 0x001AB6000002 }.Start(0);
+            EbsController.AddBaseStation(IPAddress.Loopback, (ushort)one.Port, EslBaseStationVariant.EBS40, null);
+            EbsController.AddBaseStation(IPAddress.Loopback, (ushort)two.Port, EslBaseStationVariant.EBS40, null);
+            try
+            {
+                Assert.Equal(2, Settings.Default.BaseStationList.Split(';').Length);
+                Assert.True(SpinWait.SpinUntil(() => EslNetworkController.FindBaseStation(new MAC_Address("00:1A:B6:00:00:02")) != null, 15000));
+                Assert.Equal(HttpStatusCode.OK, (await page.PostAsync("/EBS/Remove", AppFactory.Form(("mac", "00:1A:B6:00:00:02"), ("ip", "127.0.0.1")))).StatusCode);
+                Assert.Equal("127.0.0.1|" + one.Port + "|EBS40|", Settings.Default.BaseStationList);
+            }
+            finally
+            {
+                EslNetworkController.BaseStations.ToList().ForEach(EbsController.RemoveBaseStation);
+            }
+        }
+
+        [Fact]
+        public async Task ReactivationShowsOnTheStationFromStartToStop()
+        {
+            using AppFactory factory = new();
+            var (_, api, _) = await StartAsync(factory);
+            using var ebs = new EbsStandIn.Station().AddLabels("AA:BB:CC:DD:EE:01").Start(0);
+            EslBaseStation bs = AddStandIn(ebs);
+            int raised = 0;
+            Action changed = () => Interlocked.Increment(ref raised);
+            EbsController.ReactivationStateChanged += changed;
+            try
+            {
+                Assert.Contains("\"OK\"", await (await api.PostAsync($"/api/EBS/{Mac}/REACTIVATE_START/5", null)).Content.ReadAsStringAsync());
+                Assert.Equal((true, 1), (bs.Reactivating, raised));
+                Assert.Contains("\"OK\"", await (await api.PostAsync($"/api/EBS/{Mac}/REACTIVATE_STOP", null)).Content.ReadAsStringAsync());
+                Assert.Equal((false, 2), (bs.Reactivating, raised));
+            }
+            finally
+            {
+                EbsController.ReactivationStateChanged -= changed;
+                EbsController.RemoveBaseStation(bs);
+            }
+        }
+
+        [Fact]
+        public async Task RoamingSwitchedOnThePageReachesTheLabelsAtOnce()
+        {
+            using AppFactory factory = new();
+            var (page, _, _) = await StartAsync(factory);
+            Assert.Equal(HttpStatusCode.OK, (await page.PostAsync("/EBS/SetRoaming", AppFactory.Form(("roamingEnabled", "true")))).StatusCode);
+            Assert.True(Settings.Default.RoamingEnabled && Config.RoamingEnabled);
+            Assert.Equal(HttpStatusCode.OK, (await page.PostAsync("/EBS/SetRoaming", AppFactory.Form(("roamingEnabled", "false")))).StatusCode);
+            Assert.False(Config.RoamingEnabled);
+        }
+
+        [Fact]
         public async Task AddingAStationThroughTheApiOrThePageIsRefusedByTheLicence()
         {
             using AppFactory factory = new();

@@ -75,6 +75,23 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task TheLayerToUnlinkOfALabelWithTwoLayersIsPicked()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                Assert.True(LinkTableHelper.EnableLayeringAndReloadLinks());
+                Assert.Equal(1, EslLink.LinkEsls(new List<EslLink> { new("P7", EslVariant.EE200, new MAC_Address(Mac1), "promo") }));
+                string choice = await PostAsync(admin, "/Link/Unlink", HttpStatusCode.OK, ("MAC", Mac1));
+                Assert.Contains("data-layer=\"promo\"", choice);
+                Assert.Contains("/Link/UnlinkLayer", choice);
+                Assert.Equal(2, Links(Mac1).Count);
+                Assert.Contains("promo", await PostAsync(admin, "/Link/UnlinkLayer", HttpStatusCode.OK, ("MAC", Mac1), ("layer", "promo")));
+                Assert.Equal("P1", Assert.Single(Links(Mac1)).UniqueId);
+            }
+        }
+
+        [Fact]
         public async Task ALinkFileIsRefusedForNewLabelsAndAppliedToLinkedOnes()
         {
             var (factory, admin) = await StartAsync();

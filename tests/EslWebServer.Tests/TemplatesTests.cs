@@ -73,6 +73,13 @@ namespace EslWebServer.Tests
                     Assert.Equal((296, 128), (png.Width, png.Height));
                 }
                 Assert.Empty((JsonDocument.Parse(await admin.GetStringAsync("/Template/Preview?type=EPD_154")).RootElement).EnumerateArray());
+                await UploadAsync(admin, "two.xml", "<Layouts><Template Variant=\"A\"/><Template Variant=\"H\"><Rect Color=\"Black\"/></Template></Layouts>");
+                JsonElement two = (await PreviewAsync(admin)).EnumerateArray().Single(i => i.GetProperty("template").GetProperty("fileName").GetString() == "two.xml");
+                using (SKBitmap png = SKBitmap.Decode(two.GetProperty("image").GetBytesFromBase64()))
+                {
+                    Assert.Equal((296, 128, SKColors.Black), (png.Width, png.Height, png.GetPixel(295, 127)));
+                }
+                Assert.Equal(HttpStatusCode.OK, (await admin.DeleteAsync("/Template/Delete?fileName=two.xml")).StatusCode);
 
                 Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Template/Save", Form(("fileName", "price.xml"), ("page", "0"), ("or", "false"),
                     ("_default", "false"), ("unlinked", "false"), ("conditions[0][0]", "ID"), ("conditions[0][1]", "="), ("conditions[0][2]", "A1"), ("conditions[0][3]", "")))).StatusCode);
@@ -127,6 +134,24 @@ namespace EslWebServer.Tests
                 Assert.NotEqual(apple, await api.GetByteArrayAsync("/api/Templates/preview/" + Mac + "/B2"));
                 Assert.Equal(HttpStatusCode.NotFound, (await api.GetAsync("/api/Templates/preview/" + Mac + "/Z9")).StatusCode);
                 Assert.Equal("default.xml", await api.GetStringAsync("/api/Templates/templatefilename/" + Mac));
+            }
+        }
+
+        [Fact]
+        public async Task WithDefaultImageOnUnlinkAnUnlinkedLabelGetsTheImageOfTheUnlinkedId()
+        {
+            var (factory, admin) = await StartAsync();
+            using (factory)
+            {
+                await UploadAsync(admin, "price.xml", Layout);
+                await UploadAsync(admin, "unlinked.xml", "<Layouts><Template Variant=\"H\"><Rect Color=\"Black\"/></Template></Layouts>");
+                await admin.PostAsync("/Template/Save", Form(("fileName", "unlinked.xml"), ("page", "0"), ("unlinked", "true")));
+                await admin.PostAsync("/Template/SaveTemplateSettings", Form(("currencySymbol", "€"), ("unlinkedId", "NONE"), ("showDefaultImageOnUnlink", "true")));
+                Assert.Equal(1, EslLink.LinkEsls(new List<EslLink> { new("A1", EslNetworkController.EslVariantByAddress(new MAC_Address(Mac)), new MAC_Address(Mac), null) }));
+                Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Link/Unlink", Form(("MAC", Mac)))).StatusCode);
+                Assert.True(ImageTableHelper.GetImageFromDatabase(new MAC_Address(Mac), out DataRow stored));
+                using SKBitmap png = SKBitmap.Decode((byte[])stored["Image"]);
+                Assert.Equal(SKColors.Black, png.GetPixel(295, 127));
             }
         }
 

@@ -109,12 +109,14 @@ namespace EslCoreWebApplication.Controllers
 			foreach ((EslTemplate template, bool enabled) in Mivanix.EslControl.Template.InitTemplateSelector())
 			{
 
-				// Only the first variant of each template decides whether it belongs to the
-				// requested display type.
+				// Each panel of a template comes on its own; its first variant letter decides whether
+				// it belongs to the requested display type, and only its layouts for one page are drawn.
 				EslTemplate defined = template;
 				try
 				{
-					List<EslTemplate> templates = EslImgLayout.ParseTemplateFile(Path.Combine(Properties.Settings.Default.NormalizedTemplateFolder, defined.FileName));
+					List<EslTemplate> templates = EslImgLayout.ParseTemplateFile(Path.Combine(Properties.Settings.Default.NormalizedTemplateFolder, defined.FileName))
+						.Where(t => t.Variant == defined.Variant).ToList();
+					templates.RemoveAll(t => t.Page != templates[0].Page);
 					EslVariant variant = new EslVariant(defined.Variant[0]);
 					if (variant.DisplayType == displayVariant)
 					{
