@@ -27,11 +27,11 @@ namespace Mivanix.EslControl
         /// With Settings.DefaultImageOnUnlink on, gives each label left without links the image of
         /// the unlinked id (as if linked to Settings.UnlinkedId), as UpdateLinks does.
         /// </summary>
-        private static void ShowUnlinkedImages(IEnumerable<MAC_Address> macs)
+        private static void ShowUnlinkedImages(IEnumerable<EslLink> unlinked)
         {
-            foreach (MAC_Address mac in macs.DistinctBy(m => m.Int64).Where(m => IndexedLinksByMac?.ContainsKey(m.Int64) != true))
+            foreach (EslLink link in unlinked.DistinctBy(l => l.MAC.Int64).Where(l => IndexedLinksByMac?.ContainsKey(l.MAC.Int64) != true))
             {
-                UpdateImage(new List<EslLink> { new(Settings.Default.UnlinkedId, EslNetworkController.EslVariantByAddress(mac), mac, null) }, true);
+                UpdateImage(new List<EslLink> { new(Settings.Default.UnlinkedId, link.Variant ?? EslNetworkController.EslVariantByAddress(link.MAC), link.MAC, null) }, true);
             }
         }
 

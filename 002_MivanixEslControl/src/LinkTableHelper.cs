@@ -177,7 +177,7 @@ namespace Mivanix.EslControl
             }
             if (unlink && Settings.Default.DefaultImageOnUnlink)
             {
-                ShowUnlinkedImages(changes.Select(c => c.Link.MAC));
+                ShowUnlinkedImages(changes.Select(c => c.Link));
             }
             return changes.Count;
         }
