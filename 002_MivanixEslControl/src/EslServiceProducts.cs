@@ -163,8 +163,9 @@ namespace Mivanix.EslControl
         }
 
         /// <summary>
-        /// Changes (and with addMissing adds) the posted rows; columns not posted keep their value
-        /// (or get their default in a new row). The whole table is refused at the first bad row.
+        /// Changes (and with addMissing adds) the posted rows; columns a row does not send (or sends
+        /// as null) keep their value (or get their default in a new row). The whole table is refused
+        /// at the first bad row.
         /// </summary>
         private static EslServerApiObject ChangeProducts(DataTable posted, bool addMissing, string action)
         {
@@ -196,7 +197,7 @@ namespace Mivanix.EslControl
                             return ProductResult(action, "ERROR: Row " + (i + 1) + ": product not found");
                         }
                         object[] values = found.FirstOrDefault()?.ItemArray ?? products.Columns.Cast<DataColumn>().Select(c => c.DefaultValue).ToArray();
-                        foreach (DataColumn column in posted.Columns)
+                        foreach (DataColumn column in posted.Columns.Cast<DataColumn>().Where(c => !postedRow.IsNull(c)))
                         {
                             DataColumn target = products.Columns[column.ColumnName];
                             values[target.Ordinal] = ProductTableHelper.ConvertProductValue(postedRow[column], target.DataType);

@@ -92,8 +92,15 @@ namespace EslWebServer.Tests
             Assert.Contains("bob", await admin.GetStringAsync("/Account/ManageUsers"));
 
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(admin, "/Account/DeleteUser", ("username", "bob"), ("password", "wrong"))).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, (await Post(admin, "/Account/DeleteUser", ("username", "bob"), ("password", Password))).StatusCode);
+            HttpResponseMessage deleted = await Post(admin, "/Account/DeleteUser", ("username", "bob"), ("password", Password));
+            Assert.Equal("{\"statusCode\":200}", await deleted.Content.ReadAsStringAsync());
             Assert.Null(TableHelper.Users.Rows.Find("bob"));
+
+            // An administrator who deletes their own account is signed out.
+            await Register(admin, "dave", "Admin");
+            HttpClient dave = await factory.SignInAsync("dave", Password);
+            Assert.Equal("{\"statusCode\":200}", await (await Post(dave, "/Account/DeleteUser", ("username", "dave"), ("password", Password))).Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.Unauthorized, (await dave.GetAsync("/Account/GetCurrentUser")).StatusCode);
         }
 
         [Fact]
@@ -190,6 +197,7 @@ namespace EslWebServer.Tests
             Assert.Equal("nl", await response.Content.ReadAsStringAsync());
             Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".AspNetCore.Culture=c%3Dnl%7Cuic%3Dnl"));
             Assert.Equal("nl", TableHelper.Users.Rows.Find("admin1")["LANGUAGE"]);
+            Assert.Contains(">Gebruikersnaam<", await admin.GetStringAsync("/Account/ManageUsers"));
             Assert.Equal("true", await (await Post(admin, "/Account/Colorblind", ("Colorblind", "true"))).Content.ReadAsStringAsync());
             Assert.Equal(1L, TableHelper.Users.Rows.Find("admin1")["COLORBLIND"]);
         }
@@ -220,6 +228,10 @@ namespace EslWebServer.Tests
             HttpResponseMessage response = await Post(admin, "/Account/ItemsPerPagePaginator", ("itemsPerPage", "7"), ("paginationController", "Products"), ("paginationAction", "Index"));
             Assert.Equal(HttpStatusCode.NoContent, response.StatusCode);
             Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith("ItemsPerPage_Products_Index=10"));
+
+            // The table opens with the size stored for it.
+            await Post(admin, "/Account/ItemsPerPagePaginator", ("itemsPerPage", "25"), ("paginationController", "Link"), ("paginationAction", "PaginationRequest"));
+            Assert.Contains("<option value=\"25\" selected=\"selected\">", await admin.GetStringAsync("/Link/GetPagination"));
         }
 
         [Fact]
@@ -266,11 +278,18 @@ namespace EslWebServer.Tests
         public async Task UserActionsAndExceptionsAreLoggedInTheDatabase()
         {
             using AppFactory factory = new();
-            await factory.WaitForBootAsync();
+            HttpClient admin = await factory.FirstAdminAsync();
             EslController.LogUserAction("bob", "relinked a label");
             EslController.LogException("disk full");
             Assert.Equal("relinked a label", DatabaseHelper.Query("SELECT ACTION FROM EVENTLOG WHERE USER = @p0", "bob").Rows[0][0]);
             Assert.Equal(1, DatabaseHelper.Query("SELECT * FROM LOGMESSAGES WHERE TYPE = 'EXCEPTION' AND MESSAGE = @p0", "disk full").Rows.Count);
+
+            // A failing request (a column index past the product table) answers the error page and is logged.
+            admin.DefaultRequestHeaders.Remove("X-Requested-With");
+            HttpResponseMessage page = await admin.GetAsync("/Products/GetMinimalColumnIndicesAfterToggle?searchColumn=-1&sortColumn=999");
+            Assert.Equal(HttpStatusCode.InternalServerError, page.StatusCode);
+            Assert.Contains("<title>Error", await page.Content.ReadAsStringAsync());
+            Assert.Contains("ProductsController.GetMinimalColumnIndicesAfterToggle", DatabaseHelper.Query("SELECT MESSAGE FROM LOGMESSAGES WHERE TYPE = 'EXCEPTION'").Rows[^1][0] as string);
         }
 
         [Fact]

@@ -94,6 +94,11 @@ namespace EslWebServer.Tests
                 Assert.DoesNotContain(">PRICE</th>", simple);
                 Assert.Contains("Cherry", simple);
                 Assert.DoesNotContain("Apple", simple);
+                // Later pages of the reduced view: sorted on its column 2 (DESCRIPTION), searched, paged.
+                string simplePage = await PageAsync(admin, "SimplePaginationRequest", new { TableId = tableId, SortColumn = 2, SortAscending = false, ItemsPerPage = 2, CurrentPage = 1, SearchColumn = -1 });
+                Assert.Contains("Apple", simplePage);
+                Assert.DoesNotContain("Banana", simplePage);
+                Assert.Contains("Banana", await PageAsync(admin, "SimplePaginationRequest", new { TableId = tableId, SearchTerm = "nan", SearchColumn = 2, ItemsPerPage = 10 }));
                 // Column 1 of the reduced view (BARCODE) is column 2 of the full table.
                 Assert.Equal(2, Json(await admin.GetStringAsync("/Products/GetNormalColumnIndicesAfterToggle?searchColumn=-1&sortColumn=1")).GetProperty("sortColumn").GetInt32());
             }
@@ -177,17 +182,20 @@ namespace EslWebServer.Tests
                 HttpResponseMessage batch = await api.PostAsJsonAsync("/api/Products/batch", new[] { "C3", "X9", "A1" });
                 Assert.Equal(new[] { "C3", "A1" }, Json(await batch.Content.ReadAsStringAsync()).GetProperty("wrappedData").EnumerateArray().Select(r => r.GetProperty("ID").GetString()));
 
-                JsonElement put = Json(await (await api.PutAsJsonAsync("/api/Products", new { wrappedData = new[] { new { ID = "A1", PRICE = "1,75" } } })).Content.ReadAsStringAsync());
+                // Each row changes only the columns it sends; a comma decimal reads the same in any row.
+                JsonElement put = Json(await (await api.PutAsJsonAsync("/api/Products", new { wrappedData = new object[] { new { ID = "A1", PRICE = "1,75" }, new { ID = "B2", BARCODE = "8719" } } })).Content.ReadAsStringAsync());
                 Assert.Equal("OK", put.GetProperty("result").GetString());
-                JsonElement post = Json(await (await api.PostAsJsonAsync("/api/Products", new { wrappedData = new[] { new { ID = "E5", DESCRIPTION = "Elderberry" } } })).Content.ReadAsStringAsync());
+                Assert.Equal(0.99, Source(source, "SELECT PRICE FROM PRODUCTS WHERE ID = 'B2'").Rows[0][0]);
+                JsonElement post = Json(await (await api.PostAsJsonAsync("/api/Products", new { wrappedData = new object[] { new { ID = "E5", DESCRIPTION = "Elderberry", PRICE = 1.5 }, new { ID = "F6", PRICE = "2,05" } } })).Content.ReadAsStringAsync());
                 Assert.Equal("OK", post.GetProperty("result").GetString());
+                Assert.Equal(2.05, Source(source, "SELECT PRICE FROM PRODUCTS WHERE ID = 'F6'").Rows[0][0]);
                 Assert.Equal("Apricot", await (await api.PostAsync("/api/Products/A1/DESCRIPTION/Apricot", null)).Content.ReadAsStringAsync());
                 Assert.Equal("OK", Json(await (await api.DeleteAsync("/api/Products/C3")).Content.ReadAsStringAsync()).GetProperty("result").GetString());
                 var deleteBody = new HttpRequestMessage(HttpMethod.Delete, "/api/Products") { Content = JsonContent.Create(new { wrappedData = new[] { new { ID = "B2" } } }) };
                 Assert.Equal("1", Json(await (await api.SendAsync(deleteBody)).Content.ReadAsStringAsync()).GetProperty("param1").GetString());
 
                 DataTable rows = Source(source, "SELECT ID, DESCRIPTION, PRICE FROM PRODUCTS ORDER BY ID");
-                Assert.Equal(new[] { "A1", "E5" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["ID"]));
+                Assert.Equal(new[] { "A1", "E5", "F6" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["ID"]));
                 Assert.Equal(1.75, rows.Rows[0]["PRICE"]);
                 Assert.Equal("Apricot", rows.Rows[0]["DESCRIPTION"]);
 

@@ -23,6 +23,9 @@ namespace EslWebServer.Tests
             Assert.Contains("600", File.ReadAllText(SettingsManager.FilePath));
             Assert.Equal("600", (await api.GetStringAsync("/api/Settings/Application/IdleTimeoutSeconds")).Trim('"'));
 
+            Assert.Equal(HttpStatusCode.OK, (await api.PostAsync("/api/Settings/Application/CloudPushInterval/00:07:00", null)).StatusCode);
+            Assert.Equal(TimeSpan.FromMinutes(7), Settings.Default.CloudPushInterval);
+
             Assert.Equal(HttpStatusCode.NotFound, (await api.PostAsync("/api/Settings/Application/IdleTimeoutSeconds/soon", null)).StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, (await api.PostAsync("/api/Settings/Application/MqttPassword/secret", null)).StatusCode);
             Assert.Equal(600, Settings.Default.IdleTimeoutSeconds);

@@ -102,8 +102,9 @@ namespace EslCoreWebApplication
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SystemUpdateHelper).TypeHandle);
 
             app.UseHttpContext();
-            app.UseMiddleware<RequestExceptionLoggingMiddleware>();
+            // The handler answers a failed request; the logging middleware inside it sees the exception first.
             app.UseExceptionHandler("/Home/Error");
+            app.UseMiddleware<RequestExceptionLoggingMiddleware>();
             app.UseStaticFiles();
             string nodeModules = Path.Combine(app.Environment.ContentRootPath, "node_modules");
             if (Directory.Exists(nodeModules))

@@ -585,7 +585,7 @@ namespace EslCoreWebApplication.Controllers
             User userSelected = GetUser(username);
             User userSelf = GetUser();
             var result = _accountService.RemoveUser(userSelected, userSelf);
-            if (result.GetType() != typeof(OkObjectResult))
+            if (result.GetType() != typeof(OkResult))
                 return result;
 
             // The user may delete themself; clear their session if that happens

@@ -288,31 +288,15 @@ namespace EslCoreWebApplication.Controllers
         }
 
         /// <summary>
-        /// Serves a reduced-view page. The request's indices refer to the reduced view, so they are
-        /// mapped to full table indices for sorting and searching. The returned model then gets the
-        /// original indices back, so the client keeps its reduced-view selection.
+        /// Serves a reduced-view page: the rows of the product table in the reduced columns, as
+        /// the first page; the request's indices refer to the reduced view.
         /// </summary>
         private IActionResult GetSimpleProductTable(PaginationRequestModel request,
                              HttpResponse callResponse)
         {
-            var simpleTable = GetSimpleProductTable();
+            var simpleTable = new DataView(TableHelper.Products).ToTable(false, GetSelectedColumnsSimpleView(TableHelper.Products).ToArray());
 
-            var oldSortCol = request.SortColumn;
-            var oldSearchCol = request.SearchColumn;
-            var sortColumn = simpleTable.Columns[request.SortColumn>=simpleTable.Columns.Count?0:request.SortColumn].ToString();
-            int outColumn;
-            GetCorrespondingColumnInProductTable(sortColumn, out outColumn);
-            request.SortColumn = outColumn;
-            if(request.SearchColumn >= 0)
-            {
-                sortColumn = simpleTable.Columns[request.SearchColumn >= simpleTable.Columns.Count ? 0 : request.SearchColumn].ToString();
-                GetCorrespondingColumnInProductTable(sortColumn, out outColumn);
-                request.SearchColumn = outColumn;
-            }
-            // The request is already dereferenced above, so the null branch is never reached here.
             var model = request != null ? new PaginationModel(simpleTable, request) : new PaginationModel(simpleTable);
-            model.SortColumn = oldSortCol;
-            model.SearchColumn = oldSearchCol;
             callResponse.Headers["TableId"] = model.TableId;
 
             return PartialView("Pagination/_PaginationTableContents", model);

@@ -123,9 +123,9 @@ namespace EslCoreWebApplication.Controllers
                 }
                 else
                 {
-                    // Conversion uses the current culture. For example, "true" becomes a bool and
-                    // "12" becomes an int; invalid text throws and ends in the 404 below.
-                    convertedValue = Convert.ChangeType(value, targetType);
+                    // Conversion is culture invariant. For example, "true" becomes a bool, "12" an
+                    // int and "00:05:00" a TimeSpan; invalid text throws and ends in the 404 below.
+                    convertedValue = StringCaster.Cast(value, targetType);
                 }
 
                 SettingsManager.SetPropertyValue(name, convertedValue);

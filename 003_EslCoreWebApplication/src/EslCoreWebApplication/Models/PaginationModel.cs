@@ -16,7 +16,7 @@ namespace EslCoreWebApplication.Models
         {
             Request = request ?? new PaginationRequestModel();
             Request.TableId = string.IsNullOrEmpty(Request.TableId) ? "paginator" + Guid.NewGuid().ToString("N") : Request.TableId;
-            Request.ItemsPerPage = Request.ItemsPerPage > 0 ? Request.ItemsPerPage : PaginationOptions.DefaultItemsPerPageOptions[0];
+            Request.ItemsPerPage = Request.ItemsPerPage > 0 ? Request.ItemsPerPage : PaginationOptions.GetItemsPerPage(Request.PaginationController, Request.PaginationAction);
             Headers = table?.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray() ?? Array.Empty<string>();
             KeyColumn = table == null ? Array.Empty<int>() : table.PrimaryKey.Length > 0 ? table.PrimaryKey.Select(c => c.Ordinal).ToArray()
                 : Mivanix.EslControl.DatabaseSettings.Default.Settings.Data.PrimaryKey.Select(k => table.Columns.IndexOf(k)).Where(i => i >= 0).ToArray();

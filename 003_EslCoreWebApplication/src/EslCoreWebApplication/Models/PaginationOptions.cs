@@ -11,5 +11,15 @@ namespace EslCoreWebApplication.Models
         {
             return "ItemsPerPage_" + controller + "_" + action;
         }
+
+        /// <summary>
+        /// The rows per page stored for the table (the cookie of AccountController.ItemsPerPagePaginator),
+        /// else the first of DefaultItemsPerPageOptions.
+        /// </summary>
+        public static int GetItemsPerPage(string controller, string action)
+        {
+            string stored = Controllers.ApiClientHelper.Current?.Request.Cookies[GetItemsPerPagePreferenceKey(controller, action)];
+            return int.TryParse(stored, out int itemsPerPage) && DefaultItemsPerPageOptions.Contains(itemsPerPage) ? itemsPerPage : DefaultItemsPerPageOptions[0];
+        }
     }
 }

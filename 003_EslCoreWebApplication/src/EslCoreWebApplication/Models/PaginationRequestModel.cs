@@ -10,7 +10,7 @@ namespace EslCoreWebApplication.Models
         {
         }
 
-        /// <param name="itemsPerPage">rows per page; null for the first of PaginationOptions.DefaultItemsPerPageOptions</param>
+        /// <param name="itemsPerPage">rows per page; null for the table's stored choice (PaginationOptions.GetItemsPerPage)</param>
         /// <param name="searchColumn">column searched: its index, -1 the key columns, -2 all columns</param>
         /// <param name="responseActionForRowRetrieval">controller that hands out a row's editor</param>
         /// <param name="responseTableActionForRowRetrieval">its action</param>
@@ -18,7 +18,7 @@ namespace EslCoreWebApplication.Models
             string responseController = "", string responseAction = "", string responseActionForRowRetrieval = "", string responseTableActionForRowRetrieval = "",
             TableTypeEnum responseTableType = TableTypeEnum.Other, string responseTablesId = null, bool withFreezeColumns = false)
         {
-            ItemsPerPage = itemsPerPage ?? PaginationOptions.DefaultItemsPerPageOptions[0];
+            ItemsPerPage = itemsPerPage ?? PaginationOptions.GetItemsPerPage(responseController, responseAction);
             CurrentPage = currentPage;
             SortColumn = sortColumn;
             SortAscending = sortAscending;
@@ -33,7 +33,8 @@ namespace EslCoreWebApplication.Models
             WithFreezeColumns = withFreezeColumns;
         }
 
-        public int ItemsPerPage { get; set; } = PaginationOptions.DefaultItemsPerPageOptions[0];
+        /// <summary>Rows per page; 0 until set: PaginationModel then opens the table with its stored choice.</summary>
+        public int ItemsPerPage { get; set; }
         public int CurrentPage { get; set; }
         public int SortColumn { get; set; }
         public bool SortAscending { get; set; } = true;
