@@ -43,6 +43,27 @@ namespace Mivanix.EslControl
                 }
             }
             StartLocalEbs50();
+            BLE_Label.SetEslKeyResolver(EslKeysTableHelper.GetEslKey, mac => EslKeysTableHelper.GetEslKey(mac) != null);
+            StartMqttBroker();
+            if (Settings.Default.AutoBalancing)
+                EslNetworkController.EnabledAutoBalancing(true, Settings.Default.AutoBalancingInt, Settings.Default.AutoBalancingTime, Config.LQI_threshold);
+            _watchTimer = new Timer(_ => WatchReactivation(), null, 1000, 1000);
+        }
+
+        /// <summary>The broker of the MQTT gateways (G1/G3), null while MQTT is off.</summary>
+        public static G1MqttBroker MqttBroker => _broker;
+
+        /// <summary>Drops the broker connection and connects again with the Mqtt* settings (none when MQTT is off).</summary>
+        public static void RestartMqttBroker()
+        {
+            if (_watchTimer != null)
+                StartMqttBroker();
+        }
+
+        private static void StartMqttBroker()
+        {
+            _broker?.Dispose();
+            _broker = null;
             if (Settings.Default.MqttEnabled && !string.IsNullOrWhiteSpace(Settings.Default.MqttBrokerHost))
             {
                 _broker = new G1MqttBroker(Settings.Default.MqttBrokerHost, Settings.Default.MqttBrokerPort, Settings.Default.MqttUsername,
@@ -50,9 +71,6 @@ namespace Mivanix.EslControl
                 _broker.GatewayDiscovered += (s, gw) => EslNetworkController.Add(gw);
                 _broker.GatewayRemoved += (s, gw) => EslNetworkController.Remove(gw);
             }
-            if (Settings.Default.AutoBalancing)
-                EslNetworkController.EnabledAutoBalancing(true, Settings.Default.AutoBalancingInt, Settings.Default.AutoBalancingTime, Config.LQI_threshold);
-            _watchTimer = new Timer(_ => WatchReactivation(), null, 1000, 1000);
         }
 
         internal static void Stop()

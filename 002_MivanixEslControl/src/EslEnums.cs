@@ -144,7 +144,11 @@ namespace Mivanix.EslControl
         EslConnectAPGateway = EslConnect,
         IR_BLE = 0x249,
         G1_EBS = 0x25B,
-        Mivanix3 = 0x1FF
+        Mivanix3 = 0x1FF,
+        /// <summary>The BLE gateways that carry images to labels (the BLE flag).</summary>
+        BleHpg = BLE,
+        /// <summary>A BLE sign gateway this server does not drive (no class creates it).</summary>
+        SG4_Argus = 0x25C
     }
     public enum EslCmdError
     {

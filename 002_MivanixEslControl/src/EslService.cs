@@ -12,6 +12,33 @@ namespace Mivanix.EslControl
     /// </summary>
     public partial class EslService
     {
+        #region Labels
+        /// <summary>
+        /// Makes the label send its RF test pattern: time periods on the channel, in the mode named
+        /// or numbered as an RfTestMode (on_time/off_time for NO_MODULATION and PER). Param1..3 are
+        /// time, channel and the mode's name.
+        /// </summary>
+        public EslServerApiObject RfTest(string mac, ushort time, byte channel, string mode, byte on_time, byte off_time, string apiUser)
+        {
+            var address = new MAC_Address(mac);
+            if (!address.IsValid)
+            {
+                return new EslServerApiObject(ESL_ACTION.ESL_TEST, mac, "ERROR: Invalid MAC address supplied");
+            }
+            if (!Enum.TryParse(mode, true, out RfTestMode testMode) || !Enum.IsDefined(testMode) || testMode == RfTestMode.UNKNOWN)
+            {
+                return new EslServerApiObject(ESL_ACTION.ESL_TEST, mac, "ERROR: Unknown RF test mode '" + mode + "'");
+            }
+            if (!EslNetworkController.EslList.TryGetValue(address.Int64, out EslLabel label))
+            {
+                return new EslServerApiObject(ESL_ACTION.ESL_TEST, mac, $"ERROR: No ESL found with MAC '{mac}'");
+            }
+            EslController.LogUserAction(apiUser, "RF test " + address + ": " + testMode + ", channel " + channel + ", " + time + " periods");
+            label.RequestRfTest(time, channel, testMode, on_time, off_time);
+            return new EslServerApiObject(ESL_ACTION.ESL_TEST, mac, "OK", time, channel, testMode);
+        }
+        #endregion
+
         #region Base stations
         /// <summary>
         /// The connected base stations.

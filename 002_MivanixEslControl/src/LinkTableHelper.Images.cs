@@ -7,7 +7,7 @@ namespace Mivanix.EslControl
         /// <summary>
         /// Renders every linked label's image from its links (Template.RenderLabel) and, when it
         /// changed or with force, stores it in the IMAGES table and hands it to the label if the
-        /// label is known on a base station.
+        /// label is known on a base station (a BLE label through its gateways).
         /// </summary>
         public static void UpdateLinks(bool force)
         {
@@ -37,11 +37,11 @@ namespace Mivanix.EslControl
                         DatabaseHelper.ExecuteNonQuery("INSERT INTO IMAGES (MAC, Image, MD5, IMAGE_ID, TIME) VALUES (@p0, @p1, @p2, 1, @p3)",
                             mac.ToString(), png, md5, DateTime.Now.ToString("s"));
                     }
-                    if (EslNetworkController.EslList.TryGetValue(mac.Int64, out EslLabel label) && label is RfEslLabel rf && rf.BaseStation != null)
+                    if (EslNetworkController.EslList.TryGetValue(mac.Int64, out EslLabel label) && (label is RfEslLabel rf && rf.BaseStation != null || label is BLE_Label))
                     {
-                        if (rf.AddImage(new EslImage { Id = 1, ImageArray = png, MD5 = md5 }) > 0)
+                        if (label.AddImage(new EslImage { Id = 1, ImageArray = png, MD5 = md5 }) > 0)
                         {
-                            rf.StartImageUpdate();
+                            label.StartImageUpdate();
                         }
                     }
                 }

@@ -15,9 +15,10 @@ namespace Mivanix.EslControl
     {
         /// <summary>
         /// True in the BLE edition of the server, chosen for the build by the runtime switch
-        /// Mivanix.EslControl.BleOnly (runtimeconfig configProperties).
+        /// Mivanix.EslControl.BleOnly (runtimeconfig configProperties; the web project sets it when
+        /// built with -p:BleOnly=true).
         /// </summary>
-        public static bool IsBleOnly { get; } = AppContext.TryGetSwitch("Mivanix.EslControl.BleOnly", out bool bleOnly) && bleOnly;
+        public static bool IsBleOnly => AppContext.TryGetSwitch("Mivanix.EslControl.BleOnly", out bool bleOnly) && bleOnly;
 
         /// <summary>
         /// True when the server runs on an EBS-50 (its radio configuration file is there).

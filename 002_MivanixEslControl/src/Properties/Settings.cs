@@ -157,6 +157,9 @@ namespace Mivanix.EslControl.Properties
             set { MqttPassword = value.ToSecureString().EncryptString(); }
         }
 
+        /// <summary>The ESLConnect cloud (EslKeySyncHelper.Endpoint): workspace key check and ESL key download.</summary>
+        public string EslConnectEndpoint { get; set; } = "http://127.0.0.1:8085/";
+
         /// <summary>Encrypted ESLConnect workspace API key; set and read through DecryptedEslConnectApiKey.</summary>
         public string EslConnectApiKey { get; set; } = "";
 

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+using BaseStationVariant = Mivanix.EslControl.EslBaseStationVariant;
 
 namespace EslCoreWebApplication.Controllers
 {

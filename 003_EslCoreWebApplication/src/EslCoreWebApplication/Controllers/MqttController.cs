@@ -20,6 +20,8 @@ namespace EslCoreWebApplication.Controllers
             if (!SystemHelper.IsBleOnly)
                 return NotFound();
             var model = new MqttBrokerModel();
+            model.CurrentlyConnected = EbsController.MqttBroker?.Connected == true;
+            model.LastConnectionError = EbsController.MqttBroker?.LastConnectionError;
             return View(model);
         }
 
@@ -50,6 +52,7 @@ namespace EslCoreWebApplication.Controllers
             // The fields above are saved together in this single call; nothing is persisted until
             // it runs.
             Properties.SettingsManager.Save();
+            EbsController.RestartMqttBroker();
 
             return RedirectToAction(nameof(Index));
         }
@@ -72,6 +75,7 @@ namespace EslCoreWebApplication.Controllers
             Properties.Settings.Default.DecryptedMqttPassword = "";
             Properties.Settings.Default.MqttClientId = "";
             Properties.SettingsManager.Save();
+            EbsController.RestartMqttBroker();
 
             return Json(Ok());
         }

@@ -28,7 +28,7 @@ namespace EslCoreWebApplication.Controllers
         /// <param name="mac">ESL MAC</param>
         /// <param name="time">The amount of cycles that should be sent (um = PERIODS), 1-9999</param>
         /// <param name="channel">0-3 for AM, 8-15 FM, 15-22 FSK</param>
-        /// <param name="mode">RF Language (AM/FM/FSK/ESL3)</param>
+        /// <param name="mode">RfTestMode name or number (e.g. NO_MODULATION or 6)</param>
         /// <param name="on_time">ESL3 on_time (0-249)</param>
         /// <param name="off_time">ESL3 off_time (0-249)</param>
         /// <returns>EslApiServerObject containing result or exception message if any</returns>
