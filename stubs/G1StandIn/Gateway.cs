@@ -1,6 +1,6 @@
 // Stand-in for a G1 BLE gateway (a device): it connects to an MQTT broker, publishes what it "hears"
-// from its labels on /gw/{id}/status (a "ds" advertisement with the image id and an "infoV3" one with
-// the battery), answers heartbeats ({"action":"heartBeat","requestId"}) on /gw/{id}/response with the
+// from its labels on /gw/{id}/status (an "infoV3" advertisement with battery and panel code, and a "ds"
+// one with the image id), answers heartbeats ({"action":"heartBeat","requestId"}) on /gw/{id}/response with the
 // requestId, and takes image requests (action 2 "set_req") from /gw/{id}/action: the label then shows
 // the image id and the gateway answers "set_rsp" with error 0 for each label it holds (error 1 for
 // others). One line per message on stdout.
@@ -29,6 +29,9 @@ namespace G1StandIn
         public ConcurrentQueue<string> Lines { get; } = new();
 
         public TimeSpan StatusInterval { get; set; } = TimeSpan.FromSeconds(5);
+
+        /// <summary>The panel code the labels report (hex; "48" = 'H', a 2.9" panel).</summary>
+        public string Screen { get; set; } = "48";
 
         public Gateway(string id)
         {
@@ -69,8 +72,8 @@ namespace G1StandIn
             var ads = new JsonArray();
             foreach (var label in Labels)
             {
+                ads.Add(new JsonObject { ["type"] = "infoV3", ["mac"] = label.Key, ["rssi"] = -55, ["battery"] = 90, ["screen"] = Screen });
                 ads.Add(new JsonObject { ["type"] = "ds", ["mac"] = label.Key, ["rssi"] = -55, ["imgId"] = label.Value, ["error"] = 0 });
-                ads.Add(new JsonObject { ["type"] = "infoV3", ["mac"] = label.Key, ["rssi"] = -55, ["battery"] = 90, ["screen"] = "00" });
             }
             var status = new JsonObject { ["gatewayId"] = Id, ["timestamp"] = DateTime.UtcNow.ToString("o"), ["advertisements"] = ads };
             Publish("/gw/" + Id + "/status", status, MqttQualityOfServiceLevel.AtMostOnce);

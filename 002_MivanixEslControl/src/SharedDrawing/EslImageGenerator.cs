@@ -86,10 +86,10 @@ namespace Mivanix.EslControl.SharedDrawing
                 DatabaseHelper.ExecuteNonQuery("INSERT INTO IMAGES (MAC, Image, MD5, IMAGE_ID, TIME) VALUES (@p0, @p1, @p2, 1, @p3)",
                     mac.ToString(), png, md5, DateTime.Now.ToString("s"));
             }
-            if (EslNetworkController.EslList.TryGetValue(mac.Int64, out EslLabel label) && label is RfEslLabel rf && rf.BaseStation != null
-                && rf.AddImage(new EslImage { Id = 1, ImageArray = png, MD5 = md5 }) > 0)
+            if (EslNetworkController.EslList.TryGetValue(mac.Int64, out EslLabel label) && (label is RfEslLabel rf && rf.BaseStation != null || label is BLE_Label)
+                && label.AddImage(new EslImage { Id = 1, ImageArray = png, MD5 = md5 }) > 0)
             {
-                rf.StartImageUpdate();
+                label.StartImageUpdate();
             }
         }
     }
