@@ -150,6 +150,7 @@ namespace EslWebServer.Tests
                 }
                 while (!list.Contains("ac233fc20001"));
                 Assert.Contains("/gw/ac233fc20001/status", list);
+                Assert.Contains("<td class=\"good\">Connected</td>", list);
                 Assert.True(await ListedAsync(api, GatewayMac));
 
                 // A picture for one of its labels goes out to the gateway with the label's key
@@ -203,10 +204,10 @@ namespace EslWebServer.Tests
         public async Task EslConnectValidatesTheWorkspaceKeySyncsLabelKeysAndIssuesProfileKeys()
         {
             using var ble = new BleBuild();
-            using var cloud = new HttpStandIns.EslConnectCloud("ews_right");
-            cloud.Start(0);
             using AppFactory factory = new();
             HttpClient page = await factory.FirstAdminAsync();
+            using var cloud = new HttpStandIns.EslConnectCloud("ews_right");
+            cloud.Start(0);
             HttpClient api = factory.CreateApiClient();
             Settings.Default.EslConnectEndpoint = cloud.Root;
             Assert.Equal(1, EslLink.LinkEsls(new List<EslLink> { new("P1", EslVariant.EE200, new MAC_Address("C0:00:00:00:00:05"), null) }));
