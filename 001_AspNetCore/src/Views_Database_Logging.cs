@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database_Logging), @"mvc.1.0.view", @"/Views/Database/Logging.cshtml")]
 namespace AspNetCore
 {
     #line hidden
@@ -143,7 +144,7 @@ namespace AspNetCore
 #line 23 "/Views/Database/Logging.cshtml"
      // One option per LoggingTables member, in the order Enum.GetValues returns them. Adding a
      // member to the enum adds an entry here with no other change.
-     foreach(Mivanix.EslControl.DatabaseHelper.LoggingTables item in Enum.GetValues(typeof(Mivanix.EslControl.DatabaseHelper.LoggingTables)))
+     foreach(Mivanix.EslControl.LogTableHelper.LoggingTables item in Enum.GetValues(typeof(Mivanix.EslControl.LogTableHelper.LoggingTables)))
     {
 
 #line default
@@ -159,7 +160,7 @@ namespace AspNetCore
                 BeginContext(1014, 62, false);
                 // The visible text comes from the member's display attribute. The value stays the
                 // raw member name.
-                Write(Mivanix.EslControl.EnumHelper<Mivanix.EslControl.DatabaseHelper.LoggingTables>.GetDisplayValue(item, "Name", true));
+                Write(Mivanix.EslControl.EnumHelper<Mivanix.EslControl.LogTableHelper.LoggingTables>.GetDisplayValue(item, "Name", true));
                 EndContext();
                 BeginContext(1077, 10, true);
                 WriteLiteral("\r\n        ");

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database__AddOrActionColumn), @"mvc.1.0.view", @"/Views/Database/_AddOrActionColumn.cshtml")]
 
 namespace AspNetCore
 {
@@ -13,20 +14,16 @@ namespace AspNetCore
     #line hidden
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.Extensions.Options;
-    using EslCoreWebApplication.HelperClasses;
     using EslCoreWebApplication.Models;
     
 #line default
     #line hidden
-    using EslController;
     
 #line default
     #line hidden
-    using EslController.HelperClasses;
     
 #line default
     #line hidden
-    using EslNetworkController;
     using Microsoft.AspNetCore.Localization;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"38b243c7e93e5b06c791c89fa4852447e6e838a8", @"/Views/Database/_AddOrActionColumn.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"55095f75937a7081921786e6a047c17e20e38be1", @"/Views/_ViewImports.cshtml")]

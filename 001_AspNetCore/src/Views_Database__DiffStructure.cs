@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database__DiffStructure), @"mvc.1.0.view", @"/Views/Database/_DiffStructure.cshtml")]
 namespace AspNetCore
 {
     using Microsoft.AspNetCore.Html;
@@ -9,9 +10,6 @@ namespace AspNetCore
     using Microsoft.Extensions.Options;
     using System.Threading.Tasks;
     using EslCoreWebApplication;
-    using EslController.Controller;
-    using EslController.Base;
-    using EslController.Containers;
     using Mivanix.EslControl.Languages;
     /// <summary>
     /// SHA1 checksums of the .cshtml and _ViewImports sources this class renders; editing either

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database__AskLocalOverWriteMode), @"mvc.1.0.view", @"/Views/Database/_AskLocalOverWriteMode.cshtml")]
 
 namespace AspNetCore
 {
@@ -9,7 +10,6 @@ namespace AspNetCore
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using EslCoreWebApplication;
 using EslCoreWebApplication.Models;
-using EslCoreWebApplication.ViewModels;
     /// <summary>
     /// The SHA1 values identify the view source and the shared imports file this class renders, so
     /// editing either .cshtml without rebuilding leaves them out of step.

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database__CreateStagingError), @"mvc.1.0.view", @"/Views/Database/_CreateStagingError.cshtml")]
 
 namespace AspNetCore
 {
@@ -9,7 +10,6 @@ namespace AspNetCore
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using EslCoreWebApplication;
 using EslCoreWebApplication.Models;
-using EslCoreWebApplication.ViewModels;
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"76e38128db7f33097ce0229430c22ba69be20127", @"/Views/Database/_CreateStagingError.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"55095f75937a7081921786e6a047c17e20e38be1", @"/Views/_ViewImports.cshtml")]
     public class Views_Database__CreateStagingError : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<string>

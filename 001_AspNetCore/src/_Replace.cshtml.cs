@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database__Replace), @"mvc.1.0.view", @"/Views/Database/_Replace.cshtml")]
 
 namespace AspNetCore
 {
@@ -7,19 +8,7 @@ namespace AspNetCore
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
-    using MivanixCore.Models;
-    using Renci;
-    using Mivanix.Controller;
     using Mivanix.EslControl.Languages;
-    using Mivanix.Controller.Database;
-    using Mivanix.NetworkController;
-    using Mivanix.Devices;
-    using Mivanix.Printer;
-    using Renci.SshNet.Messages;
-    using BarcodeLib;
-    using EslCoreWebApplication.Views.Shared.Components.PrintLabel;
-    using Microsoft.AspNetCore.Http.Internal;
-    using BarcodeLib.BarcodeType.TwoDimensional;
     using Microsoft.AspNetCore.Mvc.Localization;
     using Microsoft.AspNetCore.Http.Features;
     using System.Text.Encodings.Web;
@@ -29,7 +18,6 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 3 "/Views/_ViewImports.cshtml"
-    using MivanixCore.Models;
 
     #line default
     #line hidden

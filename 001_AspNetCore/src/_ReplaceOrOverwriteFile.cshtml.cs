@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Database__ReplaceOrOverwriteFile), @"mvc.1.0.view", @"/Views/Database/_ReplaceOrOverwriteFile.cshtml")]
 
 namespace AspNetCore
 {
@@ -13,12 +14,10 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 3 "C:\Users\LocalAdmin\Documents\Visual Studio\EslController\EslCoreWebApplication\Views\_ViewImports.cshtml"
-    using EslController;
 
     #line default
     #line hidden
     #line 4 "C:\Users\LocalAdmin\Documents\Visual Studio\EslController\EslCoreWebApplication\Views\_ViewImports.cshtml"
-    using EslNetworkController;
 
     #line default
     #line hidden

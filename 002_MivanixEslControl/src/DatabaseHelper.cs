@@ -17,7 +17,7 @@ namespace Mivanix.EslControl
     /// The system database on the logging connection: users, roles and logs. Opened (and its tables
     /// created at first start) by EslController.Start; values always go in as parameters.
     /// </summary>
-    public static class DatabaseHelper
+    public static partial class DatabaseHelper
     {
         public const string UsersTable = "USERS";
         public const string RolesTable = "ROLES";

@@ -9,6 +9,8 @@ namespace Mivanix.EslControl
     {
         public static readonly object ImageTableLockObject = new();
 
+        public static string[] ImagesColumns => LogTableHelper.ColumnsOf(LogTableHelper.LoggingTables.Images);
+
         /// <summary>The stored image row of a label; false when there is none.</summary>
         public static bool GetImageFromDatabase(MAC_Address mac, out DataRow row)
         {

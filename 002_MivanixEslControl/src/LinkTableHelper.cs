@@ -73,6 +73,26 @@ namespace Mivanix.EslControl
         /// </summary>
         public static bool? ReloadLinks(bool announce)
         {
+            return ReloadLinks(announce, false);
+        }
+
+        /// <summary>
+        /// ReloadLinks; with withoutLayers (a source without layering, such as manual / CMS mode) the layer
+        /// column and the links on other layers are removed first.
+        /// </summary>
+        public static bool? ReloadLinks(bool announce, bool withoutLayers)
+        {
+            if (withoutLayers)
+            {
+                try
+                {
+                    SetLayerColumn(false);
+                }
+                catch (DbException ex)
+                {
+                    EslController.LogException("Could not remove the link table's layer column: " + ex.Message);
+                }
+            }
             lock (LinkTableLockObject)
             {
                 ResetStagingAndTriggerCheck();

@@ -7,7 +7,7 @@ namespace Mivanix.EslControl
     /// messages to the log messages; beside them the change log and the label, base-station,
     /// image and ESL key tables, all readable page by page.
     /// </summary>
-    public static class LogTableHelper
+    public static partial class LogTableHelper
     {
         public const string EventLogTable = "EVENTLOG";
         public const string LogMessagesTable = "LOGMESSAGES";
@@ -62,15 +62,17 @@ namespace Mivanix.EslControl
         }
 
         /// <summary>
-        /// Reads one page (currentPage from 0) of a log table, sorted by the column at sortColumn
-        /// (the first when out of range). A search term keeps the rows that hold it (case-insensitive)
+        /// Reads one page (currentPage from 0) of a log table: with dataAdapter 1 the change log, else the
+        /// table logName names. Sorted by the column at sortColumn when it is in range, else latest first:
+        /// by receive time (the LASTSEEN or TIME column) with useReceiveTime, otherwise by ID (insertion
+        /// order where there is none). A search term keeps the rows that hold it (case-insensitive)
         /// in the column at searchColumn, or in any column when that is out of range (-1). A page
         /// size below 1 becomes 1 and a page past the last becomes the last; both are handed back
         /// with the number of matching rows and pages. Null for an unknown log or without the
         /// logging connection.
         /// </summary>
-        public static DataTable GetLog(string logName, int sortColumn, bool sortAscending, ref int currentPage, ref int itemsPerPage,
-            out int nItems, out int nPages, string searchTerm, int searchColumn)
+        public static DataTable GetLog(string logName, int dataAdapter, bool useReceiveTime, ref int currentPage, ref int itemsPerPage,
+            out int nItems, out int nPages, string searchTerm, int searchColumn, int sortColumn = -1, bool sortAscending = false)
         {
             nItems = 0;
             nPages = 0;
@@ -78,8 +80,13 @@ namespace Mivanix.EslControl
             {
                 return null;
             }
+            if (dataAdapter == 1)
+            {
+                log = LoggingTables.ChangeLog;
+            }
             string table = DatabaseHelper.Quote(TableNames[log]);
-            string[] columns = DatabaseHelper.Query("SELECT * FROM " + table + " LIMIT 0").Columns.Cast<DataColumn>().Select(c => DatabaseHelper.Quote(c.ColumnName)).ToArray();
+            string[] names = DatabaseHelper.Query("SELECT * FROM " + table + " LIMIT 0").Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
+            string[] columns = names.Select(DatabaseHelper.Quote).ToArray();
             string where = "";
             var values = new List<object>();
             if (!string.IsNullOrEmpty(searchTerm))
@@ -93,7 +100,14 @@ namespace Mivanix.EslControl
             nPages = (nItems + itemsPerPage - 1) / itemsPerPage;
             currentPage = Math.Max(Math.Min(currentPage, nPages - 1), 0);
             string direction = sortAscending ? " ASC" : " DESC";
-            string order = (sortColumn >= 0 && sortColumn < columns.Length ? columns[sortColumn] : columns[0]) + direction + ", rowid" + direction;
+            if (sortColumn < 0 || sortColumn >= columns.Length)
+            {
+                string latest = useReceiveTime ? new[] { "RECEIVETIME", "LASTSEEN", "TIME" }.FirstOrDefault(n => names.Contains(n, StringComparer.OrdinalIgnoreCase)) : null;
+                latest ??= names.FirstOrDefault(n => n.Equals("ID", StringComparison.OrdinalIgnoreCase));
+                sortColumn = latest == null ? -1 : Array.FindIndex(names, n => n.Equals(latest, StringComparison.OrdinalIgnoreCase));
+                direction = " DESC";
+            }
+            string order = (sortColumn >= 0 ? columns[sortColumn] + direction + ", " : "") + "rowid" + direction;
             values.Add(itemsPerPage);
             values.Add((long)currentPage * itemsPerPage);
             DataTable page = DatabaseHelper.Query("SELECT * FROM " + table + where + " ORDER BY " + order +

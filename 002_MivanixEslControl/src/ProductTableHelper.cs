@@ -9,7 +9,7 @@ namespace Mivanix.EslControl
     /// <summary>
     /// The product table read from the data source, and the state of that source.
     /// </summary>
-    public static class ProductTableHelper
+    public static partial class ProductTableHelper
     {
         private static bool? _stagingAndTriggersOK;
 
@@ -78,10 +78,10 @@ namespace Mivanix.EslControl
             _stagingAndTriggersOK = null;
         }
 
-        /// <summary>True when the product table of these settings has triggers on its data source.</summary>
+        /// <summary>True when the staging table of these settings has the triggers that write the product table.</summary>
         public static bool ProductTableHasTriggers(DatabaseSettings settings)
         {
-            return DatabaseHelper.TriggerCount(settings.Settings.Tables.Data, settings.DataConnection) > 0;
+            return DatabaseHelper.TriggerCount(settings.Settings.Tables.DataStaging, settings.DataConnection) > 0;
         }
 
         /// <summary>
@@ -93,10 +93,17 @@ namespace Mivanix.EslControl
             DatabaseSettings settings = DatabaseSettings.Default;
             try
             {
-                if (settings.Settings.Data.RefreshMethod != DataRefreshMethod.Sql || settings.DataConnection?.Sql == null ||
-                    settings.DataConnection.Sql.SqlFormat == DBaseType.None)
+                if (settings.Settings.Data.RefreshMethod != DataRefreshMethod.Sql)
+                {
+                    error = CheckFileSource(settings);
+                }
+                else if (settings.DataConnection?.Sql == null || settings.DataConnection.Sql.SqlFormat == DBaseType.None)
                 {
                     error = "No product data source is configured.";
+                }
+                else if (string.IsNullOrWhiteSpace(settings.Settings.Tables.Data))
+                {
+                    error = "No product table is named.";
                 }
                 else if (!DatabaseHelper.TableExists(settings.Settings.Tables.Data, settings.DataConnection))
                 {
@@ -126,7 +133,14 @@ namespace Mivanix.EslControl
                     return false;
                 }
                 DatabaseSettings settings = DatabaseSettings.Default;
-                DataTable products = DatabaseHelper.GetSqlTable(settings.Settings.Tables.Data, "*", null, -1, settings.DataConnection);
+                DataTable products = settings.Settings.Data.RefreshMethod == DataRefreshMethod.Sql
+                    ? DatabaseHelper.GetSqlTable(settings.Settings.Tables.Data, "*", null, -1, settings.DataConnection)
+                    : ReadFileSource(settings);
+                if (products == null)
+                {
+                    ProductSyncResult.Latest = new ProductSyncResult { Time = DateTime.Now, Error = SftpHelper.LastImportError };
+                    return false;
+                }
                 string[] key = settings.Settings.Data.PrimaryKey ?? Array.Empty<string>();
                 if (key.Length > 0 && key.All(products.Columns.Contains))
                 {
@@ -273,7 +287,11 @@ namespace Mivanix.EslControl
                     plan.Add((current, values, current == null ? DataRowState.Added : DataRowState.Modified));
                 }
 
-                if (DatabaseSettings.Default.Settings.Data.Writeable)
+                if (DatabaseSettings.Default.Settings.Data.Writeable && DatabaseSettings.Default.Settings.Data.RefreshMethod == DataRefreshMethod.Csv)
+                {
+                    // the uploaded CSV source is the file Output/dbase.csv: it is written anew below
+                }
+                else if (DatabaseSettings.Default.Settings.Data.Writeable)
                 {
                     WriteToSource(products, plan);
                 }
@@ -301,6 +319,10 @@ namespace Mivanix.EslControl
                     }
                 }
                 products.AcceptChanges();
+                if (DatabaseSettings.Default.Settings.Data.Writeable && DatabaseSettings.Default.Settings.Data.RefreshMethod == DataRefreshMethod.Csv)
+                {
+                    DatabaseHelper.CreateCSVFile(products, CsvSourcePath);
+                }
                 BuildIndex(products);
                 foreach (var (row, type) in events)
                 {
@@ -390,6 +412,16 @@ namespace Mivanix.EslControl
                         row.ItemArray = values;
                     }
                 }
+                if (settings.Settings.Data.Option.HasFlag(DataOption.PermissionStaging))
+                {
+                    // the staging table's trigger carries the row over to the product table
+                    DataTable staged = products.Clone();
+                    staged.PrimaryKey = Array.Empty<DataColumn>();
+                    staged.Columns.Add(StagingActionColumn, typeof(string));
+                    staged.Rows.Add((state == DataRowState.Deleted ? current.ItemArray : values).Append(state == DataRowState.Deleted ? "D" : "U").ToArray());
+                    DatabaseHelper.UpdateData(connection, transaction, settings.Settings.Tables.DataStaging, staged.Rows[0], DataRowState.Added);
+                    continue;
+                }
                 DatabaseHelper.UpdateData(connection, transaction, settings.Settings.Tables.Data, row, state);
             }
             transaction.Commit();
@@ -430,6 +462,7 @@ namespace Mivanix.EslControl
                 DatabaseHelper.ExecuteNonQuery("DELETE FROM " + LocalChangesTable + " WHERE PRODUCTKEY = @p0", key);
                 DatabaseHelper.ExecuteNonQuery("INSERT INTO " + LocalChangesTable + " (PRODUCTKEY, CHANGE, ROWDATA, SHADOW) VALUES (@p0, @p1, @p2, @p3)",
                     key, state == DataRowState.Deleted ? "D" : "U", rowData, shadow);
+                LocalChangesDataTable = LocalShadowDataTable = null;
             }
         }
 
@@ -445,10 +478,11 @@ namespace Mivanix.EslControl
             if (reload && mode == OverwriteLocalChanges.Always)
             {
                 DatabaseHelper.ExecuteNonQuery("DELETE FROM " + LocalChangesTable);
+                LocalChangesDataTable = LocalShadowDataTable = null;
                 return;
             }
             DataColumn[] columns = products.Columns.Cast<DataColumn>().ToArray();
-            foreach (DataRow change in DatabaseHelper.Query("SELECT * FROM " + LocalChangesTable).Rows)
+            foreach (DataRow change in LocalChangesDataTable.Rows.Cast<DataRow>().ToList())
             {
                 string[] keyText = JsonSerializer.Deserialize<string[]>(change["PRODUCTKEY"].ToString());
                 if (keyText.Length != products.PrimaryKey.Length)
@@ -456,9 +490,10 @@ namespace Mivanix.EslControl
                     continue;
                 }
                 DataRow current = products.Rows.Find(products.PrimaryKey.Select((c, i) => ConvertProductValue(keyText[i], c.DataType)).ToArray());
-                if (reload && mode == OverwriteLocalChanges.IfChanged && ToJson(current) != (change["SHADOW"] as string))
+                if (reload && mode == OverwriteLocalChanges.IfChanged && ToJson(current) != (LocalShadowDataTable.Rows.Find(change["PRODUCTKEY"])?["SHADOW"] as string))
                 {
                     DatabaseHelper.ExecuteNonQuery("DELETE FROM " + LocalChangesTable + " WHERE PRODUCTKEY = @p0", change["PRODUCTKEY"]);
+                    LocalChangesDataTable = LocalShadowDataTable = null;
                     continue;
                 }
                 if (change["CHANGE"].ToString() == "D")

@@ -5,7 +5,7 @@ namespace Mivanix.EslControl
     /// <summary>
     /// The SFTP servers of the connections (data, templates, backups) through SSH.NET.
     /// </summary>
-    public static class SftpHelper
+    public static partial class SftpHelper
     {
         /// <summary>True when the latest imported product file was rejected.</summary>
         public static bool LastImportRejected { get; internal set; }

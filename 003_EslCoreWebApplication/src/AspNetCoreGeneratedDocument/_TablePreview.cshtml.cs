@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Views_Database__TablePreview), @"mvc.1.0.view", @"/Views/Database/_TablePreview.cshtml")]
 
 namespace AspNetCoreGeneratedDocument
 {
@@ -15,11 +16,7 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.Extensions.Logging;
-    using OW_Core;
-    using OW_Core_3;
     using Mivanix.EslControl;
-    using Mivanix.ESL;
-    using AdaptiveCards;
     using Ical.Net;
     using Ical.Net.CalendarComponents;
     using Ical.Net.DataTypes;
@@ -27,8 +24,6 @@ namespace AspNetCoreGeneratedDocument
     using Renci.SshNet.Common;
     using System.Data;
     using Microsoft.AspNetCore.Http.Features;
-    using ProxyLib;
-    using ProxyLib.Extensions;
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"fda70cf41b5e86621a4b4565ded8fa01865e66afbea706b08f2c45db67f9342c", @"/Views/Database/_TablePreview.cshtml")]
     [Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"Sha256", @"d50314475db0cfc1f8d26e2d72c6dca9dcc27a2442f5a9723de9d3553257c4c9", @"/Views/_ViewImports.cshtml")]
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Database/_TablePreview.cshtml")]

@@ -1,7 +1,6 @@
 using Asp.Versioning;
 using EslCoreWebApplication.General;
 using EslCoreWebApplication.Models;
-using EslCoreWebApplication.Models.Accounts;
 using EslCoreWebApplication.Models.Database;
 using EslCoreWebApplication.Services;
 using Microsoft.AspNetCore.Mvc;
@@ -1588,14 +1587,16 @@ namespace EslCoreWebApplication.Controllers
                 var newItemsPerPage = request.ItemsPerPage;
                 var tableData = LogTableHelper.GetLog(
                         logName,
-                        request.SortColumn,
-                        request.SortAscending,
+                        loggingTable == LogTableHelper.LoggingTables.ChangeLog ? 1 : 0,
+                        loggingTable is LogTableHelper.LoggingTables.ChangeLog or LogTableHelper.LoggingTables.LabelStatus or LogTableHelper.LoggingTables.BaseStationStatus,
                         ref newCurrentPage,
                         ref newItemsPerPage,
                         out var nItems,
                         out var nPages,
                         request.SearchTerm,
-                        request.SearchColumn);
+                        request.SearchColumn,
+                        request.SortColumn,
+                        request.SortAscending);
 
                 var data = new List<object[]>();
                 if (tableData != null)

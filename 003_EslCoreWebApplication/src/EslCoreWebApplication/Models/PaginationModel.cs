@@ -46,6 +46,25 @@ namespace EslCoreWebApplication.Models
             Datarows = filtered.Skip(CurrentPage * ItemsPerPage).Take(ItemsPerPage).Select(r => r.ItemArray).ToList();
         }
 
+        /// <summary>No table (an empty page) for the request.</summary>
+        public PaginationModel(PaginationRequestModel request) : this((DataTable)null, request)
+        {
+        }
+
+        /// <summary>An empty page with these columns; the rows are fetched with the request.</summary>
+        public PaginationModel(string[] columns, PaginationRequestModel request) : this((DataTable)null, request)
+        {
+            Headers = columns ?? Array.Empty<string>();
+        }
+
+        /// <summary>A page cut already (its rows are the data), of nItems matching rows.</summary>
+        public PaginationModel(PaginationRequestModel request, string[] columns, List<object[]> data, int nItems, int nPages) : this((DataTable)null, request)
+        {
+            Headers = columns ?? Array.Empty<string>();
+            Datarows = data ?? new List<object[]>();
+            TotalRecords = FilteredRecords = nItems;
+        }
+
         /// <summary>The request this page answers (current page brought within range).</summary>
         public PaginationRequestModel Request { get; }
 
