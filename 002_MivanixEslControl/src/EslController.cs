@@ -42,6 +42,7 @@ namespace Mivanix.EslControl
                 Directory.CreateDirectory(Settings.Default.NormalizedOutputFolder);
                 BootPhase = "Opening the system database";
                 DatabaseHelper.OpenSystemDatabase();
+                LogTableHelper.CleanUpOnStart();
                 BootPhase = "Reading the product data";
                 EslDatabaseWatcher.Start();
                 BootPhase = "Starting base stations";

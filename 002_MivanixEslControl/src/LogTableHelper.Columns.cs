@@ -39,6 +39,35 @@ namespace Mivanix.EslControl
             }
         }
 
+        /// <summary>
+        /// At start, when the logging page asked for it: empties the log tables (clean-up option 1: event
+        /// log, log messages, change log) and the status tables (option 2: label and base-station status), once.
+        /// </summary>
+        internal static void CleanUpOnStart()
+        {
+            Properties.Settings settings = Properties.Settings.Default;
+            if (!settings.CleanUpOnNextStartup)
+            {
+                return;
+            }
+            var tables = new List<LoggingTables>();
+            if ((settings.CleanUpOptions & 1) != 0)
+            {
+                tables.AddRange(new[] { LoggingTables.EventLog, LoggingTables.LogMessages, LoggingTables.ChangeLog });
+            }
+            if ((settings.CleanUpOptions & 2) != 0)
+            {
+                tables.AddRange(new[] { LoggingTables.LabelStatus, LoggingTables.BaseStationStatus });
+            }
+            foreach (LoggingTables table in tables)
+            {
+                DatabaseHelper.ExecuteNonQuery("DELETE FROM " + DatabaseHelper.Quote(TableNames[table]));
+            }
+            settings.CleanUpOnNextStartup = false;
+            settings.CleanUpOptions = 0;
+            Properties.SettingsManager.Save();
+        }
+
         /// <summary>After the logging connection answers again: opens the system database on it (accounts, links, logs).</summary>
         public static void CompleteLoggingRecovery()
         {

@@ -136,6 +136,9 @@ namespace Mivanix.EslControl
                 {
                     DatabaseHelper.ExecuteNonQuery("INSERT INTO " + LogMessagesTable + " (TIME, TYPE, MESSAGE) VALUES (@p0, @p1, @p2)", stamp, kind, message);
                 }
+                // keep the newest MaxLogRecords rows
+                DatabaseHelper.ExecuteNonQuery("DELETE FROM " + (user != null ? EventLogTable : LogMessagesTable) + " WHERE ID <= (SELECT MAX(ID) FROM " +
+                    (user != null ? EventLogTable : LogMessagesTable) + ") - @p0", (long)Properties.Settings.Default.MaxLogRecords);
             }
             catch (System.Data.Common.DbException)
             {

@@ -49,5 +49,52 @@ namespace EslWebServer.Tests
             Assert.Empty(LogTableHelper.GetLog("LogMessages", 0, true, ref pageNr, ref perPage, out items, out int pages, "offers", 2).Rows);
             Assert.Equal(0, pages);
         }
+
+        /// <summary>The change log and the status tables come latest first over the API, not oldest first or by MAC.</summary>
+        [Fact]
+        public async Task ChangeLogAndStatusTablesComeLatestFirst()
+        {
+            using AppFactory factory = new();
+            await factory.FirstAdminAsync();
+            DatabaseHelper.ExecuteNonQuery("INSERT INTO CHANGELOG (TIME, USER, TABLENAME, ROWKEY, CHANGE) VALUES ('2026-01-01 10:00:00', 'admin1', 'P', '1', 'first')");
+            DatabaseHelper.ExecuteNonQuery("INSERT INTO CHANGELOG (TIME, USER, TABLENAME, ROWKEY, CHANGE) VALUES ('2026-01-02 10:00:00', 'admin1', 'P', '2', 'second')");
+            DatabaseHelper.ExecuteNonQuery("INSERT INTO LABELSTATUS (MAC, LASTSEEN) VALUES ('AA00000000000001', '2026-01-01 10:00:00')");
+            DatabaseHelper.ExecuteNonQuery("INSERT INTO LABELSTATUS (MAC, LASTSEEN) VALUES ('BB00000000000002', '2026-01-02 10:00:00')");
+            HttpClient api = factory.CreateApiClient();
+
+            JsonElement changes = JsonDocument.Parse(await api.GetStringAsync("/api/Logs/ChangeLog")).RootElement.GetProperty("wrappedData");
+            Assert.Equal("second", changes[0].GetProperty("CHANGE").GetString());
+            JsonElement labels = JsonDocument.Parse(await api.GetStringAsync("/api/Logs/LabelStatus")).RootElement.GetProperty("wrappedData");
+            Assert.Equal("BB00000000000002", labels[0].GetProperty("MAC").GetString());
+        }
+
+        /// <summary>The logging page pages through a log table, and its settings empty the log tables at the next start.</summary>
+        [Fact]
+        public async Task LoggingPagePagesALogAndItsSettingsEmptyTheLogsAtTheNextStart()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            for (int i = 1; i <= 12; i++)
+            {
+                EslController.LogUserAction("admin1", "action " + i);
+            }
+            Assert.Contains("logChooser", await admin.GetStringAsync("/Database/Logging"));
+            string wrapper = await admin.GetStringAsync("/Database/GetPagination?paginationController=Database&logName=EventLog");
+            Assert.Contains("EventLogPaginationRequest", wrapper);
+            var request = new StringContent("{\"ItemsPerPage\":5,\"CurrentPage\":1,\"SortColumn\":0,\"SortAscending\":false,\"SearchColumn\":-1,\"SearchTerm\":\"action\"}",
+                System.Text.Encoding.UTF8, "application/json");
+            string page = await (await admin.PostAsync("/Database/EventLogPaginationRequest", request)).Content.ReadAsStringAsync();
+            Assert.Contains("action 7", page);
+            Assert.DoesNotContain("action 12", page);
+
+            HttpResponseMessage saved = await admin.PostAsync("/Database/SaveLogSettings", AppFactory.Form(("logExceptions", "true"), ("logMessages", "false"),
+                ("maxLogRecords", "1000"), ("deleteLogTables", "true"), ("deleteStatusTables", "false")));
+            Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
+            EslController.Stop();
+            EslController.Start(false, "test");
+            int pageNr = 0, perPage = 100;
+            Assert.DoesNotContain(LogTableHelper.GetLog("EventLog", 0, false, ref pageNr, ref perPage, out _, out _, null, -1).Rows.Cast<System.Data.DataRow>(),
+                r => r["ACTION"].ToString().StartsWith("action "));
+        }
     }
 }
