@@ -293,7 +293,20 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
     });
 
     var shift = 0;
+    var loadMsg = ""Loading..."";
+    function csvFileData() {
+        var data = new FormData();
+        data.append(""file"", $('#upload input')[0].files[0]);
+        return data;
+    }
     function goto(target, ev) {
+        if (target && target.LoadStep) {
+            if (target.LoadStep.charAt(0) == '/') {
+                location.href = target.LoadStep;
+                return;
+            }
+            target = target.LoadStep;
+        }
         if (typeof ev !== 'undefined') {
             evt =");
             WriteLiteral(@" ev;
@@ -438,9 +451,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
 
     function SubmitCSVOverwriteFile(event) {
         $.ajax({
-            url: ""/Database/SubmitCSVOverwritefile"",
+            url: ""/Database/CsvUploadDbase"",
             type: ""POST"",
-            data: {},
+            data: csvFileData(), processData: false, contentType: false,
             complete: f");
             WriteLiteral(@"unction (result) {
                 goto(result.responseJSON, event);
@@ -450,9 +463,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
 
     function SubmitCSVChangeFile(event) {
         $.ajax({
-            url: ""/Database/SubmitCSVChangeFile"",
+            url: ""/Database/CsvUploadChangeFile"",
             type: ""POST"",
-            data: {},
+            data: csvFileData(), processData: false, contentType: false,
             complete: function (result) {
                 goto(result.responseJSON, event);
             }
@@ -463,7 +476,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
         $.ajax({
             url: ""/Database/SubmitNewSQLTable"",
             type: ""POST"",
-            data: { 'Id': $(""th:visible"").index($(""th:has(.Id:visible)"")), 'Name': $(""th:visible"").index($(""th:has(.Name:visible)""))},
+            data: { 'Id': $(""th:visible"").index($(""th:has(.Id:visible)"")), 'Name': $(""th:visible"").index($(""th:has(.Name:visible)"")),
+                'Barcode': $(""th:visible"").index($(""th:has(.Barcode:visible)"")), 'selectedTable': $(""#ProductTable"").val(),
+                'PrimaryKey': $.map($(""th:visible:has(.Key:visible)""), function (th) { return $(""th:visible"").index(th); }) },
             complete: function (result) {
                 if (result.status == 200)
                     goto(result.responseJSON, event);
@@ -539,9 +554,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
     function confirmImportCSV(replace, event) {
         $.ajax");
             WriteLiteral(@"({
-            url: ""/Database/ConfirmImportCSV"",
+            url: replace == true || replace == ""True"" ? ""/Database/CsvUploadDbase"" : ""/Database/CsvUploadChangeFile"",
             type: ""POST"",
-            data: {""replace"": replace},
+            data: csvFileData(), processData: false, contentType: false,
             complete: function (result) {
                 goto(result.responseJSON, event);
             }

@@ -828,7 +828,7 @@ namespace EslCoreWebApplication.Controllers
         {
             var numberOfWeirdLinkTableFlags = 0;
 
-            if (connection.Sql != null)
+            if (connection.Sql != null && location != "Same" && location != "Local")
             {
                 string error = String.Empty;
                 if (ModelState.IsValid)
