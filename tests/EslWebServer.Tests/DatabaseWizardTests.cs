@@ -63,5 +63,93 @@ namespace EslWebServer.Tests
             Assert.Equal("_OkNewImport", JsonSerializer.Deserialize<string>(await change.Content.ReadAsStringAsync()));
             Assert.Equal(3, ProductTableHelper.ProductTableCount);
         }
+
+        /// <summary>F2: a MariaDB table becomes the product source; a wrong password is refused with the server's message.</summary>
+        [Fact]
+        public async Task MariaDbTableBecomesTheProductSource()
+        {
+            using var db = new MariaDbServer();
+            db.Sql("CREATE TABLE shop.products (sku VARCHAR(20) PRIMARY KEY, name VARCHAR(50), price DECIMAL(6,2)); INSERT INTO shop.products VALUES ('A1','Apple',1.20),('B2','Banana',0.99);");
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            Assert.Contains("Sql.Host", await admin.GetStringAsync("/Database/SQLConn?Conn=Data"));
+
+            HttpResponseMessage refused = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(db.Fields("wrong")));
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("Access denied", await refused.Content.ReadAsStringAsync());
+            HttpResponseMessage connected = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(db.Fields("pw")));
+            Assert.Equal("\"_TableSelection\"", await connected.Content.ReadAsStringAsync());
+            Assert.Contains("products", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_TableSelection"));
+            Assert.Contains("From database", await admin.GetStringAsync("/Database/PreviewSQLTable?tableName=products"));
+            HttpResponseMessage table = await admin.PostAsync("/Database/SubmitNewSQLTable", AppFactory.Form(("id", "0"), ("name", "1"), ("selectedTable", "products")));
+            Assert.Equal("_AskFrequency", JsonSerializer.Deserialize<string>(await table.Content.ReadAsStringAsync()));
+            HttpResponseMessage bandwidth = await admin.PostAsync("/Database/SubmitSchedule", AppFactory.Form(("freqNumber", "1"), ("freqUnit", "Hours"), ("start", "2026-01-01T00:00:00Z")));
+            Assert.Equal("_AskBandwidth", JsonSerializer.Deserialize<string>(await bandwidth.Content.ReadAsStringAsync()));
+            await admin.PostAsync("/Database/SubmitDataOption", AppFactory.Form(("option", "None"), ("caching", "true")));
+            HttpResponseMessage location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Local")));
+            Assert.Contains("_AskReadOnly", await location.Content.ReadAsStringAsync());
+            HttpResponseMessage finish = await admin.PostAsync("/Database/SubmitWritePermission", AppFactory.Form(("permission", "true")));
+            Assert.Contains("/Account/Login", await finish.Content.ReadAsStringAsync());
+
+            Assert.Equal("products", DatabaseSettings.Default.Settings.Tables.Data);
+            Assert.Equal("Banana", ProductTableHelper.GetProductData("B2", exactMatch: true).Single()["name"]);
+        }
+    }
+
+    /// <summary>A MariaDB server of its own (Debian mariadb-server) on a free loopback port, data in a temporary folder;
+    /// database shop, user ews with password pw.</summary>
+    internal sealed class MariaDbServer : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ews-mariadb-" + Guid.NewGuid().ToString("N"));
+        private readonly System.Diagnostics.Process _server;
+
+        public int Port { get; }
+
+        public MariaDbServer()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Directory.CreateDirectory(_folder);
+            Run("mariadb-install-db", "--no-defaults --datadir=" + _folder + "/data --user=root --auth-root-authentication-method=normal");
+            _server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mariadbd",
+                "--no-defaults --datadir=" + _folder + "/data --port=" + Port + " --bind-address=127.0.0.1 --socket=" + _folder + "/sock --user=root --skip-log-bin")
+            { RedirectStandardError = true, RedirectStandardOutput = true });
+            _server.ErrorDataReceived += (s, e) => { };
+            _server.BeginErrorReadLine();
+            for (int i = 0; i < 100 && !File.Exists(_folder + "/sock"); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Sql("CREATE DATABASE shop; CREATE USER 'ews'@'localhost' IDENTIFIED BY 'pw'; GRANT ALL ON shop.* TO 'ews'@'localhost';");
+        }
+
+        public void Sql(string sql)
+        {
+            Run("mariadb", "--no-defaults -S " + _folder + "/sock -u root -e \"" + sql + "\"");
+        }
+
+        /// <summary>The SQL connection form of the wizard for this server.</summary>
+        public (string, string)[] Fields(string password)
+        {
+            return new[] { ("Sql.SqlConnectionFormat", "Generic"), ("Sql.Host", "127.0.0.1"), ("Sql.Port", Port.ToString()), ("Sql.Database", "shop"),
+                ("Sql.UserName", "ews"), ("Sql.Password", password), ("Sql.ConnectionMethod", "NoSSH") };
+        }
+
+        private static void Run(string file, string arguments)
+        {
+            using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true });
+            string error = process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, file + ": " + error);
+        }
+
+        public void Dispose()
+        {
+            _server.Kill();
+            _server.WaitForExit();
+            Directory.Delete(_folder, true);
+        }
     }
 }
