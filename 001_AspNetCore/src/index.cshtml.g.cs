@@ -270,6 +270,11 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
                     $(""#_SFTP"").html(result);
                 }
             })
+        } else if (location.pathname.indexOf(""/ApiCsv"") >= 0 || location.pathname.indexOf(""/CMS"") >= 0) {
+            $(""#connectionSettings"").addClass(""visible"");
+            $.get(""/Database/LoadStep"", { ""LoadStep"": location.pathname.indexOf(""/CMS"") >= 0 ? ""_ManualCMS"" : ""ApiCsvConn"" }, function (result) {
+                $(""#connectionSettings"").html(result);
+            });
         } else {
             $(""#connectionSettings"").addClass(""visible"");
             $.ajax({

@@ -64,6 +64,46 @@ namespace EslWebServer.Tests
             Assert.Equal(3, ProductTableHelper.ProductTableCount);
         }
 
+        /// <summary>F5, F6: an HTTP API answering CSV (with a key header) becomes the source; editing it reads it again.</summary>
+        [Fact]
+        public async Task HttpApiCsvBecomesTheProductSource()
+        {
+            string folder = Directory.CreateTempSubdirectory("ews-csvapi").FullName;
+            File.WriteAllText(Path.Combine(folder, "products.csv"), "SKU,NAME\nA1,Apple\nB2,Banana\n");
+            using var api = new HttpStandIns.CsvApi(folder, "k1").Start(0);
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            (string, string)[] connection = { ("ApiCsv.Url", api.Root + "products.csv"), ("ApiCsv.Headers[0].Name", "x-api-key"), ("ApiCsv.Headers[0].Value", "k1") };
+            Assert.Contains("ApiCsv.Headers[1].Name", await (await admin.PostAsync("/Database/AddApiCsvHeaderRow", AppFactory.Form(connection))).Content.ReadAsStringAsync());
+
+            HttpResponseMessage preview = await admin.PostAsync("/Database/ConnectApiCsv", AppFactory.Form(connection));
+            Assert.Contains("tablePreview", await preview.Content.ReadAsStringAsync());
+            await admin.PostAsync("/Database/SubmitNewCSVTable", AppFactory.Form(("primaryKey[]", "0"), ("id", "0"), ("name", "1")));
+            await FinishAsync(admin);
+            Assert.Equal("Banana", ProductTableHelper.GetProductData("B2", exactMatch: true).Single()["NAME"]);
+
+            admin = await factory.SignInAsync("admin1", "Secret-123");
+            Assert.Contains(api.Root + "products.csv", await admin.GetStringAsync("/Database/EditApiCsvConnection"));
+            File.WriteAllText(Path.Combine(folder, "products.csv"), "SKU,NAME\nA1,Apple\nB2,Banana\nC3,Cherry\n");
+            Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Database/TestEditedApiCsv", AppFactory.Form(connection))).StatusCode);
+            Assert.Equal(3, ProductTableHelper.ProductTableCount);
+        }
+
+        /// <summary>F7: manual (CMS) mode reads no product source.</summary>
+        [Fact]
+        public async Task ManualCmsModeHasNoProductSource()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            Assert.Contains("ConnectManualCMS", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_ManualCMS"));
+            HttpResponseMessage next = await admin.PostAsync("/Database/ConnectManualCMS", null);
+            Assert.Equal("_AskGeneratedTables", JsonSerializer.Deserialize<string>(await next.Content.ReadAsStringAsync()));
+            HttpResponseMessage finish = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Local")));
+            Assert.Contains("/Account/Login", await finish.Content.ReadAsStringAsync());
+            Assert.Equal(DataRefreshMethod.Disabled, DatabaseSettings.Default.Settings.Data.RefreshMethod);
+            Assert.Equal(DataRefreshMethod.Disabled, DatabaseSettings.FromJson(File.ReadAllText(DatabaseSettings.FilePath)).Settings.Data.RefreshMethod);
+        }
+
         /// <summary>F2: a MariaDB table becomes the product source; a wrong password is refused with the server's message.</summary>
         [Fact]
         public async Task MariaDbTableBecomesTheProductSource()
