@@ -104,6 +104,58 @@ namespace EslWebServer.Tests
             Assert.Equal(DataRefreshMethod.Disabled, DatabaseSettings.FromJson(File.ReadAllText(DatabaseSettings.FilePath)).Settings.Data.RefreshMethod);
         }
 
+        /// <summary>F9-F13 on an uploaded CSV source: the id column is changed, the data read again, the connection re-applied; schedule and table status shown.</summary>
+        [Fact]
+        public async Task CurrentSourceIsChangedReloadedAndRepaired()
+        {
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            await admin.PostAsync("/Database/InitializeCsvTestConnection", null);
+            await admin.PostAsync("/Database/CSVUpload", CsvFile("SKU,NAME\nA1,Apple\nB2,Banana\n", ("isNewSource", "true")));
+            await admin.PostAsync("/Database/SubmitNewCSVTable", AppFactory.Form(("primaryKey[]", "0"), ("id", "0"), ("name", "1")));
+            await FinishAsync(admin);
+            admin = await factory.SignInAsync("admin1", "Secret-123");
+
+            Assert.Contains("Settings.Data.Columns.Id", await admin.GetStringAsync("/Database/ChangeDatabaseSettings"));
+            HttpResponseMessage saved = await admin.PostAsync("/Database/SaveSettings", AppFactory.Form(("Settings.Data.Columns.Id", "NAME"), ("Settings.Data.Columns.Description", "NAME"),
+                ("Settings.Data.PrimaryKey", "SKU")));
+            Assert.True(saved.StatusCode == HttpStatusCode.OK, await saved.Content.ReadAsStringAsync());
+            Assert.Equal("B2", ProductTableHelper.GetProductData("Banana", exactMatch: true).Single()["SKU"]);
+
+            Assert.Contains("Database synced", await (await admin.PostAsync("/Database/ReloadProductData", null)).Content.ReadAsStringAsync());
+            JsonElement sync = JsonDocument.Parse(await admin.GetStringAsync("/Database/GetSynchronizationDetails")).RootElement;
+            Assert.Equal(3600, sync.GetProperty("refreshScheduleIntervalSeconds").GetDouble());
+            Assert.Contains("ESL_LINKS", await admin.GetStringAsync("/Database/StagingNTriggerStatus"));
+            HttpResponseMessage reapplied = await admin.PostAsync("/Database/ReloadConnection", null);
+            Assert.True(reapplied.StatusCode == HttpStatusCode.OK, await reapplied.Content.ReadAsStringAsync());
+            Assert.Equal(2, ProductTableHelper.ProductTableCount);
+        }
+
+        /// <summary>F4, F14: the CSV on an SFTP server (OpenSSH, key login, host key checked) becomes the source; its status page tests it.</summary>
+        [Fact]
+        public async Task SftpCsvBecomesTheProductSource()
+        {
+            using var sftp = new SshServer();
+            File.WriteAllText(Path.Combine(sftp.Folder, "products.csv"), "SKU,NAME\nA1,Apple\nB2,Banana\n");
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            Assert.Contains("Ssh.HostKeyFingerprint", await admin.GetStringAsync("/Database/LoadStep?LoadStep=SFTPConn"));
+            HttpResponseMessage refused = await admin.PostAsync("/Database/ConnectSFTP", AppFactory.Form(sftp.Fields("SHA256:not-a-fingerprint")));
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            HttpResponseMessage connected = await admin.PostAsync("/Database/ConnectSFTP", AppFactory.Form(sftp.Fields(sftp.Fingerprint)));
+            Assert.Equal("\"_FileSelection\"", await connected.Content.ReadAsStringAsync());
+            Assert.Contains("products.csv", await admin.GetStringAsync("/Database/SftpRequestFolder?path=" + Uri.EscapeDataString(sftp.Folder)));
+            HttpResponseMessage preview = await admin.PostAsync("/Database/SftpProcessSelectedCSVFile", AppFactory.Form(("path", sftp.Folder + "/products.csv")));
+            Assert.Contains("tablePreview", await preview.Content.ReadAsStringAsync());
+            await admin.PostAsync("/Database/SubmitNewCSVTable", AppFactory.Form(("primaryKey[]", "0"), ("id", "0"), ("name", "1")));
+            await FinishAsync(admin);
+            Assert.Equal("Banana", ProductTableHelper.GetProductData("B2", exactMatch: true).Single()["NAME"]);
+
+            admin = await factory.SignInAsync("admin1", "Secret-123");
+            Assert.Contains("SpecificServerStatus", await admin.GetStringAsync("/Database/SftpServersStatus"));
+            Assert.Contains("Connected", await admin.GetStringAsync("/Database/SpecificServerStatus?source=data"));
+        }
+
         /// <summary>F2: a MariaDB table becomes the product source; a wrong password is refused with the server's message.</summary>
         [Fact]
         public async Task MariaDbTableBecomesTheProductSource()
@@ -177,12 +229,14 @@ namespace EslWebServer.Tests
                 ("Sql.UserName", "ews"), ("Sql.Password", password), ("Sql.ConnectionMethod", "NoSSH") };
         }
 
-        private static void Run(string file, string arguments)
+        internal static string Run(string file, string arguments)
         {
             using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = process.StandardOutput.ReadToEnd();
             string error = process.StandardError.ReadToEnd();
             process.WaitForExit();
             Assert.True(process.ExitCode == 0, file + ": " + error);
+            return output;
         }
 
         public void Dispose()
@@ -190,6 +244,66 @@ namespace EslWebServer.Tests
             _server.Kill();
             _server.WaitForExit();
             Directory.Delete(_folder, true);
+        }
+    }
+
+    /// <summary>An OpenSSH server of its own (Debian openssh-server) on a free loopback port: root logs in with a key made
+    /// here; config, keys and the folder it serves are in a temporary folder.</summary>
+    internal sealed class SshServer : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ews-sshd-" + Guid.NewGuid().ToString("N"));
+        private readonly System.Diagnostics.Process _server;
+
+        public int Port { get; }
+
+        public string Folder => Path.Combine(_dir, "files");
+
+        public string Fingerprint { get; }
+
+        public SshServer()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Directory.CreateDirectory(Folder);
+            Directory.CreateDirectory("/run/sshd");
+            MariaDbServer.Run("ssh-keygen", "-q -t ed25519 -N \"\" -f " + _dir + "/host");
+            MariaDbServer.Run("ssh-keygen", "-q -t ed25519 -N \"\" -f " + _dir + "/user");
+            Fingerprint = MariaDbServer.Run("ssh-keygen", "-l -E sha256 -f " + _dir + "/host.pub").Split(' ')[1];
+            File.WriteAllText(_dir + "/sshd_config", "Port " + Port + "\nListenAddress 127.0.0.1\nHostKey " + _dir + "/host\nAuthorizedKeysFile " + _dir +
+                "/user.pub\nPermitRootLogin prohibit-password\nPasswordAuthentication no\nStrictModes no\nUsePAM no\nPidFile " + _dir + "/pid\nSubsystem sftp internal-sftp\n");
+            _server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/sbin/sshd", "-D -e -f " + _dir + "/sshd_config")
+            { RedirectStandardError = true, RedirectStandardOutput = true });
+            _server.BeginErrorReadLine();
+            for (int i = 0; i < 50; i++)
+            {
+                try
+                {
+                    using var probe = new System.Net.Sockets.TcpClient("127.0.0.1", Port);
+                    break;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        /// <summary>The SFTP form of the wizard for this server; the key file is a copy (the wizard moves it).</summary>
+        public (string, string)[] Fields(string fingerprint)
+        {
+            string key = Path.Combine(_dir, "key-" + Guid.NewGuid().ToString("N"));
+            File.Copy(_dir + "/user", key);
+            return new[] { ("Ssh.Host", "127.0.0.1"), ("Ssh.Port", Port.ToString()), ("Ssh.UserName", "root"), ("Ssh.UseKeyFile", "true"), ("Ssh.KeyFilePath", key),
+                ("Ssh.VerifyHostKey", "true"), ("Ssh.HostKeyFingerprint", fingerprint) };
+        }
+
+        public void Dispose()
+        {
+            _server.Kill();
+            _server.WaitForExit();
+            Directory.Delete(_dir, true);
         }
     }
 }
