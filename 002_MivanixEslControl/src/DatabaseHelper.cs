@@ -312,6 +312,10 @@ namespace Mivanix.EslControl
             command.CommandText = sql;
             if (connection is OdbcConnection)
             {
+                if (connection.ConnectionString.Contains("MariaDB", StringComparison.OrdinalIgnoreCase))
+                {
+                    sql = ToMariaDb(sql);
+                }
                 // ODBC binds by position: each @pN becomes a ? with its value in order of appearance
                 var order = new List<int>();
                 command.CommandText = Regex.Replace(sql, @"@p(\d+)", m => { order.Add(int.Parse(m.Groups[1].Value)); return "?"; });
@@ -334,6 +338,20 @@ namespace Mivanix.EslControl
                 command.Parameters.Add(parameter);
             }
             return command;
+        }
+
+        /// <summary>
+        /// The system tables' SQL (written for SQLite) as MariaDB takes it, for system tables kept on a MariaDB server:
+        /// text keys become VARCHAR(255), AUTOINCREMENT AUTO_INCREMENT, BLOB LONGBLOB, CAST AS TEXT CAST AS CHAR; NOCASE
+        /// collations and the rowid go (MariaDB compares case-insensitively), and the reserved word CHANGE is quoted.
+        /// </summary>
+        private static string ToMariaDb(string sql)
+        {
+            sql = Regex.Replace(sql, @"\bTEXT NOT NULL PRIMARY KEY", "VARCHAR(255) NOT NULL PRIMARY KEY");
+            sql = Regex.Replace(sql, @"\b(MAC|ID|UID) TEXT NOT NULL\b", "$1 VARCHAR(255) NOT NULL");
+            sql = sql.Replace(" COLLATE NOCASE", "").Replace("AUTOINCREMENT", "AUTO_INCREMENT").Replace(" AS TEXT)", " AS CHAR)").Replace(" BLOB", " LONGBLOB").Replace("ESCAPE '\\'", "ESCAPE '\\\\'");
+            sql = Regex.Replace(Regex.Replace(sql, @", rowid (ASC|DESC)", ""), @"ORDER BY rowid (ASC|DESC)", "ORDER BY 1 $1");
+            return Regex.Replace(sql, @"(?<![""\w])CHANGE(?![""\w])", "\"CHANGE\"");
         }
 
         /// <summary>

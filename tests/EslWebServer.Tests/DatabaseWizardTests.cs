@@ -156,7 +156,7 @@ namespace EslWebServer.Tests
             Assert.Contains("Connected", await admin.GetStringAsync("/Database/SpecificServerStatus?source=data"));
         }
 
-        /// <summary>F2: a MariaDB table becomes the product source; a wrong password is refused with the server's message.</summary>
+        /// <summary>F2: a MariaDB table (reached over SSH) becomes the product source; a wrong password is refused with the server's message.</summary>
         [Fact]
         public async Task MariaDbTableBecomesTheProductSource()
         {
@@ -169,7 +169,11 @@ namespace EslWebServer.Tests
             HttpResponseMessage refused = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(db.Fields("wrong")));
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Assert.Contains("Access denied", await refused.Content.ReadAsStringAsync());
-            HttpResponseMessage connected = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(db.Fields("pw")));
+            // the server reached through an SSH server's forwarded port
+            using var ssh = new SshServer();
+            (string, string)[] overSsh = db.Fields("pw").Where(f => f.Item1 != "Sql.ConnectionMethod" && f.Item1 != "Sql.Port")
+                .Concat(new[] { ("Sql.ConnectionMethod", "OverSSH"), ("Sql.InitPort", db.Port.ToString()) }).Concat(ssh.Fields(ssh.Fingerprint)).ToArray();
+            HttpResponseMessage connected = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(overSsh));
             Assert.Equal("\"_TableSelection\"", await connected.Content.ReadAsStringAsync());
             Assert.Contains("products", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_TableSelection"));
             Assert.Contains("From database", await admin.GetStringAsync("/Database/PreviewSQLTable?tableName=products"));
