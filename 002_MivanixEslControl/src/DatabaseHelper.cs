@@ -343,7 +343,7 @@ namespace Mivanix.EslControl
         /// <summary>
         /// The system tables' SQL (written for SQLite) as MariaDB takes it, for system tables kept on a MariaDB server:
         /// text keys become VARCHAR(255), AUTOINCREMENT AUTO_INCREMENT, BLOB LONGBLOB, CAST AS TEXT CAST AS CHAR; NOCASE
-        /// collations and the rowid go (MariaDB compares case-insensitively), and the reserved word CHANGE is quoted.
+        /// collations and the rowid go (MariaDB compares case-insensitively), and the reserved words CHANGE and SIGNAL are quoted.
         /// </summary>
         private static string ToMariaDb(string sql)
         {
@@ -351,7 +351,7 @@ namespace Mivanix.EslControl
             sql = Regex.Replace(sql, @"\b(MAC|ID|UID) TEXT NOT NULL\b", "$1 VARCHAR(255) NOT NULL");
             sql = sql.Replace(" COLLATE NOCASE", "").Replace("AUTOINCREMENT", "AUTO_INCREMENT").Replace(" AS TEXT)", " AS CHAR)").Replace(" BLOB", " LONGBLOB").Replace("ESCAPE '\\'", "ESCAPE '\\\\'");
             sql = Regex.Replace(Regex.Replace(sql, @", rowid (ASC|DESC)", ""), @"ORDER BY rowid (ASC|DESC)", "ORDER BY 1 $1");
-            return Regex.Replace(sql, @"(?<![""\w])CHANGE(?![""\w])", "\"CHANGE\"");
+            return Regex.Replace(sql, @"(?<![""\w])(CHANGE|SIGNAL)(?![""\w])", "\"$1\"");
         }
 
         /// <summary>

@@ -176,19 +176,25 @@ namespace EslWebServer.Tests
             HttpResponseMessage connected = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(overSsh));
             Assert.Equal("\"_TableSelection\"", await connected.Content.ReadAsStringAsync());
             Assert.Contains("products", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_TableSelection"));
+            connected = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(db.Fields("pw")));
+            Assert.Equal("\"_TableSelection\"", await connected.Content.ReadAsStringAsync());
             Assert.Contains("From database", await admin.GetStringAsync("/Database/PreviewSQLTable?tableName=products"));
             HttpResponseMessage table = await admin.PostAsync("/Database/SubmitNewSQLTable", AppFactory.Form(("id", "0"), ("name", "1"), ("selectedTable", "products")));
             Assert.Equal("_AskFrequency", JsonSerializer.Deserialize<string>(await table.Content.ReadAsStringAsync()));
             HttpResponseMessage bandwidth = await admin.PostAsync("/Database/SubmitSchedule", AppFactory.Form(("freqNumber", "1"), ("freqUnit", "Hours"), ("start", "2026-01-01T00:00:00Z")));
             Assert.Equal("_AskBandwidth", JsonSerializer.Deserialize<string>(await bandwidth.Content.ReadAsStringAsync()));
             await admin.PostAsync("/Database/SubmitDataOption", AppFactory.Form(("option", "None"), ("caching", "true")));
-            HttpResponseMessage location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Local")));
+            HttpResponseMessage location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Same"), ("database", "shop")));
             Assert.Contains("_AskReadOnly", await location.Content.ReadAsStringAsync());
-            HttpResponseMessage finish = await admin.PostAsync("/Database/SubmitWritePermission", AppFactory.Form(("permission", "true")));
-            Assert.Contains("/Account/Login", await finish.Content.ReadAsStringAsync());
+            string finish = await (await admin.PostAsync("/Database/SubmitWritePermission", AppFactory.Form(("permission", "true")))).Content.ReadAsStringAsync();
+            Assert.True(finish.Contains("/Account/Login"), finish + string.Join("\n", Directory.GetFiles(factory.DataRoot, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText)));
 
             Assert.Equal("products", DatabaseSettings.Default.Settings.Tables.Data);
             Assert.Equal("Banana", ProductTableHelper.GetProductData("B2", exactMatch: true).Single()["name"]);
+            // the system tables now live in the product database
+            EslController.LogUserAction("admin1", "switched the source");
+            Assert.Contains("switched the source", MariaDbServer.Run("mariadb", "--no-defaults -S " + db.Socket + " -u root -e \"SELECT ACTION FROM shop.EVENTLOG\""));
+            Assert.True(LinkTableHelper.LinkStagingAndTriggersOK);
         }
     }
 
@@ -200,6 +206,8 @@ namespace EslWebServer.Tests
         private readonly System.Diagnostics.Process _server;
 
         public int Port { get; }
+
+        public string Socket => _folder + "/sock";
 
         public MariaDbServer()
         {
