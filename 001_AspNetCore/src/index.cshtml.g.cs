@@ -305,12 +305,12 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
         return data;
     }
     function goto(target, ev) {
-        if (target && target.LoadStep) {
-            if (target.LoadStep.charAt(0) == '/') {
-                location.href = target.LoadStep;
+        if (target && target.loadStep) {
+            if (target.loadStep.charAt(0) == '/') {
+                location.href = target.loadStep;
                 return;
             }
-            target = target.LoadStep;
+            target = target.loadStep;
         }
         if (typeof ev !== 'undefined') {
             evt =");

@@ -187,7 +187,7 @@ namespace EslWebServer.Tests
             HttpResponseMessage location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Same"), ("database", "shop")));
             Assert.Contains("_AskReadOnly", await location.Content.ReadAsStringAsync());
             string finish = await (await admin.PostAsync("/Database/SubmitWritePermission", AppFactory.Form(("permission", "true")))).Content.ReadAsStringAsync();
-            Assert.True(finish.Contains("/Account/Login"), finish + string.Join("\n", Directory.GetFiles(factory.DataRoot, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText)));
+            Assert.True(finish.Contains("/Account/Login"), finish);
 
             Assert.Equal("products", DatabaseSettings.Default.Settings.Tables.Data);
             Assert.Equal("Banana", ProductTableHelper.GetProductData("B2", exactMatch: true).Single()["name"]);
