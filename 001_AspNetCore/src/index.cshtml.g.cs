@@ -270,6 +270,11 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
                     $(""#_SFTP"").html(result);
                 }
             })
+        } else if (location.pathname.indexOf(""/ApiCsv"") >= 0 || location.pathname.indexOf(""/CMS"") >= 0) {
+            $(""#connectionSettings"").addClass(""visible"");
+            $.get(""/Database/LoadStep"", { ""LoadStep"": location.pathname.indexOf(""/CMS"") >= 0 ? ""_ManualCMS"" : ""ApiCsvConn"" }, function (result) {
+                $(""#connectionSettings"").html(result);
+            });
         } else {
             $(""#connectionSettings"").addClass(""visible"");
             $.ajax({
@@ -293,7 +298,20 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
     });
 
     var shift = 0;
+    var loadMsg = ""Loading..."";
+    function csvFileData() {
+        var data = new FormData();
+        data.append(""file"", $('#upload input')[0].files[0]);
+        return data;
+    }
     function goto(target, ev) {
+        if (target && target.loadStep) {
+            if (target.loadStep.charAt(0) == '/') {
+                location.href = target.loadStep;
+                return;
+            }
+            target = target.loadStep;
+        }
         if (typeof ev !== 'undefined') {
             evt =");
             WriteLiteral(@" ev;
@@ -438,9 +456,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
 
     function SubmitCSVOverwriteFile(event) {
         $.ajax({
-            url: ""/Database/SubmitCSVOverwritefile"",
+            url: ""/Database/CsvUploadDbase"",
             type: ""POST"",
-            data: {},
+            data: csvFileData(), processData: false, contentType: false,
             complete: f");
             WriteLiteral(@"unction (result) {
                 goto(result.responseJSON, event);
@@ -450,9 +468,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
 
     function SubmitCSVChangeFile(event) {
         $.ajax({
-            url: ""/Database/SubmitCSVChangeFile"",
+            url: ""/Database/CsvUploadChangeFile"",
             type: ""POST"",
-            data: {},
+            data: csvFileData(), processData: false, contentType: false,
             complete: function (result) {
                 goto(result.responseJSON, event);
             }
@@ -463,7 +481,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
         $.ajax({
             url: ""/Database/SubmitNewSQLTable"",
             type: ""POST"",
-            data: { 'Id': $(""th:visible"").index($(""th:has(.Id:visible)"")), 'Name': $(""th:visible"").index($(""th:has(.Name:visible)""))},
+            data: { 'Id': $(""th:visible"").index($(""th:has(.Id:visible)"")), 'Name': $(""th:visible"").index($(""th:has(.Name:visible)"")),
+                'Barcode': $(""th:visible"").index($(""th:has(.Barcode:visible)"")), 'selectedTable': $(""#ProductTable"").val(),
+                'PrimaryKey': $.map($(""th:visible:has(.Key:visible)""), function (th) { return $(""th:visible"").index(th); }) },
             complete: function (result) {
                 if (result.status == 200)
                     goto(result.responseJSON, event);
@@ -539,9 +559,9 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
     function confirmImportCSV(replace, event) {
         $.ajax");
             WriteLiteral(@"({
-            url: ""/Database/ConfirmImportCSV"",
+            url: replace == true || replace == ""True"" ? ""/Database/CsvUploadDbase"" : ""/Database/CsvUploadChangeFile"",
             type: ""POST"",
-            data: {""replace"": replace},
+            data: csvFileData(), processData: false, contentType: false,
             complete: function (result) {
                 goto(result.responseJSON, event);
             }

@@ -81,6 +81,15 @@ namespace EslWebServer.Tests
             return output;
         }
 
+        /// <summary>The SFTP/SSH form of the data-source wizard for this server; the key file is a copy (the wizard moves it).</summary>
+        public (string, string)[] Fields(string fingerprint)
+        {
+            string key = Path.Combine(Folder, "key-" + Guid.NewGuid().ToString("N"));
+            File.Copy(ClientKeyFile, key);
+            return new[] { ("Ssh.Host", "127.0.0.1"), ("Ssh.Port", Port.ToString()), ("Ssh.UserName", UserName), ("Ssh.UseKeyFile", "true"), ("Ssh.KeyFilePath", key),
+                ("Ssh.VerifyHostKey", "true"), ("Ssh.HostKeyFingerprint", fingerprint) };
+        }
+
         public void Dispose()
         {
             _sshd.Kill(true);
