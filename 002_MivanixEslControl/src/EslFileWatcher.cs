@@ -12,6 +12,9 @@ namespace Mivanix.EslControl
         private static Timer _debounce;
         private static int _paused;
 
+        /// <summary>The folder being watched; null while stopped.</summary>
+        internal static string Folder => _watcher?.Path;
+
         internal static void Start()
         {
             Stop();

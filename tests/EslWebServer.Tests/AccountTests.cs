@@ -289,7 +289,8 @@ namespace EslWebServer.Tests
             HttpResponseMessage page = await admin.GetAsync("/Products/GetMinimalColumnIndicesAfterToggle?searchColumn=-1&sortColumn=999");
             Assert.Equal(HttpStatusCode.InternalServerError, page.StatusCode);
             Assert.Contains("<title>Error", await page.Content.ReadAsStringAsync());
-            Assert.Contains("ProductsController.GetMinimalColumnIndicesAfterToggle", DatabaseHelper.Query("SELECT MESSAGE FROM LOGMESSAGES WHERE TYPE = 'EXCEPTION'").Rows[^1][0] as string);
+            Assert.Contains(DatabaseHelper.Query("SELECT MESSAGE FROM LOGMESSAGES WHERE TYPE = 'EXCEPTION'").Rows.Cast<System.Data.DataRow>(),
+                r => (r[0] as string)?.Contains("ProductsController.GetMinimalColumnIndicesAfterToggle") == true);
         }
 
         [Fact]

@@ -119,6 +119,11 @@ namespace EslWebServer.Tests
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
+            // A file watcher whose folder is deleted before it is disposed keeps its inotify instance (128 per user).
+            if (Mivanix.EslControl.EslFileWatcher.Folder?.StartsWith(DataRoot, StringComparison.Ordinal) == true)
+            {
+                Mivanix.EslControl.EslFileWatcher.Stop();
+            }
             try
             {
                 Directory.Delete(DataRoot, true);
