@@ -111,6 +111,28 @@ namespace EslWebServer.Tests
             return api;
         }
 
+        /// <summary>
+        /// Makes a SQLite table PRODUCTS (ID, DESCRIPTION, PRICE) holding the rows given (SQL values) the product source,
+        /// then registers the first administrator and returns a browser signed in as it.
+        /// </summary>
+        public async Task<HttpClient> WithProductsAsync(string rows)
+        {
+            string source = Path.Combine(DataRoot, "shop.db");
+            using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + source))
+            {
+                connection.Open();
+                using var command = new Microsoft.Data.Sqlite.SqliteCommand("CREATE TABLE PRODUCTS (ID TEXT PRIMARY KEY, DESCRIPTION TEXT, PRICE REAL);" +
+                    "INSERT INTO PRODUCTS VALUES " + rows, connection);
+                command.ExecuteNonQuery();
+            }
+            var settings = new Mivanix.EslControl.DatabaseSettings();
+            settings.DataConnection.Sql = new() { SqlFormat = Mivanix.EslControl.DBaseType.SQLite, SqlConnectionFormat = Mivanix.EslControl.DBaseType.SQLite, Database = source };
+            settings.Settings.Tables.Data = "PRODUCTS";
+            settings.Settings.Data = new() { RefreshMethod = Mivanix.EslControl.DataRefreshMethod.Sql, PrimaryKey = new[] { "ID" }, Columns = new() { Id = "ID", Description = "DESCRIPTION" } };
+            settings.Save();
+            return await FirstAdminAsync();
+        }
+
         public static FormUrlEncodedContent Form(params (string Key, string Value)[] fields)
         {
             return new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value)));

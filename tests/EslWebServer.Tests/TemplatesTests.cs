@@ -26,20 +26,7 @@ namespace EslWebServer.Tests
         private static async Task<(AppFactory Factory, HttpClient Admin)> StartAsync()
         {
             var factory = new AppFactory();
-            string source = Path.Combine(factory.DataRoot, "shop.db");
-            using (var connection = new SqliteConnection("Data Source=" + source))
-            {
-                connection.Open();
-                using var command = new SqliteCommand("CREATE TABLE PRODUCTS (ID TEXT PRIMARY KEY, DESCRIPTION TEXT, PRICE REAL);" +
-                    "INSERT INTO PRODUCTS VALUES ('A1', 'Apple', 1.5), ('B2', 'Banana', 0.99)", connection);
-                command.ExecuteNonQuery();
-            }
-            var settings = new DatabaseSettings();
-            settings.DataConnection.Sql = new Sql { SqlFormat = DBaseType.SQLite, SqlConnectionFormat = DBaseType.SQLite, Database = source };
-            settings.Settings.Tables.Data = "PRODUCTS";
-            settings.Settings.Data = new Data { RefreshMethod = DataRefreshMethod.Sql, PrimaryKey = new[] { "ID" }, Columns = new DataColumns { Id = "ID", Description = "DESCRIPTION" } };
-            settings.Save();
-            return (factory, await factory.FirstAdminAsync());
+            return (factory, await factory.WithProductsAsync("('A1', 'Apple', 1.5), ('B2', 'Banana', 0.99)"));
         }
 
         private static Task<HttpResponseMessage> UploadAsync(HttpClient client, string name, string text)
