@@ -179,6 +179,7 @@ namespace EslWebServer.Tests
             connected = await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(db.Fields("pw")));
             Assert.Equal("\"_TableSelection\"", await connected.Content.ReadAsStringAsync());
             Assert.Contains("From database", await admin.GetStringAsync("/Database/PreviewSQLTable?tableName=products"));
+            Assert.Contains("Select a product table", await (await admin.PostAsync("/Database/SubmitNewSQLTable", AppFactory.Form(("id", "0"), ("name", "1"), ("selectedTable", ""), ("primaryKey[]", "0")))).Content.ReadAsStringAsync());
             HttpResponseMessage table = await admin.PostAsync("/Database/SubmitNewSQLTable", AppFactory.Form(("id", "0"), ("name", "1"), ("selectedTable", "products")));
             Assert.Equal("_AskFrequency", JsonSerializer.Deserialize<string>(await table.Content.ReadAsStringAsync()));
             HttpResponseMessage bandwidth = await admin.PostAsync("/Database/SubmitSchedule", AppFactory.Form(("freqNumber", "1"), ("freqUnit", "Hours"), ("start", "2026-01-01T00:00:00Z")));
@@ -186,14 +187,18 @@ namespace EslWebServer.Tests
             await admin.PostAsync("/Database/SubmitDataOption", AppFactory.Form(("option", "None"), ("caching", "true")));
             HttpResponseMessage location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Same"), ("database", "shop")));
             Assert.Contains("_AskReadOnly", await location.Content.ReadAsStringAsync());
+            // or into another database of another SQL server (here the same server under another name)
+            db.Sql("CREATE DATABASE logs; GRANT ALL ON logs.* TO 'ews'@'localhost';");
+            location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(db.Fields("pw").Select(f => f.Item1 == "Sql.Database" ? (f.Item1, "logs") : f).Append(("location", "Other")).ToArray()));
+            Assert.Contains("_AskReadOnly", await location.Content.ReadAsStringAsync());
             string finish = await (await admin.PostAsync("/Database/SubmitWritePermission", AppFactory.Form(("permission", "true")))).Content.ReadAsStringAsync();
             Assert.True(finish.Contains("/Account/Login"), finish);
 
             Assert.Equal("products", DatabaseSettings.Default.Settings.Tables.Data);
             Assert.Equal("Banana", ProductTableHelper.GetProductData("B2", exactMatch: true).Single()["name"]);
-            // the system tables now live in the product database
+            // the system tables now live in the other database
             EslController.LogUserAction("admin1", "switched the source");
-            Assert.Contains("switched the source", MariaDbServer.Run("mariadb", "--no-defaults -S " + db.Socket + " -u root -e \"SELECT ACTION FROM shop.EVENTLOG\""));
+            Assert.Contains("switched the source", MariaDbServer.Run("mariadb", "--no-defaults -S " + db.Socket + " -u root -e \"SELECT ACTION FROM logs.EVENTLOG\""));
             Assert.True(LinkTableHelper.LinkStagingAndTriggersOK);
         }
     }

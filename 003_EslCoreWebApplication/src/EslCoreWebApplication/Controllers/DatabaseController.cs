@@ -642,6 +642,11 @@ namespace EslCoreWebApplication.Controllers
                 return BadRequest("Select an ID column and a description column before continuing.");
             }
 
+            if (string.IsNullOrEmpty(selectedTable))
+            {
+                return BadRequest("Select a product table before continuing.");
+            }
+
             DatabaseSettings.Test.Settings.Tables = new TableNames { Data = selectedTable };
 
             var primaryKeyColumns = new List<string>();
