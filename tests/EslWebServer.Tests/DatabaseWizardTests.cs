@@ -188,6 +188,7 @@ namespace EslWebServer.Tests
             HttpResponseMessage location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Same"), ("database", "shop")));
             Assert.Contains("_AskReadOnly", await location.Content.ReadAsStringAsync());
             // or into another database of another SQL server (here the same server under another name)
+            Assert.Contains("Sql.Host", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_AskGeneratedTables"));
             db.Sql("CREATE DATABASE logs; GRANT ALL ON logs.* TO 'ews'@'localhost';");
             location = await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(db.Fields("pw").Select(f => f.Item1 == "Sql.Database" ? (f.Item1, "logs") : f).Append(("location", "Other")).ToArray()));
             Assert.Contains("_AskReadOnly", await location.Content.ReadAsStringAsync());
