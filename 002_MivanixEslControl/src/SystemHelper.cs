@@ -44,10 +44,10 @@ namespace Mivanix.EslControl
         }
 
         /// <summary>
-        /// Runs a command line with bash, the system scripts folder first on the PATH, and returns
-        /// what it printed; empty when bash cannot be started. A failing command is logged.
+        /// Runs a command line with bash, the system scripts folder first on the PATH, and returns its exit
+        /// code (-1 when bash cannot be started, with the reason as errors), what it printed and its error text.
         /// </summary>
-        public static string ExecuteBashCommand(string command)
+        private static int RunBashCommand(string command, out string output, out string errors)
         {
             var info = new ProcessStartInfo("/bin/bash") { RedirectStandardOutput = true, RedirectStandardError = true };
             info.ArgumentList.Add("-c");
@@ -56,20 +56,32 @@ namespace Mivanix.EslControl
             try
             {
                 using Process process = Process.Start(info);
-                Task<string> errors = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
+                Task<string> errorText = process.StandardError.ReadToEndAsync();
+                output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    EslController.LogException(command + " failed (" + process.ExitCode + "): " + errors.Result);
-                }
-                return output;
+                errors = errorText.Result;
+                return process.ExitCode;
             }
             catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or InvalidOperationException)
             {
-                EslController.LogException(command + " failed: " + ex.Message);
-                return string.Empty;
+                output = string.Empty;
+                errors = ex.Message;
+                return -1;
             }
+        }
+
+        /// <summary>
+        /// Runs a command line with bash, the system scripts folder first on the PATH, and returns
+        /// what it printed; empty when bash cannot be started. A failing command is logged.
+        /// </summary>
+        public static string ExecuteBashCommand(string command)
+        {
+            int exitCode = RunBashCommand(command, out string output, out string errors);
+            if (exitCode != 0)
+            {
+                EslController.LogException(command + " failed (" + exitCode + "): " + errors);
+            }
+            return output;
         }
 
         /// <summary>
@@ -78,29 +90,15 @@ namespace Mivanix.EslControl
         /// </summary>
         public static bool TryExecuteBashCommand(string command, out string output)
         {
-            var info = new ProcessStartInfo("/bin/bash") { RedirectStandardOutput = true, RedirectStandardError = true };
-            info.ArgumentList.Add("-c");
-            info.ArgumentList.Add(command);
-            info.Environment["PATH"] = SystemScriptsFolder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            try
+            int exitCode = RunBashCommand(command, out output, out string errors);
+            if (exitCode == 0)
             {
-                using Process process = Process.Start(info);
-                Task<string> errors = process.StandardError.ReadToEndAsync();
-                output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                if (process.ExitCode == 0)
-                {
-                    return true;
-                }
-                output = (output + errors.Result).Trim();
-                if (output.Length == 0)
-                {
-                    output = command + " failed (" + process.ExitCode + ")";
-                }
+                return true;
             }
-            catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or InvalidOperationException)
+            output = (output + errors).Trim();
+            if (output.Length == 0)
             {
-                output = ex.Message;
+                output = command + " failed (" + exitCode + ")";
             }
             EslController.LogException(command + " failed: " + output);
             return false;
