@@ -201,7 +201,8 @@ namespace Mivanix.EslControl
             string sql = connection.Sql.SqlFormat switch
             {
                 DBaseType.SQLite => "CREATE TRIGGER " + name + " AFTER INSERT ON " + staging + " BEGIN " + body + "END",
-                DBaseType.Generic or DBaseType.None or DBaseType.ODBC => "CREATE TRIGGER " + name + " AFTER INSERT ON " + staging + " FOR EACH ROW BEGIN " + body + "END",
+                // MariaDB's ODBC driver takes a compound body for several statements (and crashes) unless it starts as CREATE DEFINER
+                DBaseType.Generic or DBaseType.None or DBaseType.ODBC => "CREATE DEFINER = CURRENT_USER TRIGGER " + name + " AFTER INSERT ON " + staging + " FOR EACH ROW BEGIN " + body + "END",
                 _ => throw new NotSupportedException("Staging triggers are made on MariaDB/MySQL and SQLite sources only; make them by hand on " + connection.Sql.SqlFormat + ".")
             };
             using DbConnection opened = DatabaseHelper.OpenConnection(connection);

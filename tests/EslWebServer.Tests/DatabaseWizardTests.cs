@@ -202,6 +202,29 @@ namespace EslWebServer.Tests
             Assert.Contains("switched the source", MariaDbServer.Run("mariadb", "--no-defaults -S " + db.Socket + " -u root -e \"SELECT ACTION FROM logs.EVENTLOG\""));
             Assert.True(LinkTableHelper.LinkStagingAndTriggersOK);
         }
+
+        /// <summary>F2, staging: "Make them now" makes the staging table, then the trigger (its own step), which carries staging rows to the products.</summary>
+        [Fact]
+        public async Task MariaDbStagingTableAndTriggerAreMadeThroughTheWizard()
+        {
+            using var db = new MariaDbServer();
+            db.Sql("CREATE TABLE shop.products (sku VARCHAR(20) PRIMARY KEY, name VARCHAR(50)); INSERT INTO shop.products VALUES ('A1','Apple');");
+            using AppFactory factory = new();
+            HttpClient admin = await factory.FirstAdminAsync();
+            await admin.PostAsync("/Database/ConnectSQL", AppFactory.Form(db.Fields("pw")));
+            await admin.GetStringAsync("/Database/PreviewSQLTable?tableName=products");
+            await admin.PostAsync("/Database/SubmitNewSQLTable", AppFactory.Form(("id", "0"), ("name", "1"), ("selectedTable", "products")));
+            await admin.PostAsync("/Database/SubmitSchedule", AppFactory.Form(("freqNumber", "1"), ("freqUnit", "Hours"), ("start", "2026-01-01T00:00:00Z")));
+            await admin.PostAsync("/Database/SubmitDataOption", AppFactory.Form(("option", "PermissionStaging"), ("caching", "true")));
+            Assert.Contains("_AskPermissionStaging", await (await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Local")))).Content.ReadAsStringAsync());
+            string dbg = await (await admin.PostAsync("/Database/CreateStaging", null)).Content.ReadAsStringAsync(); if (!dbg.Contains("Triggers")) Assert.Fail(MariaDbServer.Run("sqlite3", factory.DataRoot + "/esl.db \"select * from LOGMESSAGES\""));
+            Assert.Contains("CheckStagingTriggers", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_CreateStagingTriggersError"));
+
+            HttpResponseMessage trigger = await admin.PostAsync("/Database/CheckStagingTriggers", null);
+            Assert.Equal("\"_AskReadOnly\"", await trigger.Content.ReadAsStringAsync());
+            db.Sql("INSERT INTO shop.products_staging VALUES ('B2','Banana','U'); INSERT INTO shop.products_staging VALUES ('A1','Apple','D');");
+            Assert.Equal("B2", MariaDbServer.Run("mariadb", "--no-defaults -S " + db.Socket + " -u root -N -e \"SELECT sku FROM shop.products\"").Trim());
+        }
     }
 
     /// <summary>A MariaDB server of its own (Debian mariadb-server) on a free loopback port, data in a temporary folder;
