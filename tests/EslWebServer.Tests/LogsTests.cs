@@ -105,6 +105,7 @@ namespace EslWebServer.Tests
             Assert.Contains("logChooser", await admin.GetStringAsync("/Database/Logging"));
             string wrapper = await admin.GetStringAsync("/Database/GetPagination?paginationController=Database&logName=EventLog");
             Assert.Contains("EventLogPaginationRequest", wrapper);
+            Assert.Matches(@"requestPaginatorUpdate\('paginator\w+'\);", wrapper); // the page opens with its rows
             var request = new StringContent("{\"ItemsPerPage\":5,\"CurrentPage\":1,\"SortColumn\":0,\"SortAscending\":false,\"SearchColumn\":-1,\"SearchTerm\":\"action\"}",
                 System.Text.Encoding.UTF8, "application/json");
             string page = await (await admin.PostAsync("/Database/EventLogPaginationRequest", request)).Content.ReadAsStringAsync();

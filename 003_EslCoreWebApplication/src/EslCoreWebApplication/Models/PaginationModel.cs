@@ -51,10 +51,11 @@ namespace EslCoreWebApplication.Models
         {
         }
 
-        /// <summary>An empty page with these columns; the rows are fetched with the request.</summary>
+        /// <summary>A page with these columns whose rows are not fetched yet (null): the table view asks for them with the request.</summary>
         public PaginationModel(string[] columns, PaginationRequestModel request) : this((DataTable)null, request)
         {
             Headers = columns ?? Array.Empty<string>();
+            Datarows = null;
         }
 
         /// <summary>A page cut already (its rows are the data), of nItems matching rows.</summary>
@@ -97,7 +98,7 @@ namespace EslCoreWebApplication.Models
         /// <summary>The positions of the key columns (of the primary key, else of the configured product key).</summary>
         public int[] KeyColumn { get; }
 
-        /// <summary>The rows of this page (none without a table).</summary>
+        /// <summary>The rows of this page (none without a table; null while they are still to be fetched).</summary>
         public List<object[]> Datarows { get; }
 
         /// <summary>Per row of the page, whether it is shown highlighted.</summary>
