@@ -154,6 +154,13 @@ namespace EslWebServer.Tests
             admin = await factory.SignInAsync("admin1", "Secret-123");
             Assert.Contains("SpecificServerStatus", await admin.GetStringAsync("/Database/SftpServersStatus"));
             Assert.Contains("Connected", await admin.GetStringAsync("/Database/SpecificServerStatus?source=data"));
+            // a lost key file is repaired through the login form with a new one
+            File.Delete(DatabaseSettings.Default.DataConnection.Ssh.KeyFilePath);
+            Assert.Contains("keyFileMissing=True", await admin.GetStringAsync("/Database/SpecificServerStatus?source=data"));
+            Assert.Contains("Ssh.KeyFilePath", await admin.GetStringAsync("/Database/EditSftpCredentials?source=data&keyFileMissing=True"));
+            (string, string)[] repair = sftp.Fields(sftp.HostKeyFingerprint).Where(f => f.Item1 != "Ssh.UseKeyFile").Append(("source", "data")).Append(("keyFileMissing", "true")).ToArray();
+            Assert.Equal(HttpStatusCode.Accepted, (await admin.PostAsync("/Database/EditSftpCredentials", AppFactory.Form(repair))).StatusCode);
+            Assert.Contains("Connected", await admin.GetStringAsync("/Database/SpecificServerStatus?source=data"));
         }
 
         /// <summary>F2: a MariaDB table (reached over SSH) becomes the product source; a wrong password is refused with the server's message.</summary>
