@@ -137,6 +137,10 @@ namespace EslWebServer.Tests
                 HttpResponseMessage page = await admin.PostAsJsonAsync("/ESL/QuickLinkSimplePaginationRequest?originalSearch=P1",
                     new { ItemsPerPage = 10, SortColumn = 1, SortAscending = false, TableId = table.Headers.GetValues("TableId").Single(), PaginationController = "ESL" });
                 Assert.Matches("(?s)Banana.*Apple", await page.Content.ReadAsStringAsync());
+                // the chooser's rows-per-page choice is stored (its action carries the search) and it opens with it
+                Assert.Equal(HttpStatusCode.NoContent, (await admin.PostAsync("/Account/ItemsPerPagePaginator", Form(("itemsPerPage", "25"), ("paginationController", "ESL"),
+                    ("paginationAction", "QuickLinkSimplePaginationRequest?originalSearch=P1")))).StatusCode);
+                Assert.Contains("<option value=\"25\" selected=\"selected\">", await admin.GetStringAsync("/ESL/GetProductTable?originalSearch=P1"));
 
                 Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Link/Link", Form(("MAC", mac), ("id", "P10")))).StatusCode);
                 Assert.Equal("P10", Assert.Single(EslCoreWebApplication.Program.MainService.GetLink(mac)).UniqueId);

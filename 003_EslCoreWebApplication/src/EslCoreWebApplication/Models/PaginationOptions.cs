@@ -9,7 +9,8 @@ namespace EslCoreWebApplication.Models
 
         public static string GetItemsPerPagePreferenceKey(string controller, string action)
         {
-            return "ItemsPerPage_" + controller + "_" + action;
+            // an action may carry its query (the quick-link chooser's originalSearch): the cookie is named by the action alone
+            return "ItemsPerPage_" + controller + "_" + action?.Split('?')[0];
         }
 
         /// <summary>
