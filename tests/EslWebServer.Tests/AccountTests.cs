@@ -197,7 +197,12 @@ namespace EslWebServer.Tests
             Assert.Equal("nl", await response.Content.ReadAsStringAsync());
             Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".AspNetCore.Culture=c%3Dnl%7Cuic%3Dnl"));
             Assert.Equal("nl", TableHelper.Users.Rows.Find("admin1")["LANGUAGE"]);
-            Assert.Contains(">Gebruikersnaam<", await admin.GetStringAsync("/Account/ManageUsers"));
+            string page = await admin.GetStringAsync("/Account/ManageUsers");
+            Assert.Contains(">Gebruikersnaam<", page);
+            // the menu follows the language too, and leads to the log and data-source pages under their permissions
+            Assert.Contains(">Basisstations</a>", page);
+            Assert.Contains("data-perm=\"AccessLogging\"><a class=\"nav-link\" href=\"/Database/Logging\">Logboeken</a>", page);
+            Assert.Contains("data-perm=\"ChangeDatebaseSettings AccessServer\" href=\"/Database/NewConnectionWizard\"", page);
             Assert.Equal("true", await (await Post(admin, "/Account/Colorblind", ("Colorblind", "true"))).Content.ReadAsStringAsync());
             Assert.Equal(1L, TableHelper.Users.Rows.Find("admin1")["COLORBLIND"]);
         }
