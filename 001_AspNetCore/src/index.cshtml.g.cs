@@ -202,6 +202,7 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
         <div id=""_AskGeneratedTables"" class=""content""></div>
         <div id=""_AskPermissionStaging"" class=""content""></div>
         <div id=""_CreateStagingError"" class=""content""></div>
+        <div id=""_CreateStagingTriggersError"" class=""content""></div>
         <div id=""_ManualStaging"" class=""content""></div>
         <div id=""_AskReadOnly"" class=""content");
             WriteLiteral(@"""></div>

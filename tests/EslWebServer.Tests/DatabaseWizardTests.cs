@@ -225,6 +225,7 @@ namespace EslWebServer.Tests
             await admin.PostAsync("/Database/SubmitDataOption", AppFactory.Form(("option", "PermissionStaging"), ("caching", "true")));
             Assert.Contains("_AskPermissionStaging", await (await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Local")))).Content.ReadAsStringAsync());
             string dbg = await (await admin.PostAsync("/Database/CreateStaging", null)).Content.ReadAsStringAsync(); if (!dbg.Contains("Triggers")) Assert.Fail(MariaDbServer.Run("sqlite3", factory.DataRoot + "/esl.db \"select * from LOGMESSAGES\""));
+            Assert.Contains("id=\"_CreateStagingTriggersError\"", await admin.GetStringAsync("/Database/SQL")); // the wizard page holds the step
             Assert.Contains("CheckStagingTriggers", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_CreateStagingTriggersError"));
 
             HttpResponseMessage trigger = await admin.PostAsync("/Database/CheckStagingTriggers", null);
