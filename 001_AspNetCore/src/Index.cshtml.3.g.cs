@@ -422,8 +422,6 @@ using Mivanix.EslControl.Processors;
             }
 
             sendImage = function (event) {
-                document.getElementById(""imageIDInput"").value = """";
-                document.getElementById(""imageFileInput"").value = """";
                 document.getElementById(""sendImage"").value = """";
                 document.getElementById(""pickDisplayOptions"").value = """";
                 var sendImgNOWAIT = document.getElementsByName(""nowait"")[0];
@@ -433,7 +431,7 @@ using Mivanix.EslControl.Processors;
                 WriteLiteral(@"e != """") {
                         let imageID = Number(document.getElementById(""imageIDInput"").value);
                         let imageFile = document.getElementById(""imageFileInput"").value;
-                        if (imageFile.length !== 8 + 4 && isNaN(imageID) === false) {
+                        if (imageFile.length === 8 + 4 && isNaN(imageID) === false) {
                             document.getElementById(""sendImage"").value = Array.from({ length: 8 + 4 }, (x, i) => imageFile.charCodeAt(i))
                                 .concat([(imageID >> 0) & 0xff, (imageID >> 8) & 0xff, (imageID >> 16) & 0xff, (imageID >> 24) & 0xff])
                                 .concat([sendImgNOWAIT.checked ? 1 : 0])
@@ -471,7 +469,7 @@ using Mivanix.EslControl.Processors;
                 WriteLiteral("    <script>\r\n        function readFromCSV() {\r\n            var input = \"");
 #nullable restore
 #line 270 "C:\Users\developer\source\repos\eslcmd-controller\EslCoreWebApplication\Views\ESL\Index.cshtml"
-                   Write(global::System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Path.GetDirectoryName(Request.Form["file"]) ?? string.Empty));
+                   Write(global::System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Path.GetDirectoryName(Request.HasFormContentType ? (string)Request.Form["file"] : null) ?? string.Empty));
 
 #line default
 #line hidden
