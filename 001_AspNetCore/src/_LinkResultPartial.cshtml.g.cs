@@ -277,7 +277,7 @@ using Mivanix.EslControl;
             EndContext();
             BeginContext(2242, 14, false);
 #line 63 "C:\Users\devuser\source\repos\WebApp\EslCoreWebApplication\Views\Link\_LinkResultPartial.cshtml"
-                                                   Write(search);
+                                                   Write(Uri.EscapeDataString(search));
 
 #line default
 #line hidden
@@ -287,7 +287,7 @@ using Mivanix.EslControl;
             EndContext();
             BeginContext(2456, 14, false);
 #line 68 "C:\Users\devuser\source\repos\WebApp\EslCoreWebApplication\Views\Link\_LinkResultPartial.cshtml"
-                                                                                                Write(search);
+                                                                                                Write(Uri.EscapeDataString(search));
 
 #line default
 #line hidden
@@ -297,7 +297,7 @@ using Mivanix.EslControl;
             EndContext();
             BeginContext(2581, 14, false);
 #line 71 "C:\Users\devuser\source\repos\WebApp\EslCoreWebApplication\Views\Link\_LinkResultPartial.cshtml"
-                                                                                          Write(search);
+                                                                                          Write(Uri.EscapeDataString(search));
 
 #line default
 #line hidden
@@ -307,7 +307,7 @@ using Mivanix.EslControl;
             EndContext();
             BeginContext(3044, 14, false);
 #line 80 "C:\Users\devuser\source\repos\WebApp\EslCoreWebApplication\Views\Link\_LinkResultPartial.cshtml"
-                 Write(search);
+                 Write(global::System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(search));
 
 #line default
 #line hidden

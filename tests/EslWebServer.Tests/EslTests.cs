@@ -128,6 +128,8 @@ namespace EslWebServer.Tests
                 Assert.Contains("2", await admin.GetStringAsync("/Link/GetLinkProductCandidatesForID?id=P1"));
                 HttpResponseMessage chooser = await admin.PostAsync("/Link/GetMultipleProductsTable", Form(("id", "P1"), ("MAC", mac)));
                 Assert.Contains("/ESL/GetProductTable", await chooser.Content.ReadAsStringAsync());
+                string chooserFor = await (await admin.PostAsync("/Link/GetMultipleProductsTable", Form(("id", "P1 & P2"), ("MAC", mac)))).Content.ReadAsStringAsync();
+                Assert.Contains("'?originalSearch=' + 'P1%20%26%20P2'", chooserFor);
 
                 HttpResponseMessage table = await admin.GetAsync("/ESL/GetProductTable?originalSearch=P1&searchFilter=P1");
                 string html = await table.Content.ReadAsStringAsync();
