@@ -551,7 +551,7 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
                     goto(result.responseJSON, event);
                 },
                 error: function (result) {
-                    goto(CreateStagingError, event);
+                    goto(""_CreateStagingError"", event);
                 }
             })
         }
@@ -573,10 +573,10 @@ Write(await Html.PartialAsync("~/Views/Shared/_InputFilter.cshtml"));
     function verifyStagingTable(event) {
         $.ajax({
             url: ""/Database/CheckStagingTable"",
-            type: ""GET"",
-            succes: function (result) {
+            type: ""POST"",
+            success: function (result) {
                 if (result) {
-                    checkSameStructure(event);
+                    goto(result, event);
                 } else {
                     //still no staging
                 }
