@@ -92,7 +92,7 @@ namespace Mivanix.EslControl
         {
             get
             {
-                if (comm != null && comm.IsOpen())
+                if (comm is TcpClientPortComm && comm.IsOpen())
                 {
                     _LocalIpAddress = ((TcpClientPortComm)comm).LocalIp;
                 }
@@ -878,7 +878,8 @@ namespace Mivanix.EslControl
                 BinArray.WriteByte(cmd.Data, on_time, ref offset);
                 BinArray.WriteByte(cmd.Data, off_time, ref offset);
             }
-            SendAndWaitAsync(cmd);
+            if (SendAndWaitForResponse(cmd, ResponseTimeout) == null)
+                return -1;
             return _RfTestResult;
         }
 
@@ -1269,7 +1270,10 @@ namespace Mivanix.EslControl
                 UpdateProgressCallBack = UpdateProgress;
                 p.UpdateProgress = CallUpdateProgressCallBack;
                 if (p.Status != FirmwareUpdateState.FirmwareFileValid)
+                {
+                    UpdateProgressCallBack = null;
                     return null;
+                }
                 UpdateFirmware = new Thread(DoSendEslFirmwareUpdate);
                 UpdateFirmware.Start(updater);
                 return p.Version;
@@ -1790,7 +1794,7 @@ namespace Mivanix.EslControl
                     if (MemoryLeft != 0)
                     {
                         uint imagePackets = (uint)(2 + e.Images.PacketCount);
-                        MemoryLeft -= imagePackets;
+                        MemoryLeft = (MemoryLeft > imagePackets) ? MemoryLeft - imagePackets : 0;
                     }
 
                     if (!ImageUpdateList.ContainsKey(e.MAC64))
@@ -2436,7 +2440,7 @@ namespace Mivanix.EslControl
                         break;
 
                     case BsCmdId.MIN_MAX_ESL_COUNT:
-                        if ((cmd.Data?.Length ?? 0) > 4)
+                        if ((cmd.Data?.Length ?? 0) >= 4)
                         {
                             _EslLoad.MinLoad = cmd.Data[0];
                             _EslLoad.MinLoad = _EslLoad.MinLoad * 256 + cmd.Data[1];
