@@ -251,14 +251,17 @@ namespace Mivanix.EslControl
         }
 
         /// <summary>
-        /// Finds the entry by its value reference, which scans the whole list, and does so without
-        /// taking the list lock.
+        /// Finds the entry by its value reference, which scans the whole list, and does so while
+        /// holding the list lock.
         /// </summary>
         internal void RemoveFromLabelList(BLE_Label e)
         {
-            if (_LabelList.ContainsValue(e))
+            lock (_LabelList)
             {
-                _LabelList.RemoveAt(_LabelList.IndexOfValue(e));
+                if (_LabelList.ContainsValue(e))
+                {
+                    _LabelList.RemoveAt(_LabelList.IndexOfValue(e));
+                }
             }
         }
 
