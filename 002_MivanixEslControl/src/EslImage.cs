@@ -78,7 +78,8 @@ namespace Mivanix.EslControl {
         {
             // Setting a value disposes the old bitmap, so copies handed out by the getter must
             // stay independent of it.
-            _Bitmap?.Dispose();
+            if (_Bitmap != UnloadedBitmap)
+                _Bitmap?.Dispose();
             _Bitmap = value;
 
             // Clearing the bitmap also drops the encoded bytes so the two stay consistent.
@@ -89,8 +90,8 @@ namespace Mivanix.EslControl {
     }
 
     /// <summary>
-    /// Status flags are merged in, not replaced. The bitmap goes through the setter and so becomes
-    /// shared between both images.
+    /// Status flags are merged in, not replaced. The bitmap goes through the setter as an
+    /// independent copy, so each image owns its own bitmap.
     /// </summary>
     public void CopyImageInfoTo(ref EslImage newImage)
     {
@@ -98,7 +99,7 @@ namespace Mivanix.EslControl {
         {
             newImage.Status |= Status;
             newImage.Id = Id;
-            newImage.Bitmap = _Bitmap;
+            newImage.Bitmap = (_Bitmap == null || _Bitmap == UnloadedBitmap) ? _Bitmap : _Bitmap.Copy();
             newImage.ImageArray = ImageArray != null ? (byte[])ImageArray.Clone() : null;
         }
     }
