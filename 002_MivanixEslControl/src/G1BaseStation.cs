@@ -338,13 +338,16 @@ namespace Mivanix.EslControl
         }
 
         /// <summary>
-        /// Lookup is by value, not by key, and no lock is taken, unlike UpdateLabelList.
+        /// Lookup is by value, not by key, and the lock is taken as in UpdateLabelList.
         /// </summary>
         internal void RemoveFromLabelList(BLE_Label e)
         {
-            if (_LabelList.ContainsValue(e))
+            lock (_LabelList)
             {
-                _LabelList.RemoveAt(_LabelList.IndexOfValue(e));
+                if (_LabelList.ContainsValue(e))
+                {
+                    _LabelList.RemoveAt(_LabelList.IndexOfValue(e));
+                }
             }
         }
 
