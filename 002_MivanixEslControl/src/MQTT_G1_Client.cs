@@ -53,7 +53,16 @@ namespace Mivanix.EslControl
 
             // The message handler is attached only after the connection succeeds. A failed connect
             // leaves the client without a handler, and no reconnect is attempted.
-            var connectResult = await _mqttClient.ConnectAsync(options);
+            MqttClientConnectResult connectResult;
+            try
+            {
+                connectResult = await _mqttClient.ConnectAsync(options);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine($"Failed to connect to MQTT broker: {ex.Message}");
+                return;
+            }
             if (connectResult.ResultCode == MqttClientConnectResultCode.Success)
             {
                 Trace.WriteLine("Connected to MQTT broker successfully.");

@@ -243,6 +243,30 @@ namespace EslWebServer.Tests
         }
 
         [Fact]
+        public async Task AG1StationListsTheLabelsItsGatewayReportsAndABrokerThatDoesNotAnswerLeavesTheServerRunning()
+        {
+            using AppFactory factory = new();
+            await factory.FirstAdminAsync();
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            ushort deadPort = (ushort)((IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            EbsController.AddBaseStation(IPAddress.Loopback, deadPort, EslBaseStationVariant.G1_EBS, new MAC_Address("AC:23:3F:C2:00:08"));
+            using var broker = new Mosquitto();
+            EbsController.AddBaseStation(IPAddress.Loopback, (ushort)broker.Port, EslBaseStationVariant.G1_EBS, new MAC_Address("AC:23:3F:C2:00:09"));
+            try
+            {
+                using var gateway = new G1StandIn.Gateway(GatewayMac) { StatusInterval = TimeSpan.FromSeconds(1) }.AddLabels(LabelMac).Start("127.0.0.1", broker.Port);
+                Assert.True(SpinWait.SpinUntil(() => EslNetworkController.EslList.ContainsKey(0xC00000000001UL), 15000));
+            }
+            finally
+            {
+                EbsController.RemoveBaseStation(EslNetworkController.FindBaseStation(new MAC_Address("AC:23:3F:C2:00:08")));
+                EbsController.RemoveBaseStation(EslNetworkController.FindBaseStation(new MAC_Address("AC:23:3F:C2:00:09")));
+            }
+        }
+
+        [Fact]
         public async Task RfTestReachesAKnownLabelAndRefusesAnUnknownModeOrLabel()
         {
             using AppFactory factory = new();
