@@ -421,7 +421,7 @@ namespace Mivanix.EslControl
 				this.LedId = 1;
 			}
 			int index = 0;
-			BinArray.WriteByte( cmd.Data, ++LedId, ref index );
+			BinArray.WriteByte( cmd.Data, LedId, ref index );
 			BinArray.WriteByte( cmd.Data, SettingsSetLED, ref index );
 			BinArray.WriteByte( cmd.Data, 0, ref index );
 			// Must run before mode and color are read. It may turn a steady ON into a single flash
@@ -3075,7 +3075,7 @@ namespace Mivanix.EslControl
 										break;
 									case BLACK_N_POWER:
 										Variant.Range = RangeVariant.PE_RANGE;
-										Variant.ColorInfo = ColorVariant.BWR;
+										Variant.ColorInfo = ColorVariant.BW;
 										break;
 									case RED_TYPE:
 										if( !Variant.IsNordic && Variant.Range != RangeVariant.EE3_RANGE )
@@ -3094,7 +3094,7 @@ namespace Mivanix.EslControl
 										break;
 									case RED_N_POWER:
 										Variant.Range = RangeVariant.PE_RANGE;
-										Variant.ColorInfo = ColorVariant.BW;
+										Variant.ColorInfo = ColorVariant.BWR;
 										Variant.HasNfc = false;
 										break;
 									case RED_N_NFC:
