@@ -37,9 +37,9 @@ namespace Mivanix.EslControl
         {
             try
             {
-                // Only the address, login and password reach the client here, so it connects on
-                // the SSH default port and the stored Port is used only in the name.
-                sshClient = new SshClient(Ip.ToString(), Login, Pass);
+                // The address, stored Port, login and password reach the client here, so it
+                // connects on the port given to the constructor.
+                sshClient = new SshClient(Ip.ToString(), Port, Login, Pass);
                 sshClient.Connect();
 
                 // The shell uses the address as its terminal name, an 80x24 character and 800x600
