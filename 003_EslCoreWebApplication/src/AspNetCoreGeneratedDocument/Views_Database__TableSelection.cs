@@ -93,6 +93,7 @@ using Mivanix.EslControl
                     if (p != null && p.Text != null && p.Text.ToLower().Contains("produ"))
                     {
                         p.Selected = true;
+                        tables = new SelectList(Model, p.Text);
                         // Stop at the first match so that only one item is selected. When several
                         // names match, list order decides.
                         break;
