@@ -516,7 +516,7 @@ Write(Strings.GroupBoxSoftwareInfo);
             WriteLiteral("\r\n<script>\r\n    $(document).ready(function () {\r\n        let e = document.querySelectorAll(\'[data-bs-toggle=\"popover\"]\');\r\n        [...e].map(t => new bootstrap.Popover(t));\r\n    });\r\n\r\n");
 #nullable restore
 #line (232,11)-(232,32) "/Views/Shared/_SoftwareInfoAndUpdatePartial.cshtml"
-if (Model.FirmwareUpdatePermission) {
+if (Model.FirmwareUpdatePermission || !SystemHelper.HostedOnEBS50) {
 
 #line default
 #line hidden
@@ -688,7 +688,7 @@ if (Model.FirmwareUpdatePermission) {
 #nullable disable
             WriteLiteral(".\");\r\n                        }\r\n                        else {\r\n                            $(\"#USBMenderImagesRow\").attr(\"hidden\", false);\r\n                            $(\"#startUSBMenderImageFirmwareUpdateRow\").attr(\"hidden\", false);\r\n                            $(\"#USBMenderImagesSelectBox\").empty();\r\n                            $.each(json, function (index) {\r\n                                $(\"#USBMenderImagesSelectBox\").append(\"");
             __tagHelperExecutionContext = __tagHelperScopeManager.Begin("option", global::Microsoft.AspNetCore.Razor.TagHelpers.TagMode.StartTagAndEndTag, "43e3cc9b5ef8a2e18d2be5ee5ac20dede77f287bb0a720dcbd4db9f692dbf08043747", async() => {
-                WriteLiteral(@""" + json[index] + """);
+                WriteLiteral(@""" + $('<div>').text(json[index]).html() + """);
             }
             );
             __Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper = CreateTagHelper<global::Microsoft.AspNetCore.Mvc.TagHelpers.OptionTagHelper>();
