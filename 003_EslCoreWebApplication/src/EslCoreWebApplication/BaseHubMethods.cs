@@ -14,6 +14,11 @@ namespace EslCoreWebApplication
         private readonly ConcurrentDictionary<string, ConcurrentDictionary<string, HttpResponse>> _sseClients = new();
         private readonly System.Threading.Timer _keepAliveTimer;
 
+        /// <summary>
+        /// One write gate per response, so messages to the same client are never written concurrently.
+        /// </summary>
+        private readonly System.Runtime.CompilerServices.ConditionalWeakTable<HttpResponse, SemaphoreSlim> _writeGates = new();
+
         protected BaseHubMethods(IHubContext<Hub> hubContext, IServiceScopeFactory serviceScopeFactory)
         {
             // Initialize with a default "ping" event for keep-alive
@@ -106,8 +111,17 @@ namespace EslCoreWebApplication
             {
                 try
                 {
-                    await client.Value.Body.WriteAsync(messageBytes, 0, messageBytes.Length);
-                    await client.Value.Body.FlushAsync();
+                    var gate = _writeGates.GetValue(client.Value, _ => new SemaphoreSlim(1, 1));
+                    await gate.WaitAsync();
+                    try
+                    {
+                        await client.Value.Body.WriteAsync(messageBytes, 0, messageBytes.Length);
+                        await client.Value.Body.FlushAsync();
+                    }
+                    finally
+                    {
+                        gate.Release();
+                    }
                 }
                 catch
                 {
