@@ -257,7 +257,7 @@ namespace EslCoreWebApplication.Controllers
             if (!string.IsNullOrEmpty(refController))
             {
                 return string.IsNullOrEmpty(refAction) || refAction.ToLower() == "index"
-                    ? Ok(Url.Content("~/" + refController))
+                    ? Ok(Url.Content("~/" + refController.TrimStart('/', '\\')))
                     : Ok(Url.Action(refAction, refController));
             }
 

@@ -40,7 +40,7 @@ namespace EslCoreWebApplication.Controllers
 			{
 				if (string.IsNullOrEmpty(refAction) || refAction.ToLower() == "index")
 				{
-					return Ok(Url.Content("~/" + refController));
+					return Ok(Url.Content("~/" + refController.TrimStart('/', '\\')));
 				}
 				return Ok(Url.Action(refAction, refController));
 			}
