@@ -83,9 +83,11 @@ namespace EslWebServer.Tests
             using AppFactory factory = new();
             HttpClient admin = await factory.FirstAdminAsync();
             using StandInServer cloud = new CloudDashboard(Key).Start(0);
-            Assert.Equal("false", await admin.GetStringAsync("/Cloud/IsAlive?cloudEndpoint=" + Uri.EscapeDataString("http://127.0.0.1:9/")));
+            Assert.Equal("false", await (await admin.PostAsync("/Cloud/IsAlive", Form(("cloudEndpoint", "http://127.0.0.1:9/")))).Content.ReadAsStringAsync());
             Assert.Equal("http://127.0.0.1:8083/", Settings.Default.CloudEndpoint);
             Assert.Equal("true", await admin.GetStringAsync("/Cloud/IsAlive?cloudEndpoint=" + Uri.EscapeDataString(cloud.Root)));
+            Assert.Equal("http://127.0.0.1:8083/", Settings.Default.CloudEndpoint);
+            Assert.Equal("true", await (await admin.PostAsync("/Cloud/IsAlive", Form(("cloudEndpoint", cloud.Root)))).Content.ReadAsStringAsync());
             Assert.Equal(cloud.Root, Settings.Default.CloudEndpoint);
         }
 

@@ -600,7 +600,7 @@ namespace AspNetCoreGeneratedDocument
             Write(Url.Action("IsAlive", "Cloud"));
 
             WriteLiteral(@"',
-                type: 'GET',
+                type: 'POST',
                 headers: { [csrfH]: csrfT },
                 data: { cloudEndpoint: $('#");
             Write(nameof(Model.CloudDashboardEndpoint));

@@ -1,6 +1,7 @@
 using EslCoreWebApplication.General;
 using EslCoreWebApplication.Models;
 using Microsoft.AspNetCore.Html;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Mivanix.EslControl;
 using SkiaSharp;
@@ -234,6 +235,8 @@ namespace EslCoreWebApplication.Controllers
 
         [Permissions(Permission.CloudIntegrationConfigure)]
         [HttpGet]
+        [HttpPost]
+        [AutoValidateAntiforgeryToken]
         public async Task<bool> IsAlive(string cloudEndpoint = null)
         {
             cloudEndpoint = string.IsNullOrWhiteSpace(cloudEndpoint) ? Settings.Default.CloudEndpoint : cloudEndpoint;
@@ -242,7 +245,8 @@ namespace EslCoreWebApplication.Controllers
 
             if (
                     !cloudEndpoint.Equals(Settings.Default.CloudEndpoint, StringComparison.InvariantCultureIgnoreCase) &
-                    isOnline
+                    isOnline &
+                    HttpMethods.IsPost(Request.Method)
                 )
             {
                 Settings.Default.CloudEndpoint = cloudEndpoint;
