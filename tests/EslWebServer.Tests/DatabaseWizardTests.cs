@@ -161,6 +161,10 @@ namespace EslWebServer.Tests
             (string, string)[] repair = sftp.Fields(sftp.HostKeyFingerprint).Where(f => f.Item1 != "Ssh.UseKeyFile").Append(("source", "data")).Append(("keyFileMissing", "true")).ToArray();
             Assert.Equal(HttpStatusCode.Accepted, (await admin.PostAsync("/Database/EditSftpCredentials", AppFactory.Form(repair))).StatusCode);
             Assert.Contains("Connected", await admin.GetStringAsync("/Database/SpecificServerStatus?source=data"));
+            // a changed server that does not answer keeps the stored key file
+            (string, string)[] moved = sftp.Fields(sftp.HostKeyFingerprint).Select(f => f.Item1 == "Ssh.Port" ? (f.Item1, "9") : f).Append(("source", "data")).ToArray();
+            Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/Database/EditSftpCredentials", AppFactory.Form(moved))).StatusCode);
+            Assert.True(File.Exists(DatabaseSettings.Default.DataConnection.Ssh.KeyFilePath));
         }
 
         /// <summary>F2: a MariaDB table (reached over SSH) becomes the product source; a wrong password is refused with the server's message.</summary>

@@ -92,7 +92,8 @@ namespace EslCoreWebApplication.Controllers
                     bool CachingReEnabled = false;
                     var requiredCsvHeaderBefore = DatabaseSettings.Default.Settings.Data.RequireCsvHeader;
                     var strictCsvValidationBefore = DatabaseSettings.Default.Settings.Data.StrictCsvValidation;
-                    var BackupLocalchanges = !DatabaseSettings.Default.Settings.Data.Writeable && DatabaseSettings.Default.Settings.Data.Writeable;
+                    var BackupLocalchanges = DatabaseSettings.Default.Settings.Data.Writeable;
+                    var linkTableBefore = DatabaseSettings.Default.Settings.Tables.Link;
 
                     EslDatabaseWatcher.Pause();
                     EslFileWatcher.Pause();
@@ -114,7 +115,7 @@ namespace EslCoreWebApplication.Controllers
                         var ghostRemoval = false;
                         var LinksBuDataToRedifineOffsets = new List<EslLink>();
 
-                        if (Model.Settings.Tables.Link != DatabaseSettings.Default.Settings.Tables.Link)
+                        if (linkTableBefore != DatabaseSettings.Default.Settings.Tables.Link)
                         {
                             ghostRemoval = true;
                             LinksBuDataToRedifineOffsets = LinkTableHelper.IndexedLinksByMac.Values.SelectMany(c => c).ToList();
@@ -136,7 +137,7 @@ namespace EslCoreWebApplication.Controllers
                         ImportExportHelper.SaveDatabaseSettingsToFile();
                         DatabaseHelper.ApplyConnectionSettings();
 
-                        if (BackupLocalchanges)
+                        if (BackupLocalchanges && !DatabaseSettings.Default.Settings.Data.Writeable)
                         {
                             ProductTableHelper.DeleteLocalTables();
                         }
@@ -2047,7 +2048,8 @@ namespace EslCoreWebApplication.Controllers
                         return Ok();
                     }
 
-                    if (!string.IsNullOrWhiteSpace(DatabaseSettings.Test.DataConnection.Ssh.KeyFilePath))
+                    if (!string.IsNullOrWhiteSpace(DatabaseSettings.Test.DataConnection.Ssh.KeyFilePath) &&
+                        DatabaseSettings.Test.DataConnection.Ssh.KeyFilePath != storedConnection.Ssh?.KeyFilePath)
                     {
                         try
                         {
