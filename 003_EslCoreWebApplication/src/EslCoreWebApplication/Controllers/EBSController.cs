@@ -205,6 +205,7 @@ namespace EslCoreWebApplication.Controllers
         public async Task<IActionResult> FirmwareUpdate(string ebsmac, IFormFile file)
         {
             var bs = EslNetworkController.FindBaseStation(new MAC_Address(ebsmac));
+            if (bs == null) return NotFound(Mivanix.EslControl.Languages.Strings.CouldNotFindBaseStation);
 
             string url;
             try
@@ -234,6 +235,7 @@ namespace EslCoreWebApplication.Controllers
         public IActionResult GetFirmwareStatus(string mac)
         {
             var bs = EslNetworkController.FindBaseStation(new MAC_Address(mac));
+            if (bs == null) return NotFound(Mivanix.EslControl.Languages.Strings.CouldNotFindBaseStation);
 
             // Any status text containing "Failed" or "Aborted" is returned as a 400 with that
             // text. Otherwise the caller gets the progress value.
