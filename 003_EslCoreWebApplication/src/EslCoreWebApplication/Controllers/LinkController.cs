@@ -585,20 +585,27 @@ namespace EslCoreWebApplication.Controllers
 
       // Each old link is copied to the new address with the same id and layer, but the variant is
       // taken from the new address.
+      var toVariant = EslNetworkController.EslVariantByAddress(toMac);
+      if (toVariant == EslVariant.UNKNOWN && EslImageUpdater.EslList.ContainsKey(toMac))
+      {
+        toVariant = EslImageUpdater.EslList.GetItem(toMac).Variant;
+      }
+      if (toVariant == EslVariant.UNKNOWN) return BadRequest(newMAC + " is not a known ESL");
+
       var oldLinks = IndexedLinksByMac[fromMac.Int64];
       var newLinks = new List<EslLink>(oldLinks.Count);
       foreach (var oldLink in oldLinks)
       {
-        newLinks.Add(new EslLink(oldLink.UniqueId, EslNetworkController.EslVariantByAddress(toMac), toMac, oldLink.Layer));
+        newLinks.Add(new EslLink(oldLink.UniqueId, toVariant, toMac, oldLink.Layer));
       }
 
-      // The old links are removed before the new ones are written; if linking then fails, the old
-      // address stays unlinked.
-      var unlinked = EslLink.LinkEsls(oldLinks, true);
-      if (unlinked == 0) return BadRequest("Error occurred while unlinking from old MAC address");
-
+      // The new links are written before the old ones are removed, so a failed link leaves the
+      // old address linked.
       var linked = EslLink.LinkEsls(newLinks);
       if (linked == 0) return BadRequest("Error occurred while linking to new MAC address");
+
+      var unlinked = EslLink.LinkEsls(oldLinks, true);
+      if (unlinked == 0) return BadRequest("Error occurred while unlinking from old MAC address");
 
       // Counts the links built, not the number LinkEsls reported.
       ViewData["Success"] = $"Changed {newLinks.Count} link{(newLinks.Count > 1 ? "s" : "")} from {oldMAC} to {newMAC}";
