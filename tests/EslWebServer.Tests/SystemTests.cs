@@ -192,10 +192,11 @@ namespace EslWebServer.Tests
             Assert.Equal(("disabled", "enabled"), ((await Get(admin, "/System/SSHEnabled")).GetString(), (await Get(admin, "/System/MySqlRemoteAccessEnabled")).GetString()));
             Assert.Equal((false, true), (Saved.SSHEnabled, Saved.MySqlRemoteAccess));
 
-            // Without a stored hash the old password is not checked; afterwards it is, with crypt(3)
+            // Without a stored hash the old password cannot be checked and nothing changes; with one it is checked with crypt(3)
             (string, string) user = ("username", "root");
-            Assert.Equal("success", (await Post(admin, "/System/ChangePassword", user, ("newPassword", "first-pw"))).GetString());
-            Assert.StartsWith("root:$6$", File.ReadAllText(Path.Combine(factory.DataRoot, "scripts", "state", "shadow")));
+            Assert.Equal("incorrect", (await Post(admin, "/System/ChangePassword", user, ("newPassword", "first-pw"))).GetString());
+            Assert.DoesNotContain(ebs50.Calls, c => c.StartsWith("change_password.sh"));
+            File.WriteAllText(Path.Combine(factory.DataRoot, "scripts", "state", "shadow"), "root:" + ManagedUnixCrypt.Crypt("first-pw", "$6$rootsalt") + ":19000:0:99999:7:::\n");
             Assert.Equal("incorrect", (await Post(admin, "/System/ChangePassword", user, ("oldPassword", "wrong"), ("newPassword", "x"))).GetString());
             Assert.Equal("success", (await Post(admin, "/System/ChangePassword", user, ("oldPassword", "first-pw"), ("newPassword", "second-pw"))).GetString());
             Assert.Equal("change_password.sh root second-pw", ebs50.Calls.Last());

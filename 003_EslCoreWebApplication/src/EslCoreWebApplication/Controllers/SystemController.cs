@@ -1033,10 +1033,10 @@ namespace EslCoreWebApplication.Controllers
                     crypt.Append(passwordHash[i]);
             }
 
-            // When no prefix is found, the old password is not checked at all and the change goes
-            // ahead.
-            var result = String.IsNullOrEmpty(crypt.ToString());
-            if (!result)
+            // When no prefix is found, the old password cannot be verified and the change is
+            // refused.
+            var result = false;
+            if (!String.IsNullOrEmpty(crypt.ToString()))
             {
                 var newPasswordHash = ManagedUnixCrypt.Crypt(oldPassword, crypt.ToString());
                 // The match is a substring test against the full script output.
