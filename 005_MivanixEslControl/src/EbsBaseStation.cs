@@ -199,7 +199,7 @@ namespace Mivanix.EslControl
         {
             get
             {
-                if (comm != null && comm.IsOpen())
+                if (comm != null && comm.IsOpen() && comm is TcpClientPortComm)
                     _LocalIpAddress = ((TcpClientPortComm)(comm)).LocalIp;
                 return _LocalIpAddress;
             }
@@ -422,7 +422,8 @@ namespace Mivanix.EslControl
             RxEventThread?.Interrupt();
             ESLCommThread?.Interrupt();
             // Busy-waits until both threads have exited. A thread stuck in a blocking read exits
-            // only once the port is closed, and the port is closed after this wait.
+            // only once the port is closed, so the port is closed before this wait and again after.
+            comm?.Close();
             while ((RxEventThread?.IsAlive ?? false) || (ESLCommThread?.IsAlive ?? false))
                 Thread.Sleep(1);
 
@@ -1122,10 +1123,6 @@ namespace Mivanix.EslControl
         {
             return RfTestmode(time, channel, mode, 0, 0);
         }
-        /// <summary>
-        /// Returns the result of the previous test because the command is sent without waiting for
-        /// its reply.
-        /// </summary>
         public int RfTestmode(UInt16 time, byte channel, RfTestMode mode, byte on_time, byte off_time)
         {
             EslNetworkController.LogMessage(this, "RfTestmode(" + time.ToString() + "," + channel.ToString() + "," + mode.ToString() + ")");
@@ -1148,7 +1145,8 @@ namespace Mivanix.EslControl
                 BinArray.WriteUInt16(txBsCmd.Data, time, ref i);
                 BinArray.WriteByte(txBsCmd.Data, (byte)mode, ref i);
             }
-            SendAndWaitAsync(txBsCmd);
+            if (SendAndWaitForResponse(txBsCmd, ResponseTimeout) == null)
+                return -1;
 
             return _RfTestResult;
         }
@@ -2370,7 +2368,7 @@ namespace Mivanix.EslControl
                         UInt32 len = 2 + (UInt32)e.Images.PacketCount;
                         // The free memory estimate is reduced by this image's packets plus 2, for
                         // example 48 packets take 50.
-                        MemoryLeft -= len;
+                        MemoryLeft = (MemoryLeft > len) ? MemoryLeft - len : 0;
                     }
                     if (!ImageUpdateList.ContainsKey(e.MAC64))
                     {
@@ -3119,9 +3117,7 @@ namespace Mivanix.EslControl
                         break;
 
                     case BsCmdId.MIN_MAX_ESL_COUNT:
-                        // A payload of more than 4 bytes is required even though only bytes 0 to 3
-                        // are read. A reply of exactly 4 bytes leaves the cached load unchanged.
-                        if ((cmd.Data?.Length ?? 0) > 4)
+                        if ((cmd.Data?.Length ?? 0) >= 4)
                         {
                             _EslLoad.MinLoad = cmd.Data[0];
                             _EslLoad.MinLoad *= 256;
