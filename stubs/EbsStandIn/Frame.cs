@@ -1,5 +1,5 @@
 // Stand-in for an EBS-30/40/41/50 base station device, for local tests only: the frame format,
-// as 002_MivanixEslControl/src/EbsBaseStation.cs and Cmd.cs read and write it.
+// as Mivanix.EslControl/src/EbsBaseStation.cs and Cmd.cs read and write it.
 //
 // Decisions where the layout lives in host classes the first commit lacks (BaseStationCmd, EslCmd,
 // CrcTool, BinArray, MAC_Address); the host side must match them:

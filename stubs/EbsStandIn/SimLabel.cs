@@ -1,6 +1,6 @@
 // Stand-in for the labels an EBS base station reaches over its radio, for local tests only: each label
 // reports itself (ASSOCIATE + INFO), then polls, and answers the host's label commands as
-// 002_MivanixEslControl/src/RfEslLabel.cs (ProcessEslCommand) expects.
+// Mivanix.EslControl/src/RfEslLabel.cs (ProcessEslCommand) expects.
 namespace EbsStandIn
 {
     public sealed class SimLabel
