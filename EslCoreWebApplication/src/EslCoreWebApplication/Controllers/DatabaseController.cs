@@ -92,7 +92,7 @@ namespace EslCoreWebApplication.Controllers
                     bool CachingReEnabled = false;
                     var requiredCsvHeaderBefore = DatabaseSettings.Default.Settings.Data.RequireCsvHeader;
                     var strictCsvValidationBefore = DatabaseSettings.Default.Settings.Data.StrictCsvValidation;
-                    var BackupLocalchanges = DatabaseSettings.Default.Settings.Data.Writeable;
+                    var writeableBefore = DatabaseSettings.Default.Settings.Data.Writeable;
                     var linkTableBefore = DatabaseSettings.Default.Settings.Tables.Link;
 
                     EslDatabaseWatcher.Pause();
@@ -137,7 +137,7 @@ namespace EslCoreWebApplication.Controllers
                         ImportExportHelper.SaveDatabaseSettingsToFile();
                         DatabaseHelper.ApplyConnectionSettings();
 
-                        if (BackupLocalchanges && !DatabaseSettings.Default.Settings.Data.Writeable)
+                        if (writeableBefore && !DatabaseSettings.Default.Settings.Data.Writeable)
                         {
                             ProductTableHelper.DeleteLocalTables();
                         }
