@@ -37,7 +37,7 @@ namespace EslWebServer.Tests
             Assert.Contains("/Account/Login", done);
         }
 
-        /// <summary>F1, F3: an uploaded CSV becomes the product source (Output/dbase.csv); C4 then imports a change file into it.</summary>
+        /// <summary>An uploaded CSV becomes the product source (Output/dbase.csv); a change file is then imported into it.</summary>
         [Fact]
         public async Task UploadedCsvBecomesTheProductSourceAndTakesAChangeFile()
         {
@@ -64,7 +64,7 @@ namespace EslWebServer.Tests
             Assert.Equal(3, ProductTableHelper.ProductTableCount);
         }
 
-        /// <summary>F5, F6: an HTTP API answering CSV (with a key header) becomes the source; editing it reads it again.</summary>
+        /// <summary>An HTTP API answering CSV (with a key header) becomes the source; editing it reads it again.</summary>
         [Fact]
         public async Task HttpApiCsvBecomesTheProductSource()
         {
@@ -89,7 +89,7 @@ namespace EslWebServer.Tests
             Assert.Equal(3, ProductTableHelper.ProductTableCount);
         }
 
-        /// <summary>F7: manual (CMS) mode reads no product source.</summary>
+        /// <summary>Manual (CMS) mode reads no product source.</summary>
         [Fact]
         public async Task ManualCmsModeHasNoProductSource()
         {
@@ -104,7 +104,7 @@ namespace EslWebServer.Tests
             Assert.Equal(DataRefreshMethod.Disabled, DatabaseSettings.FromJson(File.ReadAllText(DatabaseSettings.FilePath)).Settings.Data.RefreshMethod);
         }
 
-        /// <summary>F9-F13 on an uploaded CSV source: the id column is changed, the data read again, the connection re-applied; schedule and table status shown.</summary>
+        /// <summary>On an uploaded CSV source the id column is changed, the data read again, the connection re-applied; schedule and table status shown.</summary>
         [Fact]
         public async Task CurrentSourceIsChangedReloadedAndRepaired()
         {
@@ -131,7 +131,7 @@ namespace EslWebServer.Tests
             Assert.Equal(2, ProductTableHelper.ProductTableCount);
         }
 
-        /// <summary>F4, F14: the CSV on an SFTP server (OpenSSH, key login, host key checked) becomes the source; its status page tests it.</summary>
+        /// <summary>The CSV on an SFTP server (OpenSSH, key login, host key checked) becomes the source; its status page tests it.</summary>
         [Fact]
         public async Task SftpCsvBecomesTheProductSource()
         {
@@ -167,7 +167,7 @@ namespace EslWebServer.Tests
             Assert.True(File.Exists(DatabaseSettings.Default.DataConnection.Ssh.KeyFilePath));
         }
 
-        /// <summary>F2: a MariaDB table (reached over SSH) becomes the product source; a wrong password is refused with the server's message.</summary>
+        /// <summary>A MariaDB table (reached over SSH) becomes the product source; a wrong password is refused with the server's message.</summary>
         [Fact]
         public async Task MariaDbTableBecomesTheProductSource()
         {
@@ -214,7 +214,7 @@ namespace EslWebServer.Tests
             Assert.True(LinkTableHelper.LinkStagingAndTriggersOK);
         }
 
-        /// <summary>F2, staging: "Make them now" makes the staging table, then the trigger (its own step), which carries staging rows to the products.</summary>
+        /// <summary>Staging: "Make them now" makes the staging table, then the trigger (its own step), which carries staging rows to the products.</summary>
         [Fact]
         public async Task MariaDbStagingTableAndTriggerAreMadeThroughTheWizard()
         {
