@@ -228,7 +228,7 @@ namespace EslWebServer.Tests
             await admin.PostAsync("/Database/SubmitSchedule", AppFactory.Form(("freqNumber", "1"), ("freqUnit", "Hours"), ("start", "2026-01-01T00:00:00Z")));
             await admin.PostAsync("/Database/SubmitDataOption", AppFactory.Form(("option", "PermissionStaging"), ("caching", "true")));
             Assert.Contains("_AskPermissionStaging", await (await admin.PostAsync("/Database/SubmitGeneratedTableLocation", AppFactory.Form(("location", "Local")))).Content.ReadAsStringAsync());
-            string dbg = await (await admin.PostAsync("/Database/CreateStaging", null)).Content.ReadAsStringAsync(); if (!dbg.Contains("Triggers")) Assert.Fail(MariaDbServer.Run("sqlite3", factory.DataRoot + "/esl.db \"select * from LOGMESSAGES\""));
+            Assert.Equal("\"_CreateStagingTriggersError\"", await (await admin.PostAsync("/Database/CreateStaging", null)).Content.ReadAsStringAsync());
             Assert.Contains("id=\"_CreateStagingTriggersError\"", await admin.GetStringAsync("/Database/SQL")); // the wizard page holds the step
             Assert.Contains("CheckStagingTriggers", await admin.GetStringAsync("/Database/LoadStep?LoadStep=_CreateStagingTriggersError"));
 
