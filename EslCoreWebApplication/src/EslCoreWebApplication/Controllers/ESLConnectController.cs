@@ -157,13 +157,10 @@ namespace EslCoreWebApplication.Controllers
             if ((AccountTableHelper.UserTable?.Rows.Count ?? 0) == 0)
                 return Conflict("Register an administrator first. The first account on this server cannot be an ESLConnect API user.");
 
-            // An existing account gets a new key only under the same role and credential rules
-            // that RegenerateApiKey applies.
-            var existingUser = GetUser(profile.Name);
-            if (existingUser != null && !string.Equals(existingUser.Role, profile.Name, StringComparison.OrdinalIgnoreCase))
-                return Conflict($"'{profile.Name}' no longer uses its own role. Restore it in user management, or manage its key there.");
-            if (existingUser != null && !_accountService.HasPasswordChangeAuthorization(existingUser, GetUser()))
-                return new ContentResult { StatusCode = StatusCodes.Status403Forbidden, Content = Strings.NoPermissionAction };
+            // An existing account gets a new key only under the role and credential rules of
+            // RegenerateApiKey, so it goes there.
+            if (GetUser(profile.Name) != null)
+                return RegenerateApiKey(profileName);
 
             try
             {
