@@ -124,6 +124,9 @@ namespace EslWebServer.Tests
             Assert.Equal(row["UID"], stored["UID"]);
             Assert.DoesNotContain("Standup", (string)stored["EVENTS"]);
             Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"/ICalendar/Edit/{id + 1}", Form(Fields("Hall", other.Url)))).StatusCode);
+            // A post without a URL stores nothing
+            Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"/ICalendar/Edit/{id}", Form(Fields("Gone", "")))).StatusCode);
+            Assert.Equal("Hall", TableHelper.ICalendarData.Rows.Find((long)id)["NAME"]);
         }
 
         [Fact]

@@ -122,8 +122,11 @@ namespace EslCoreWebApplication.Controllers
                 // different error messages.
                 if (activeRule.Length == 1)
                 {
-                    // The model is stored as posted. The id parameter is used only for the
-                    // existence check above.
+                    // Only a valid model for the calendar of the route is stored.
+                    if (!ModelState.IsValid || inputCalendar.ID != id)
+                    {
+                        return BadRequest("Something went wrong");
+                    }
                     inputCalendar.StoreCalendarToDb();
                     CalendarCommController.CalendarUpdatedTrigger(inputCalendar);
                     return View(inputCalendar);
