@@ -280,7 +280,7 @@ namespace Mivanix.EslControl
 
             // Cleared before waiting so a reconnect during the loop can be told apart and reported
             // as a failed update.
-            Ebs.Connected = false;
+            if (Ebs != null) Ebs.Connected = false;
             Running = true;
 
             FlashBootLoader = true;
@@ -293,7 +293,7 @@ namespace Mivanix.EslControl
             // Gives the station time to reboot into its bootloader before requests are expected.
             System.Threading.Thread.Sleep(1000);        // wait for EBS to reboot
 
-            while (!Ebs.Connected && Running)
+            while (((Ebs == null) || !Ebs.Connected) && Running)
             {
                 // Fake BOOTP replies every fifth idle second stop once any upload progress has
                 // been reported.
@@ -450,7 +450,7 @@ namespace Mivanix.EslControl
                 Params.Message = "Firmware update aborted";
                 return Error_Code.ERROR_ABORT;
             }
-            else if (Ebs.Connected) // If we have been reconnected, then the update has failed
+            else if ((Ebs != null) && Ebs.Connected) // If we have been reconnected, then the update has failed
             {
                 Params.Message = "Base station reconnected without being updated";
                 return Error_Code.ERROR_NO_RESPONSE;
