@@ -1436,7 +1436,10 @@ namespace Mivanix.EslControl
 
         BatteryLevels? EslLabel.BatteryStatus
         {
-            get{ return BatteryLevels.Full; }   
+            get
+            {
+                using (var _ = rwLock.EnterReaderLock()) { return Statuses.BatteryStatus; }
+            }
         }
 
         float? EslLabel.BatteryVoltage

@@ -94,9 +94,9 @@ namespace Mivanix.EslControl
 
                         int rssi = advertisement.Rssi;
                         long? image_id = null;
-                        // Battery stays at 100 unless an info advertisement reports it, so image
-                        // and other advertisements never lower the stored level.
-                        var battery = 100;
+                        // Only an info advertisement reports the battery; image advertisements
+                        // leave the stored level as it is.
+                        int? battery = null;
                         var variant = EslNetworkController.EslVariantByAddress(label_mac);
                         int error = 0;
 
@@ -179,7 +179,7 @@ namespace Mivanix.EslControl
                             LogException($"{label.Variant} Error: {error} for image update request", label);
                         }
 
-                        label.SetBatteryStatusFromPercent(battery);
+                        if (battery != null) label.SetBatteryStatusFromPercent(battery.Value);
                         BleLabelListHelper.UpdateLabelList(label, this, rssi);
                     }
                     catch (Exception ex)

@@ -30,6 +30,9 @@ namespace G1StandIn
 
         public TimeSpan StatusInterval { get; set; } = TimeSpan.FromSeconds(5);
 
+        /// <summary>The battery percent the labels report.</summary>
+        public int Battery { get; set; } = 90;
+
         /// <summary>The panel code the labels report (hex; "48" = 'H', a 2.9" panel).</summary>
         public string Screen { get; set; } = "48";
 
@@ -72,7 +75,7 @@ namespace G1StandIn
             var ads = new JsonArray();
             foreach (var label in Labels)
             {
-                ads.Add(new JsonObject { ["type"] = "infoV3", ["mac"] = label.Key, ["rssi"] = -55, ["battery"] = 90, ["screen"] = Screen });
+                ads.Add(new JsonObject { ["type"] = "infoV3", ["mac"] = label.Key, ["rssi"] = -55, ["battery"] = Battery, ["screen"] = Screen });
                 ads.Add(new JsonObject { ["type"] = "ds", ["mac"] = label.Key, ["rssi"] = -55, ["imgId"] = label.Value, ["error"] = 0 });
             }
             var status = new JsonObject { ["gatewayId"] = Id, ["timestamp"] = DateTime.UtcNow.ToString("o"), ["advertisements"] = ads };

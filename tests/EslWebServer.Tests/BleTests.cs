@@ -139,7 +139,7 @@ namespace EslWebServer.Tests
             var pushes = Channel.CreateUnbounded<string>();
             await using HubConnection hub = await EbsHubAsync(factory, api, pushes);
             EslKeysTableHelper.StoreEslKey(new MAC_Address(LabelMac), "00112233445566778899AABBCCDDEEFF");
-            var gateway = new G1StandIn.Gateway(GatewayMac) { StatusInterval = TimeSpan.FromSeconds(1) }.AddLabels(LabelMac).Start("127.0.0.1", broker.Port);
+            var gateway = new G1StandIn.Gateway(GatewayMac) { StatusInterval = TimeSpan.FromSeconds(1), Battery = 30 }.AddLabels(LabelMac).Start("127.0.0.1", broker.Port);
             try
             {
                 using var timeout = new CancellationTokenSource(20000);
@@ -152,6 +152,11 @@ namespace EslWebServer.Tests
                 Assert.Contains("/gw/ac233fc20001/status", list);
                 Assert.Contains("<td class=\"good\">Connected</td>", list);
                 Assert.True(await ListedAsync(api, GatewayMac));
+                // The low battery of the info advertisement stays after the image advertisement that follows it
+                EslLabel label = null;
+                Assert.True(SpinWait.SpinUntil(() => EslNetworkController.EslList.TryGetValue(0xC00000000001UL, out label) && label.BatteryStatus != null, 10000));
+                Thread.Sleep(1500);
+                Assert.Equal(BatteryLevels.Low, label.BatteryStatus);
 
                 // A picture for one of its labels goes out to the gateway with the label's key
                 using var bitmap = new SKBitmap(30, 10);
