@@ -155,7 +155,7 @@ namespace EslWebServer.Tests
                 // The low battery of the info advertisement stays after the image advertisement that follows it
                 EslLabel label = null;
                 Assert.True(SpinWait.SpinUntil(() => EslNetworkController.EslList.TryGetValue(0xC00000000001UL, out label) && label.BatteryStatus != null, 10000));
-                Thread.Sleep(1500);
+                await Task.Delay(1500);
                 Assert.Equal(BatteryLevels.Low, label.BatteryStatus);
 
                 // A picture for one of its labels goes out to the gateway with the label's key
